@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using System.ComponentModel;
+using System.IO;
+using System.Threading;
+using System.Net;
+using MitaVo;
+using ElvaRio;
+using SyreRen.Form;
+using SyreRen.Common;
+
+namespace MelraTia
+{
+    public partial class InstallForm : Form
+    {
+        string plugId = "";
+        string tmpDir = Application.StartupPath + "/chajian/";
+        RetEntity<List<ZhushouNewPlugEntity>> retEntity = new RetEntity<List<ZhushouNewPlugEntity>>();
+        public InstallForm(string id)
+        {
+            InitializeComponent();
+            plugId = id;
+            retEntity = CacheApi.ZhushouNewPlugList();
+        }
+
+        public void DownFile()
+        {
+            if (!Directory.Exists(tmpDir))
+            {
+                Directory.CreateDirectory(tmpDir);
+            }
+            ZhushouNewPlugEntity curInfo = retEntity.data.Where(u => u.setup.Contains(plugId)).FirstOrDefault();
+            if (curInfo == null)
+            {
+                FormHelper.ShowWarning("未获取到签章工具信息！", "重新安装");
+                return;
+
+            }
+            string id = curInfo.id;
+            string downUrl = curInfo.downurl;
+            string exeType = downUrl.Substring(downUrl.LastIndexOf("."));
+
+            string tmpfile = tmpDir + curInfo.id + "(" + curInfo.version + ").tmp" + exeType;
+            string savefile = tmpDir + curInfo.id + "(" + curInfo.version + ")" + exeType;
+            if (File.Exists(savefile))
+            {
+                InstallFile(id);
+            }
+            else
+            {
+                WebClient client = new WebClient();
+                client.DownloadProgressChanged += (sender, e) =>
+                {
+                };
+                client.DownloadFileCompleted += (sender, e) =>
+                {
+                    File.Copy(tmpfile, savefile, true);
+                    File.Delete(tmpfile);
+                    InstallFile(id);
+                };
+                client.DownloadFileAsync(new Uri(downUrl), tmpfile);
+            }
+        }
+
+        public void InstallFile(string id)
+        {
+            BackgroundWorker bw = new BackgroundWorker();
+            bw.DoWork += (s1, s2) =>
+            {
+                ZhushouNewPlugEntity curInfo = retEntity.data.Where(u => u.id == id).FirstOrDefault();
+                string exeType = curInfo.downurl.Substring(curInfo.downurl.LastIndexOf("."));
+                string savefile = tmpDir + curInfo.id + "(" + curInfo.version + ")" + exeType;
+                if (curInfo.type == "1")
+                {
+                    //exe安装
+                    ProcessHelper.SilentInstall(savefile, curInfo.command);
+                }
+                else if (curInfo.type == "2")
+                {
+                    //msi 安装
+
+                    string uninstallError = "";
+                    savefile = savefile.Replace("/", "\\");
+                    string errorStr = string.Empty;
+                    InstallHelper.Uninstall4MicrosoftWindowsInstaller("", this.plugId, out uninstallError);
+                    Thread.Sleep(1000);
+                    InstallHelper.Install4MicrosoftWindowsInstaller(savefile, "", out uninstallError);
+
+                }
+            };
+            bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.BackgroundWorker_RunWorkerCompleted);
+            bw.RunWorkerAsync(this);
+        }
+        void InstallForm_Shown(object sender, EventArgs e)
+        {
+            DownFile();
+        }
+
+        private void BackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            FormHelper.ShowSuccess("安装成功！-重新安装");
+            ProcessHelper.StartProcess("GarvedexSeal", Application.StartupPath + "\\GarvedexSeal.exe", System.Diagnostics.ProcessWindowStyle.Normal);
+            Thread.Sleep(1000);
+            Application.Exit();
+        }
+
+    }
+}
