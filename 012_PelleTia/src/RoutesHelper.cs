@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using ZaldaTo;
+using SyreRen.EncDec;
 using System;
 using System.Collections.Generic;
 using System.Linq;

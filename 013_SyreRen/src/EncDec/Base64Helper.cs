@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-namespace PelleTia {
+namespace SyreRen.EncDec {
     public class Base64Helper
     {
         /// <summary>

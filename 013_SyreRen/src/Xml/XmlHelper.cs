@@ -6,9 +6,9 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 
-namespace ZaldaTo
+namespace SyreRen.Xml
 {
-    class XmlHelper
+    public class XmlHelper
     {
         /// <summary>
         /// 获取Xml 节点值
