@@ -2,6 +2,7 @@ using MitaVo;
 using SyreRen.Log;
 using SyreRen.Reg;
 using SyreRen.SKF;
+using NotHostingDLLHandler = SyreRen.USB.NotHostingDLLHandler;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.GM;
 using Org.BouncyCastle.Asn1.X509;

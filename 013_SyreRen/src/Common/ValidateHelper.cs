@@ -23,6 +23,10 @@ namespace SyreRen.Common
             NegNumber, //负数
             Yzm6,//6位数字
             SocialCreditCode, //统一社会信用代码
+            CARDNO = IdCard, //证件号码
+            Email = EMail,
+            Phonenumber = HandSet, //手机号码
+            UNIFIEDCODE = SocialCreditCode, //统一社会信用代码
         }
 
         /// <summary>

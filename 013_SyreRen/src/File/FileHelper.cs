@@ -1,10 +1,5 @@
 using MitaVo;
-using SyreRen.DESEncrypt;
-using SyreRen.Excel.Excel2003;
-using SyreRen.Excel.Excel2007;
-using SyreRen.FTP;
 using SyreRen.Log;
-using SyreRen.Mail;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.Formula.Eval;
 using NPOI.XSSF.UserModel;
@@ -101,7 +96,7 @@ namespace SyreRen.File
         {
             try
             {
-                string path = @"D:\GarvedexLog";
+                string path = LogHelper.LogPath;
 
                 if (System.IO.Directory.Exists(path))
                 {

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 
 using System.IO;
-using iTextSharp.text.exceptions;
 using iTextSharp.text.pdf;
 using SyreRen.Log;
 

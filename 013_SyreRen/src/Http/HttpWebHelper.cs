@@ -9,7 +9,6 @@ using SyreRen.EncDec;
 using SyreRen.Log;
 using Newtonsoft.Json;
 using MitaVo;
-using HttpProc;
 using System.Web;
 
 namespace SyreRen.Http

@@ -9,7 +9,6 @@ using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json;
 using MitaVo;
-using HttpProc;
 using System.Web;
 
 namespace SyreRen.Http

@@ -6,7 +6,7 @@ namespace SyreRen.USB
     /// <summary>
     /// 动态加载DLL的方式
     /// </summary>
-    public class NotHostingDLLHandler
+    public class NotHostingDLLHandler : IDisposable
     {
         #region api声明
         [DllImport("Kernel32.dll")]
@@ -42,9 +42,14 @@ namespace SyreRen.USB
             return d;
         }
         /// <summary>
-        /// The library is unloaded only when the finalizer runs, so delegates from Invoke must not
-        /// be used after the handler object becomes unreachable.
+        /// The library is unloaded by Dispose, or by the finalizer when Dispose was not called, so
+        /// delegates from Invoke must not be used after either.
         /// </summary>
+        public void Dispose()
+        {
+            FreeLibrary(libr);
+            GC.SuppressFinalize(this);
+        }
         ~NotHostingDLLHandler()
         {
             FreeLibrary(libr);
