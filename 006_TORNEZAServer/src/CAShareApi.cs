@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Web;
+using SyreRen.EncDec;
 
 namespace TORNEZAServer
 {
