@@ -5,10 +5,8 @@ using System.Runtime.InteropServices;
 namespace certreqLib
 {
   /// <summary>
-  /// TypeIdentifier with ComImport makes this an embedded, type-equivalent interop type, so the
-  /// GUID must match the COM type library exactly.
+  /// ComImport: the GUID must match the COM type library exactly.
   /// </summary>
-  [TypeIdentifier]
   [ComImport]
   [Guid("74191BDB-BDDE-4BB3-B4A1-B08FE3B0BB32")]
   public interface ICertificateCollectionX
@@ -20,6 +18,9 @@ namespace certreqLib
     [DispId(1)]
     int CF_KeyUsage { [MethodImpl(MethodImplOptions.InternalCall), DispId(1)] [return: MarshalAs(UnmanagedType.I4)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(1)] [param: In] [param: MarshalAs(UnmanagedType.I4)] set; }
 
+    [DispId(2)]
+    string CF_Subject_Contains { [MethodImpl(MethodImplOptions.InternalCall), DispId(2)] [param: In] [param: MarshalAs(UnmanagedType.BStr)] set; }
+
     [DispId(4)]
     int Size { [MethodImpl(MethodImplOptions.InternalCall), DispId(4)] [return: MarshalAs(UnmanagedType.I4)] get; }
 
@@ -30,6 +31,11 @@ namespace certreqLib
     [DispId(6)]
     [return: MarshalAs(UnmanagedType.Interface)]
     CertificateX GetAt([In] int pos);
+
+    [MethodImpl(MethodImplOptions.InternalCall)]
+    [DispId(7)]
+    [return: MarshalAs(UnmanagedType.Interface)]
+    CertificateX SelectCertificateDialog();
 
     [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(8)]
