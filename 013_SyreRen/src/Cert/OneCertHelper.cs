@@ -159,7 +159,7 @@ namespace SyreRen.Cert
             {
                 // Each method creates its own COM instance from the CLSID; nothing is cached
                 // between calls.
-                certreqLib.genreq _GenerateReq = (certreqLib.genreq)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("44CD5091-C022-4B9B-9F47-9E4C182B4459")));
+                certreqLib.genreq _GenerateReq = (certreqLib.genreq)new certreqLib.genreq();
                 string strKey = _GenerateReq.GetAllDeviceSN();
                 if (string.IsNullOrEmpty(strKey))
                 {
@@ -191,7 +191,7 @@ namespace SyreRen.Cert
             RetEntity<string> ret = new RetEntity<string>();
             try
             {
-                certreqLib.genreq _GenerateReq = (certreqLib.genreq)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("44CD5091-C022-4B9B-9F47-9E4C182B4459")));
+                certreqLib.genreq _GenerateReq = (certreqLib.genreq)new certreqLib.genreq();
                 int nRet = _GenerateReq.VerifyUserPin(sDeviceSN, sUserPin);
                 // Zero from the component is treated as failure and any other value as success.
                 if (nRet == 0)
@@ -223,7 +223,7 @@ namespace SyreRen.Cert
             RetEntity<string> ret = new RetEntity<string>();
             try
             {
-                certreqLib.genreq _GenerateReq = (certreqLib.genreq)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("44CD5091-C022-4B9B-9F47-9E4C182B4459")));
+                certreqLib.genreq _GenerateReq = (certreqLib.genreq)new certreqLib.genreq();
                 int nRet = _GenerateReq.GenerateKeyPair(sDeviceSN, sContainerName, iKeyType, bSign);
                 // Zero means failure here, as it does for the other genreq calls.
                 if (nRet == 0)
@@ -258,7 +258,7 @@ namespace SyreRen.Cert
                 // The sDN argument is always overwritten with this fixed DN, so the caller's value
                 // is never used.
                 sDN = "CN=name, OU=SMARTCA R&D, O=SMARTCA, L=\\,南京, ST=Nj, C=CN, E=mail@ca.example,";
-                certreqLib.genreq _GenerateReq = (certreqLib.genreq)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("44CD5091-C022-4B9B-9F47-9E4C182B4459")));
+                certreqLib.genreq _GenerateReq = (certreqLib.genreq)new certreqLib.genreq();
                 string str = _GenerateReq.ExportPKCS10(sDeviceSN, sContainerName, sDN, bSign);
                 if (string.IsNullOrEmpty(str))
                 {
@@ -289,7 +289,7 @@ namespace SyreRen.Cert
             RetEntity<string> ret = new RetEntity<string>();
             try
             {
-                certreqLib.genreq _GenerateReq = (certreqLib.genreq)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("44CD5091-C022-4B9B-9F47-9E4C182B4459")));
+                certreqLib.genreq _GenerateReq = (certreqLib.genreq)new certreqLib.genreq();
                 int nRet = _GenerateReq.ImportSignCert(sDeviceSN, sContainerName, sCert);
                 // Zero means the import failed.
                 if (nRet == 0)
@@ -321,7 +321,7 @@ namespace SyreRen.Cert
             RetEntity<string> ret = new RetEntity<string>();
             try
             {
-                certreqLib.genreq _GenerateReq = (certreqLib.genreq)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("44CD5091-C022-4B9B-9F47-9E4C182B4459")));
+                certreqLib.genreq _GenerateReq = (certreqLib.genreq)new certreqLib.genreq();
                 int nRet = _GenerateReq.ImportEncCert(sDeviceSN, sContainerName, sCert, sPriKeyCipher);
                 // Zero means the import failed.
                 if (nRet == 0)
@@ -352,7 +352,7 @@ namespace SyreRen.Cert
             {
                 if (!string.IsNullOrEmpty(sDeviceSN))
                 {
-                    ISOFClient client = (SOFClient)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F8863F56-236D-4574-AD71-FFB714621825")));
+                    ISOFClient client = (SOFClient)new SOFClient();
                     name = client.SOF_GetAllContainerName(sDeviceSN);
                 }
             }
@@ -382,7 +382,7 @@ namespace SyreRen.Cert
                     {
                         continue;
                     }
-                    ISOFClient m_SOFClient = (SOFClient)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F8863F56-236D-4574-AD71-FFB714621825")));
+                    ISOFClient m_SOFClient = (SOFClient)new SOFClient();
                     int nRet = m_SOFClient.DeleteContainer(sDeviceSN, containName);
                 }
             }
@@ -410,7 +410,7 @@ namespace SyreRen.Cert
                     {
                         if (containName == newContainerName)
                         { continue; }
-                        ISOFClient m_SOFClient = (SOFClient)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F8863F56-236D-4574-AD71-FFB714621825")));
+                        ISOFClient m_SOFClient = (SOFClient)new SOFClient();
                         LogHelper.WriteLog(string.Format("DeleteContainer=sDeviceSN:{0},sContainerName:{1}", sDeviceSN, containName));
                         int nRet = m_SOFClient.DeleteContainer(sDeviceSN, containName);
                     }
@@ -520,7 +520,7 @@ namespace SyreRen.Cert
                     }
                     // The delete result is ignored, so "200" is returned even when individual
                     // deletes fail.
-                    ISOFClient m_SOFClient = (SOFClient)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F8863F56-236D-4574-AD71-FFB714621825")));
+                    ISOFClient m_SOFClient = (SOFClient)new SOFClient();
                     LogHelper.WriteLog(string.Format("DeleteContainer=sDeviceSN:{0},sContainerName:{1}", sDeviceSN, arr));
                     int nRet = m_SOFClient.DeleteContainer(sDeviceSN, arr);
                 }
@@ -614,7 +614,7 @@ namespace SyreRen.Cert
             try
             {
                 CertificateModel certModel = new CertificateModel();
-                ICertificateCollectionX cc = (CertificateCollectionX)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("920FDA6B-BA6D-4171-897A-1C44D6E180FA")));
+                ICertificateCollectionX cc = (CertificateCollectionX)new CertificateCollectionX();
 
                 if (!string.IsNullOrEmpty(caou))
                 {
@@ -856,7 +856,7 @@ namespace SyreRen.Cert
             try
             {
                 List<CertificateModel> lisCert = new List<CertificateModel>();
-                ICertificateCollectionX cc = (CertificateCollectionX)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("920FDA6B-BA6D-4171-897A-1C44D6E180FA")));
+                ICertificateCollectionX cc = (CertificateCollectionX)new CertificateCollectionX();
                 // If any of these four CSPs is installed the component's CryptoInterface 2 is
                 // used; otherwise mode 1 is used with the CSP names passed as a comma list.
                 if (!lisCsp.Contains("GarvedexTech Cryptographic Service Provider") 
