@@ -157,7 +157,7 @@ namespace AlriRo
     /// 证书信息
     /// </summary>
     [Obfuscation(Exclude = true)]
-    class CertificateX
+    public class CertificateX
     {
         /// <summary>
         /// 主题

@@ -4,29 +4,29 @@ using System.Diagnostics;
 
 namespace AlriRo
 {
-    class LogHelper
+    public class LogHelper
     {
 
-        internal static void ShowMsg(string msg)
+        public static void ShowMsg(string msg)
         {
             Debug.WriteLine(msg);
             LogHelper.WriteMsg(msg);
         }
 
-        internal static void ShowMsg(string msg, object arg0)
+        public static void ShowMsg(string msg, object arg0)
         {
             Debug.WriteLine(string.Format(msg, arg0));
             LogHelper.WriteMsg(string.Format(msg, arg0));
         }
         
-        internal static void ShowMsg(string msg, object arg0,object arg1)
+        public static void ShowMsg(string msg, object arg0,object arg1)
         {
             Debug.WriteLine(string.Format(msg, arg0, arg1));
             LogHelper.WriteMsg(string.Format(msg, arg0, arg1));
         }
 
 
-        internal static void WriteMsg(string msg) {
+        public static void WriteMsg(string msg) {
 
             try
             {

@@ -24,7 +24,7 @@ using Org.BouncyCastle.Cms;
 
 namespace AlriRo
 {
-    class SM2Utils
+    public class SM2Utils
     {
         public static string sm4Aly = "SM4/CBC/PKCS7Padding";
 
@@ -76,7 +76,7 @@ namespace AlriRo
                 //签名值
                 byte[] source_bytes = Encoding.UTF8.GetBytes(source);
 
-                string publicKey = CertUtils.GetPublicKeyStr(sCert);
+                string publicKey = X509Helper.GetPublicKey(sCert);
                 KeyAndIV keyAndIV = generateKeyAndIV();
                 X9ECParameters x9ECPatameters = GMNamedCurves.GetByName("SM2P256V1");
 
@@ -130,7 +130,7 @@ namespace AlriRo
             string encdata = "";
             try
             {
-                string publicKey = CertUtils.GetPublicKeyStr(sCert);
+                string publicKey = X509Helper.GetPublicKey(sCert);
                 KeyAndIV keyAndIV = generateKeyAndIV();
                 X9ECParameters x9ECPatameters = GMNamedCurves.GetByName("SM2P256V1");
 
@@ -229,22 +229,14 @@ namespace AlriRo
 
                 xyEnumerator.MoveNext();
                 DerInteger derInteg = (DerInteger)xyEnumerator.Current; ;
-                // DER integers carry a leading 00 when the high bit is set, and ToByteArray keeps
-                // it, so it is removed here. A coordinate with fewer significant bytes is not
-                // padded back to 32 bytes.
-                string R = Hex.ToHexString(derInteg.Value.ToByteArray());
-                if (R.StartsWith("00"))
-                {
-                    R = R.Substring(2);
-                }
+                // Each coordinate is written as exactly 32 bytes: without the leading 00 a DER
+                // integer carries when the high bit is set, and with the leading zeros a small
+                // coordinate lacks.
+                string R = Hex.ToHexString(Org.BouncyCastle.Utilities.BigIntegers.AsUnsignedByteArray(32, derInteg.Value));
 
                 xyEnumerator.MoveNext();
                 DerInteger derInteg1 = (DerInteger)xyEnumerator.Current;
-                string S = Hex.ToHexString(derInteg1.Value.ToByteArray());
-                if (S.StartsWith("00"))
-                {
-                    S = S.Substring(2);
-                }
+                string S = Hex.ToHexString(Org.BouncyCastle.Utilities.BigIntegers.AsUnsignedByteArray(32, derInteg1.Value));
 
                 xyEnumerator.MoveNext();
                 DerOctetString derC1 = (DerOctetString)xyEnumerator.Current;
