@@ -1,4 +1,3 @@
-using TORNEZACryptSharp;
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -6,6 +5,7 @@ using System.Windows.Forms;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Management;
+using SyreRen.USB;
 namespace AlriRo
 {
     class AppHelper

@@ -14,11 +14,11 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Web.Script.Serialization;
-using ICSharpCode.SharpZipLib.Checksums;
 using ICSharpCode.SharpZipLib.GZip;
 using System.Windows.Forms;
 using System.Data;
 using AlriRo.Model;
+using ZaldaTo;
 using System.Security.AccessControl;
 
 namespace AlriRo
@@ -550,7 +550,7 @@ namespace AlriRo
                 {
                     string sPublicKey = cert2.GetPublicKeyString();
                     byte[] bytesTemp2 = Encoding.UTF8.GetBytes(sData);
-                    result=SMCrypto.VerifySign(bytesTemp2, SMCrypto.Decode(sPublicKey), SMCrypto.Decode(sSignData), null);
+                    result=SMCrypto.VerifySign(bytesTemp2, SM2Utils.Decode(sPublicKey), SM2Utils.Decode(sSignData), null);
                 }
             }
             catch (Exception exp)

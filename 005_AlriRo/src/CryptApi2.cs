@@ -1,5 +1,4 @@
 using AlriRo.Model;
-using ICSharpCode.SharpZipLib.Checksums;
 using ICSharpCode.SharpZipLib.GZip;
 using ICSharpCode.SharpZipLib.Zip;
 using System;
@@ -176,6 +175,16 @@ namespace AlriRo
                 LogHelper.ShowMsg("TORNEZA_SetPID:" + exp.StackTrace);
             }
             return ret;
+        }
+
+        /// <summary>
+        /// 获取锁内签名证书（无锁或无签名证书时为null）
+        /// </summary>
+        public CertificateX SelectSignCertificate()
+        {
+            CertificateCollectionX collectionX = new CertificateCollectionX();
+            GetKeyCAEntity(ref collectionX);
+            return collectionX.SelectSignCertificate();
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using Org.BouncyCastle.Utilities.Encoders;
 
 using System.Windows.Forms;
+using SyreRen.USB;
 
 namespace AlriRo
 {
@@ -270,7 +271,7 @@ namespace AlriRo
                                                                                 }
                                                                                 else
                                                                                 {
-                                                                                    status = _SKF_VerifyPIN.Invoke(pph, 1, System.Text.Encoding.UTF8.GetBytes(CryptoHelper.PinCache), out era);
+                                                                                    status = _SKF_VerifyPIN.Invoke(pph, 1, System.Text.Encoding.UTF8.GetBytes(CryptoHelper.PinCache + "\0"), out era);
                                                                                 }
                                                                                 
                                                                                 if (status != (int)SKFHelper.SKF_ERRORCODE.EC_CONNECT_ECCELERATION_DEV.SKR_OK)
@@ -286,7 +287,7 @@ namespace AlriRo
                                                                                     if (dialogResult == DialogResult.OK)
                                                                                     {
                                                                                         string pin = pinForm.Pin;
-                                                                                        status = _SKF_VerifyPIN.Invoke(pph, 1, System.Text.Encoding.UTF8.GetBytes(pin), out era);
+                                                                                        status = _SKF_VerifyPIN.Invoke(pph, 1, System.Text.Encoding.UTF8.GetBytes(pin + "\0"), out era);
 
                                                                                         if (status == (int)SKFHelper.SKF_ERRORCODE.EC_CONNECT_ECCELERATION_DEV.SKR_OK)
                                                                                         {
