@@ -182,9 +182,19 @@ namespace AlriRo
         /// </summary>
         public CertificateX SelectSignCertificate()
         {
-            CertificateCollectionX collectionX = new CertificateCollectionX();
-            GetKeyCAEntity(ref collectionX);
-            return collectionX.SelectSignCertificate();
+            errMsg = "";
+            try
+            {
+                CertificateCollectionX collectionX = new CertificateCollectionX();
+                GetKeyCAEntity(ref collectionX);
+                return collectionX.SelectSignCertificate();
+            }
+            catch (Exception exp)
+            {
+                errMsg = exp.Message;
+                LogHelper.ShowMsg("SelectSignCertificate:" + exp.StackTrace);
+                return null;
+            }
         }
     }
 }
