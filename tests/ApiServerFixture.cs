@@ -1,0 +1,115 @@
+using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using Xunit;
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
+}
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// Runs the business server's stand-in (stubs/ApiServer) under mono on the port of ApiUrl with a fresh
+    /// data folder for the tests of the "ApiServer" collection, and stops it after them.
+    /// </summary>
+    public class ApiServerFixture : IDisposable
+    {
+        static readonly string[] keys = { "ApiUrl", "FileUrl", "JHApiUrl" };
+
+        readonly Process server;
+        public string Url { get; }
+        public string DataDir { get; }
+
+        /// <summary>
+        /// Writes http://127.0.0.1:&lt;port&gt; under ApiUrl, FileUrl and JHApiUrl into
+        /// Security.Tests.dll.config as the assembly loads, with a port drawn below Linux's ephemeral
+        /// range. Under Mono the settings are read once (the first socket reads them too) and can't be
+        /// changed at run time, so the file must hold the address before anything reads it.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void PickPort()
+        {
+            string file = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            if (file == null || !File.Exists(file)) return;
+            int port = new Random().Next(20000, 32768);
+            XDocument config = XDocument.Load(file);
+            foreach (XElement add in config.Root.Element("appSettings").Elements("add").Where(e => keys.Contains((string)e.Attribute("key"))))
+                add.SetAttributeValue("value", "http://127.0.0.1:" + port);
+            config.Save(file);
+        }
+
+        public ApiServerFixture()
+        {
+            Url = ConfigurationManager.AppSettings["ApiUrl"];
+            int port = new Uri(Url).Port;
+            DataDir = Path.Combine(Path.GetTempPath(), "apiserver-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(DataDir);
+            string bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+            string exe = Path.GetFullPath(Path.Combine(bin, "..", "..", "..", "stubs", "ApiServer", "bin", Path.GetFileName(bin), "ApiServer.exe"));
+            server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " \"" + DataDir + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            });
+            server.OutputDataReceived += (s, e) => { };
+            server.ErrorDataReceived += (s, e) => { };
+            server.BeginOutputReadLine();
+            server.BeginErrorReadLine();
+            for (int i = 0; !Answers(); i++)
+            {
+                if (i == 100 || server.HasExited)
+                {
+                    Dispose();
+                    throw new InvalidOperationException("The stand-in did not start: mono " + exe + " " + port);
+                }
+                System.Threading.Thread.Sleep(200);
+            }
+        }
+
+        bool Answers()
+        {
+            try
+            {
+                using (WebClient web = new WebClient())
+                    return web.DownloadString(Url + "/dev-api/system/dict/data/type/pelbevo_need_fp").Contains("\"code\":\"200\"");
+            }
+            catch (WebException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>The last SMS code the stand-in sent to tel (it writes them to its log).</summary>
+        public string SmsCode(string tel)
+        {
+            return Regex.Matches(File.ReadAllText(Path.Combine(DataDir, "server.log")), "SMS to " + tel + " \\(\\w+\\): (\\d+)")
+                .Cast<Match>().Select(m => m.Groups[1].Value).LastOrDefault();
+        }
+
+        /// <summary>Confirms the payment behind the text order/pay or pay/v2 returned (the payment provider's notice).</summary>
+        public string ConfirmPayment(string payText)
+        {
+            using (WebClient web = new WebClient())
+                return web.UploadString(payText, "POST", "");
+        }
+
+        public void Dispose()
+        {
+            if (!server.HasExited) server.Kill();
+            server.WaitForExit();
+            Directory.Delete(DataDir, true);
+        }
+    }
+
+    [CollectionDefinition("ApiServer")]
+    public class ApiServerCollection : ICollectionFixture<ApiServerFixture> { }
+}
