@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using iTextSharp.text.pdf;
 using iTextSharp.text.pdf.security;
-using GarvedexCALib;
+using AlriRo;
 using iTextSharp.text;
 
 

@@ -4,6 +4,7 @@ using System.Text;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using iTextSharp.text.pdf.security;
+using iTextSharp.text.pdf.parser;
 using com.itextpdf.text.pdf.security;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Crypto.Digests;
@@ -59,6 +60,11 @@ namespace NordaLio
                 tempExtData.Add(new ExtData(new DerObjectIdentifier("1.2.840.113549.1.1.2"), DerBoolean.True, new DerOctetString(System.Text.Encoding.Default.GetBytes(SystemUtil.GetMacAddress()))));
                 tempExtData.Add(new ExtData(new DerObjectIdentifier("1.2.840.113549.1.1.3"), DerBoolean.True, new DerOctetString(System.Text.Encoding.Default.GetBytes(SystemUtil.GetCpuSerialNumber()))));
                 tempExtData.Add(new ExtData(new DerObjectIdentifier("1.2.840.113549.1.1.4"), DerBoolean.True, new DerOctetString(System.Text.Encoding.Default.GetBytes(SystemUtil.GetLocalIpAddress()))));
+                //待签名数据：印章、本机信息扩展，摘要为印章的SM3
+                TBS_Sign toSign = new TBS_Sign(new DerInteger(4),
+                    upcertSeal, new DerGeneralizedTime(DateTime.Now),
+                    new DerBitString(GetHash2(upcertSeal.GetEncoded())), new DerIA5String("Signature.xml"), tempExtData);
+                strRet = BuildSignatureOriginalText(toSign);
             }
             catch (Exception)
             {
@@ -103,7 +109,7 @@ namespace NordaLio
                         appearance.Acro6Layers = true;
                         appearance.SignatureGraphic = image;
                         appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
-                        appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION;
+                        appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                         signatureFieldName = appearance.GetNewSigName();
                         // Pixel size times 3/4 converts 96 dpi pixels to 72 dpi points. For
                         // example, a 200x160 px image becomes a 150x120 pt box with its lower left
@@ -169,7 +175,7 @@ namespace NordaLio
                         appearance.Acro6Layers = true;
                         appearance.SignatureGraphic = image;
                         appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
-                        appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION;
+                        appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                         // The name is built from a GUID instead of GetNewSigName, so repeated runs
                         // on merged files give distinct field names.
                         signatureFieldName = "HbpdfSingature" + System.Guid.NewGuid().ToString().Replace("-", "");
@@ -235,7 +241,7 @@ namespace NordaLio
                         appearance.Acro6Layers = true;
                         appearance.SignatureGraphic = image;
                         appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
-                        appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION;
+                        appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                         signatureFieldName = appearance.GetNewSigName();
                         // The slice is anchored at the right page edge, starting at half of page
                         // 1's height and extending left by its width. All pages are assumed to
@@ -327,7 +333,7 @@ namespace NordaLio
                             appearance.Acro6Layers = true;
                             appearance.SignatureGraphic = image;
                             appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
-                            appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION;
+                            appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                             signatureFieldName = appearance.GetNewSigName();
                             // The first match becomes the real signature field. The container
                             // handles the remaining matches.

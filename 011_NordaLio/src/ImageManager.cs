@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 using System.Drawing.Imaging;
-using GarvedexCALib;
+using AlriRo;
 using System.Drawing.Drawing2D;
 
 namespace NordaLio

@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using GarvedexCALib;
+using AlriRo;
 using Rectangle = iTextSharp.text.Rectangle;
 using Image = iTextSharp.text.Image;
 

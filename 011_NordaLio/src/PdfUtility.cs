@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using GarvedexCALib;
+using AlriRo;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using iTextSharp.text.pdf.security;
@@ -23,6 +23,7 @@ using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Asn1.X509;
 using iTextSharp.text.pdf.parser;
+using iTextSharp.text.io;
 using NordaLio.Model;
 
 namespace NordaLio
@@ -37,7 +38,7 @@ namespace NordaLio
                 using (PdfReader reader = new PdfReader(sourceFile))
                 {
                     AcroFields af = reader.AcroFields;
-                    List<string> lsSignature = af.GetSignatureNames();
+                    IList<string> lsSignature = af.GetSignatureNames();
                     model.sealnums = lsSignature.Count;
                     model.pagenums = reader.NumberOfPages;
                     Rectangle pSize = reader.GetPageSize(1);
@@ -61,21 +62,57 @@ namespace NordaLio
         public static List<PdfSealInfoModel> GetPdfSealInfo(string sourceFile, bool ShowYx = false)
         {
             List<PdfSealInfoModel> lis = new List<PdfSealInfoModel>();
+            using (PdfReader reader = new PdfReader(sourceFile))
+            {
+                AcroFields af = reader.AcroFields;
+                foreach (string signatureName in af.GetSignatureNames())
+                {
+                    //页码、左下角、右上角
+                    float[] pos = af.GetFieldPositions(signatureName);
+                    PdfSealInfoModel model = new PdfSealInfoModel() { name = signatureName, page = (int)pos[0], x = pos[1], y = pos[2], width = pos[3] - pos[1], height = pos[4] - pos[2] };
+                    if (ShowYx)
+                    {
+                        model.lis = GetSignatureSealInfo(sourceFile, signatureName)?.lis;
+                    }
+                    lis.Add(model);
+                }
+            }
             return lis;
         }
 
-        private static SignatureSealInfoModel GetSM2SignatureSealInfo(byte[] singedValueBuffer)
+        private static SignatureSealInfoModel GetSM2SignatureSealInfo(byte[] singedValueBuffer, byte[] rangeHash)
         {
             byte[] lastByte = new byte[3 * 2];
             byte[] sigbuffer = singedValueBuffer.Concat(lastByte).ToArray();
             string signValue = Convert.ToBase64String(sigbuffer);
 
             SignatureSealInfoModel model = new SignatureSealInfoModel();
-            Asn1Sequence seq = Asn1Sequence.GetInstance(sigbuffer);
-            var enu = seq.GetEnumerator();
-            enu.MoveNext();
-            enu.MoveNext();
-            var content = (Asn1TaggedObject)enu.Current;
+            //只读第一个对象，补上的0不参与解析
+            Asn1Sequence seq = Asn1Sequence.GetInstance(new Asn1InputStream(sigbuffer).ReadObject());
+            SES_Signature sesSignature = SES_Signature.GetInstance(seq);
+            TBS_Sign toSign = sesSignature.ToSign;
+            byte[] certBytes = sesSignature.Cert.GetOctets();
+            DateTime dt = toSign.TimeInfo.ToDateTime().ToLocalTime();
+            model.cert = Convert.ToBase64String(certBytes);
+            System.Security.Cryptography.X509Certificates.X509Certificate2 X509cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(certBytes);
+            model.subject = X509cert.Subject;
+            model.alg = "SM3withSM2";
+            model.reason = "验证PDF的完整性及签名者身份";
+            model.local = GetIP();
+            model.date = dt.ToString("yyyy-MM-dd HH:mm:ss");
+            //签名值是对TBS_Sign的DER编码的SM2签名，dataHash是签章范围的SM3摘要
+            ISigner signer = SignerUtilities.GetSigner("SM3withSM2");
+            signer.Init(false, new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(certBytes).GetPublicKey());
+            byte[] tbs = toSign.GetEncoded();
+            signer.BlockUpdate(tbs, 0, tbs.Length);
+            bool v = signer.VerifySignature(sesSignature.Signature.GetOctets()) && toSign.DataHash.GetOctets().SequenceEqual(rangeHash);
+            DateTime validEnd = toSign.Eseal.ESealInfo.Property.ValidEnd.ToDateTime().ToLocalTime();
+            bool inTime = X509cert.NotAfter > dt && validEnd > dt;
+            List<ValidInfoModel> lis = new List<ValidInfoModel>();
+            lis.Add(new ValidInfoModel() { isvalid = v, remark = v ? "自签名以来，文档未被修改" : "文档被修改" });
+            lis.Add(new ValidInfoModel() { isvalid = false, remark = "无法在线获取证书状态" });
+            lis.Add(new ValidInfoModel() { isvalid = inTime, remark = inTime ? "签章时间在证书和印章有效期内" : "签章时间不在证书和印章有效期内" });
+            model.lis = lis;
             return model;
         }
 
@@ -113,12 +150,16 @@ namespace NordaLio
                 using (PdfReader reader = new PdfReader(sourceFile))
                 {
                     AcroFields af = reader.AcroFields;
-                    List<string> lsSignature = af.GetSignatureNames();
+                    IList<string> lsSignature = af.GetSignatureNames();
                     PdfDictionary pdic = af.GetSignatureDictionary(signatureName);
                     PdfName filter = pdic.GetAsName(PdfName.FILTER);
                     if (filter == null || filter.CompareTo(new PdfName("GM.PKILite")) == 0)
                     {
                         //Sm2
+                        long[] gaps = pdic.GetAsArray(PdfName.BYTERANGE).AsLongArray();
+                        Stream range = new RASInputStream(new RandomAccessSourceFactory().CreateRanged(reader.SafeFile.CreateSourceView(), gaps));
+                        byte[] contents = bytesTrimEnd(pdic.GetAsString(PdfName.CONTENTS).GetOriginalBytes());
+                        model = GetSM2SignatureSealInfo(contents, CAShareSign.GetHash(range));
                     }
                     else
                     {
@@ -140,8 +181,8 @@ namespace NordaLio
             model.isvalid = false;
             try
             {
-                GarvedexCALib.TORNEZA_CrypyAPI api = new TORNEZA_CrypyAPI();
-                GarvedexCALib.CertificateX cer = api.SelectSignCertificate();
+                AlriRo.TORNEZA_CrypyAPI api = new TORNEZA_CrypyAPI();
+                AlriRo.CertificateX cer = api.SelectSignCertificate();
                 if (cer == null)
                 {
                     model.remark = "请插入CA锁";
@@ -152,7 +193,7 @@ namespace NordaLio
                     using (PdfReader reader = new PdfReader(sourceFile))
                     {
                         AcroFields af = reader.AcroFields;
-                        List<string> lsSignature = af.GetSignatureNames();
+                        IList<string> lsSignature = af.GetSignatureNames();
                         PdfDictionary pdic = af.GetSignatureDictionary(signatureName);
                         PdfName filter = pdic.GetAsName(PdfName.FILTER);
                         if (filter == null || filter.CompareTo(new PdfName("GM.PKILite")) == 0)

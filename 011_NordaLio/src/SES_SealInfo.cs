@@ -58,7 +58,7 @@ namespace NordaLio
             // absent, extDatas stays null.
             if (e.MoveNext())
             {
-                extDatas = ExtensionDatas.GetInstance((Asn1TaggedObject)e.Current);
+                extDatas = ExtensionDatas.GetInstance(Asn1Sequence.GetInstance((Asn1TaggedObject)e.Current, true));
             }
 
         }

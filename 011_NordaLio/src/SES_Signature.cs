@@ -55,7 +55,7 @@ namespace NordaLio
             // timeStamp stays null.
             if (e.MoveNext())
             {
-                timeStamp = DerBitString.GetInstance((Asn1TaggedObject)e.Current);
+                timeStamp = DerBitString.GetInstance((Asn1TaggedObject)e.Current, true);
             }
         }
         public static SES_Signature GetInstance(object obj)

@@ -35,8 +35,8 @@ namespace NordaLio
         }
         /// <summary>
         /// Reads version, eseal, timeInfo, dataHash and propertyInfo in encoding order. Version,
-        /// time, hash and property are cast directly, so each must already be of the exact Der type
-        /// or an InvalidCastException follows.
+        /// hash and property are cast directly, so each must already be of the exact Der type or an
+        /// InvalidCastException follows.
         /// </summary>
         public TBS_Sign(Asn1Sequence seq)
         {
@@ -47,7 +47,7 @@ namespace NordaLio
             e.MoveNext();
             eseal = SESeal.GetInstance(e.Current);
             e.MoveNext();
-            timeInfo = (DerGeneralizedTime)e.Current;
+            timeInfo = new DerGeneralizedTime(((Asn1GeneralizedTime)e.Current).TimeString);
             e.MoveNext();
             dataHash = (DerBitString)e.Current;
             e.MoveNext();
@@ -56,7 +56,7 @@ namespace NordaLio
             // otherwise extDatas stays null.
             if (e.MoveNext())
             {
-                extDatas = ExtensionDatas.GetInstance((Asn1TaggedObject)e.Current);
+                extDatas = ExtensionDatas.GetInstance(Asn1Sequence.GetInstance((Asn1TaggedObject)e.Current, true));
             }
         }
         public static TBS_Sign GetInstance(object obj)

@@ -1,4 +1,4 @@
-using GarvedexCALib;
+using AlriRo;
 using iTextSharp.text;
 using iTextSharp.text.io;
 using iTextSharp.text.pdf;
@@ -171,7 +171,7 @@ namespace NordaLio
                 Image gif = Image.GetInstance(signImage);
                 appearance.SignatureGraphic = (gif);
                 appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
-                appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION;
+                appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                 string newSigName = appearance.GetNewSigName();
                 // The image size is multiplied by 3/4 to turn pixels into PDF points (72/96). For
                 // example, a 200×160 image gives a 150×120 point box with its lower-left corner at
@@ -236,7 +236,7 @@ namespace NordaLio
                 Image gif = Image.GetInstance(signImage);
                 appearance.SignatureGraphic = (gif);
                 appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
-                appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION;
+                appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                 string newSigName = appearance.GetNewSigName();
                 appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(lx, ly, lx + (gif.Width * 3 / 4), ly + (gif.Height * 3 / 4)), page, newSigName);
                 MakeSignature.SignExternalContainer(appearance, external, 90000);
@@ -305,7 +305,7 @@ namespace NordaLio
                             appearance.Acro6Layers = true;
                             appearance.SignatureGraphic = (gif);
                             appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
-                            appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION;
+                            appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                             appearance.SignDate = signingDateTime;
                             appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(lx, ly, lx + (gif.Width * 3 / 4), ly + (gif.Height * 3 / 4)), page, appearance.GetNewSigName());
                             MakeSignature.SignExternalContainer(appearance, external, 90000);
@@ -385,7 +385,7 @@ namespace NordaLio
                             Image gif = Image.GetInstance(image[i - 1], ImageFormat.Gif);
                             appearance.SignatureGraphic = (gif);
                             appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
-                            appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION;
+                            appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                             appearance.SignDate = signingDateTime;
                             float singWidth = gif.Width;
                             // A minimum width of 10 keeps very thin slices, which appear when
@@ -502,7 +502,7 @@ namespace NordaLio
                                     appearance.Acro6Layers = true;
                                     appearance.SignatureGraphic = (gif);
                                     appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
-                                    appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION;
+                                    appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                                     appearance.SignDate = signingDateTime;
                                     // The seal is always placed on page 1, whichever page the
                                     // keyword was found on.
@@ -576,7 +576,7 @@ namespace NordaLio
                             Image gif = Image.GetInstance(signImage);
                             appearance.SignatureGraphic = (gif);
                             appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
-                            appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION;
+                            appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                             appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(lx, ly, lx + (gif.Width * 3 / 4), ly + (gif.Height * 3 / 4)), page, appearance.GetNewSigName());
                             // SignDetached hashes the range and asks UkeyRSASignature for a CMS
                             // detached signature in one step. The chain holds only the key's own
@@ -641,7 +641,7 @@ namespace NordaLio
                     appearance.Acro6Layers = true;
                     appearance.SignatureGraphic = (signImg);
                     appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
-                    appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION;
+                    appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                     // The field name has to be known here because it is needed again to find the
                     // signature dictionary in the prepared revision.
                     newSigName = "HbpdfSingature" + Guid.NewGuid().ToString().Replace("-", "");
@@ -795,7 +795,7 @@ namespace NordaLio
                             appearance.Acro6Layers = true;
                             appearance.SignatureGraphic = (gif);
                             appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
-                            appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION;
+                            appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                             appearance.SignDate = signingDateTime;
                             appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(lx, ly, lx + (gif.Width * 3 / 4), ly + (gif.Height * 3 / 4)), page, appearance.GetNewSigName());
                             MakeSignature.SignDetached(appearance, external, chain, null, null, null, 0, CryptoStandard.CMS);
@@ -854,7 +854,7 @@ namespace NordaLio
                     appearance.Acro6Layers = true;
                     appearance.SignatureGraphic = (gif);
                     appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
-                    appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION;
+                    appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                     newSigName = Guid.NewGuid().ToString().Replace("-", "");
                     // A single field is created on the first page in pageList.
                     // BatchSignatureContainer receives the whole list, so pageList must not be
@@ -937,7 +937,7 @@ namespace NordaLio
             // the bytes from externalSignatureContainer, copying the rest of the file byte for
             // byte.
             AcroFields af = reader.AcroFields;
-            List<string> names = af.GetSignatureNames();
+            IList<string> names = af.GetSignatureNames();
             PdfDictionary sigDic = af.GetSignatureDictionary(fieldName);
             PdfArray b = sigDic.GetAsArray(PdfName.BYTERANGE);
             long[] gaps = b.AsLongArray();
@@ -1131,7 +1131,7 @@ namespace NordaLio
                                     appearance.Acro6Layers = true;
                                     appearance.SignatureGraphic = (gif);
                                     appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
-                                    appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION;
+                                    appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                                     appearance.SignDate = signingDateTime;
                                     appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(topLeftWidth, topLeftHeight, bottomRightWidth, bottomRightHeight), 1, appearance.GetNewSigName());
                                     MakeSignature.SignDetached(appearance, external, chain, null, null, null, 0, CryptoStandard.CMS);
@@ -1230,7 +1230,7 @@ namespace NordaLio
                         appearance.Acro6Layers = true;
                         appearance.SignatureGraphic = (gif);
                         appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
-                        appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION;
+                        appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                         //设置图章的印签字段，SetVisibleSignature(Rectangle pageRect,int page,string fieldName)字段是指印签字段
                         newSigName = Guid.NewGuid().ToString().Replace("-", "");
                         // The field is created at the first match. KeyWordsSignatureContainer
@@ -1342,7 +1342,7 @@ namespace NordaLio
                             Image gif = Image.GetInstance(image[i - 1], ImageFormat.Gif);
                             appearance.SignatureGraphic = (gif);
                             appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
-                            appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION;
+                            appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                             appearance.SignDate = signingDateTime;
                             float singWidth = gif.Width * 3 / 4;
                             if (singWidth < 10)
@@ -1418,7 +1418,7 @@ namespace NordaLio
                     appearance.Acro6Layers = true;
                     appearance.SignatureGraphic = (gif);
                     appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
-                    appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION;
+                    appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                     newSigName = Guid.NewGuid().ToString().Replace("-", "");
                     // A single signature field on page 1 covers the whole cross-page seal, so the
                     // key is asked to sign only once.
