@@ -1,7 +1,10 @@
 // Stand-in for iTextSharp 5's iTextSharp.text.pdf.parser (PdfReaderContentParser,
 // LocationTextExtractionStrategy, TextRenderInfo, LineSegment, Vector), which
-// iTextSharp.LGPLv2.Core lacks. The text positions come from PdfPig, one letter at a time.
+// iTextSharp.LGPLv2.Core lacks. The text positions come from PdfPig: the letters of one show-text
+// operation make one TextRenderInfo, as iText 5 reports them.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using iTextSharp.text.io;
 using PigDocument = UglyToad.PdfPig.PdfDocument;
 using UglyToad.PdfPig.Content;
@@ -15,7 +18,7 @@ namespace iTextSharp.text.pdf.parser
 
         public PdfReaderContentParser(PdfReader reader) { this.reader = reader; }
 
-        /// <summary>Hands every letter drawn on page pageNumber (1-based) to the listener.</summary>
+        /// <summary>Hands the text drawn on page pageNumber (1-based) to the listener, one show-text operation at a time.</summary>
         public E ProcessContent<E>(int pageNumber, E renderListener) where E : LocationTextExtractionStrategy
         {
             IRandomAccessSource source = reader.SafeFile.CreateSourceView();
@@ -23,8 +26,18 @@ namespace iTextSharp.text.pdf.parser
             source.Get(0, bytes, 0, bytes.Length);
             using (PigDocument document = PigDocument.Open(bytes))
             {
+                List<Letter> run = new List<Letter>();
                 foreach (Letter letter in document.GetPage(pageNumber).Letters)
-                    renderListener.RenderText(new TextRenderInfo(letter));
+                {
+                    if (run.Count > 0 && run[0].TextSequence != letter.TextSequence)
+                    {
+                        renderListener.RenderText(new TextRenderInfo(run));
+                        run = new List<Letter>();
+                    }
+                    run.Add(letter);
+                }
+                if (run.Count > 0)
+                    renderListener.RenderText(new TextRenderInfo(run));
             }
             return renderListener;
         }
@@ -37,25 +50,32 @@ namespace iTextSharp.text.pdf.parser
 
     public class TextRenderInfo
     {
-        private readonly Letter letter;
+        private readonly Letter first;
+        private readonly Letter last;
+        private readonly string text;
 
-        public TextRenderInfo(Letter letter) { this.letter = letter; }
+        public TextRenderInfo(List<Letter> letters)
+        {
+            first = letters[0];
+            last = letters[letters.Count - 1];
+            text = string.Concat(letters.Select(l => l.Value));
+        }
 
-        public string GetText() => letter.Value;
+        public string GetText() => text;
 
-        public LineSegment GetBaseline() => new LineSegment(ToVector(letter.StartBaseLine), ToVector(letter.EndBaseLine));
+        public LineSegment GetBaseline() => new LineSegment(ToVector(first.StartBaseLine), ToVector(last.EndBaseLine));
 
         public LineSegment GetAscentLine() =>
-            new LineSegment(ToVector(letter.GlyphRectangleLoose.TopLeft), ToVector(letter.GlyphRectangleLoose.TopRight));
+            new LineSegment(ToVector(first.GlyphRectangleLoose.TopLeft), ToVector(last.GlyphRectangleLoose.TopRight));
 
         public LineSegment GetDescentLine() =>
-            new LineSegment(ToVector(letter.GlyphRectangleLoose.BottomLeft), ToVector(letter.GlyphRectangleLoose.BottomRight));
+            new LineSegment(ToVector(first.GlyphRectangleLoose.BottomLeft), ToVector(last.GlyphRectangleLoose.BottomRight));
 
-        /// <summary>The advance of a space in this letter's font and size, in user space.</summary>
+        /// <summary>The advance of a space in this text's font and size, in user space.</summary>
         public float GetSingleSpaceWidth()
         {
-            var font = letter.GetFont();
-            return font == null ? 0 : (float)(font.GetBoundingBox(' ').Width * font.GetFontMatrix().A * letter.PointSize);
+            var font = first.GetFont();
+            return font == null ? 0 : (float)(font.GetBoundingBox(' ').Width * font.GetFontMatrix().A * first.PointSize);
         }
 
         private static Vector ToVector(PdfPoint p) => new Vector((float)p.X, (float)p.Y, 1);
