@@ -63,13 +63,35 @@ namespace iTextSharp.text.pdf
 
         extension(PdfSignatureAppearance appearance)
         {
+            /// <summary>
+            /// iText 5 describes a signature whose certificate it was not given (external containers)
+            /// as signed by an empty name; the package throws there instead, so that text is set here.
+            /// </summary>
             public RenderingMode SignatureRenderingMode
             {
-                set => appearance.Render = (PdfSignatureAppearance.SignatureRender)value;
+                set
+                {
+                    appearance.Render = (PdfSignatureAppearance.SignatureRender)value;
+                    if (appearance.Layer2Text == null && appearance.CertChain == null)
+                        appearance.Layer2Text = "Digitally signed by \nDate: " + appearance.SignDate.ToString("yyyy.MM.dd HH:mm:ss zzz");
+                }
             }
 
-            /// <summary>The bytes the signature covers: the file less the /Contents gap.</summary>
-            public Stream GetRangeStream() => appearance.RangeStream;
+            /// <summary>
+            /// The bytes the signature covers (the file less the /Contents gap) as iText 5's
+            /// RASInputStream: with a Length, seekable, and filled by one Read. The package's range
+            /// stream has none of these and ends with -1.
+            /// </summary>
+            public Stream GetRangeStream()
+            {
+                Stream range = appearance.RangeStream;
+                MemoryStream ms = new MemoryStream();
+                byte[] buf = new byte[8192];
+                int n;
+                while ((n = range.Read(buf, 0, buf.Length)) > 0)
+                    ms.Write(buf, 0, n);
+                return new RASInputStream(new ArrayRandomAccessSource(ms.ToArray()));
+            }
         }
 
         /// <summary>Blanks a signature field the way iText 5 does, leaving an empty field.</summary>
