@@ -7,8 +7,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Management;
-using System.Security.Cryptography.X509Certificates;
 
 namespace SyreRen.Cert
 {

@@ -1,6 +1,5 @@
 using System;
 using MitaVo;
-using SyreRen.Log;
 using SyreRen.Cert;
 
 namespace SyreRen.USB

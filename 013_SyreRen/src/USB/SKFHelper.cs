@@ -1,11 +1,7 @@
 using System;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
-using MitaVo;
 using SyreRen.Log;
-using System.IO;
-using SyreRen.SKF;
 using SyreRen.EncDec;
 using SkfApi = SyreRen.SKF.SKFHelper;
 
