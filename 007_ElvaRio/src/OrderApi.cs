@@ -14,7 +14,6 @@ using System.Collections;
 using SyreRen.Form;
 using SyreRen.EncDec;
 using SyreRen.Log;
-using System.Linq.Expressions;
 using System.Drawing;
 
 namespace ElvaRio

@@ -1,5 +1,4 @@
 using MitaVo;
-using SyreRen.Form;
 using SyreRen.Http;
 using SyreRen.Log;
 using Newtonsoft.Json;
