@@ -96,9 +96,9 @@ namespace ElvaRio
         /// </summary>
         /// <param name="zhushouId"></param>
         /// <returns></returns>
-        public static RetEntity<List<ZhuShouEntity>> GetZhuShouPlugList(string zhushouId)
+        public static RetEntity<List<ZhushouPlugEntity>> GetZhuShouPlugList(string zhushouId)
         {
-            var ret = new RetEntity<List<ZhuShouEntity>>();
+            var ret = new RetEntity<List<ZhushouPlugEntity>>();
             try
             {
                 // Each list call writes to its own file in a Cache folder beside the executable.
@@ -106,7 +106,7 @@ namespace ElvaRio
                 string path = Application.StartupPath + "/Cache/zhushouPlug.txt";
                 string url = "/dev-api/jshr/zhushouPlug/c/list?zhushouId=" + zhushouId;
                 var json = HttpWebHelper.GetReqData(url, "", "get");
-                ret = JsonConvert.DeserializeObject<RetEntity<List<ZhuShouEntity>>>(json);
+                ret = JsonConvert.DeserializeObject<RetEntity<List<ZhushouPlugEntity>>>(json);
                 // The raw reply text, envelope included, is cached only when the code is "200". A
                 // failed or non-200 reply leaves the previous cache file untouched, so the last
                 // good copy survives.
@@ -192,17 +192,15 @@ namespace ElvaRio
         /// </summary>
         /// <param name="zhushouId"></param>
         /// <returns></returns>
-        public static RetEntity<List<ItemEntity>> ZhushouCAList(string zhushouId)
+        public static RetEntity<List<CAEntity>> ZhushouCAList(string zhushouId)
         {
-            var ret = new RetEntity<List<ItemEntity>>();
+            var ret = new RetEntity<List<CAEntity>>();
             try
             {
-                // This returns the same item type as the resource list but is saved to a separate
-                // file, CAList.txt.
                 string path = Application.StartupPath + "/Cache/CAList.txt";
                 string url = "/dev-api/jshr/zhushouCa/query?zhushouId=" + zhushouId;
                 var json = HttpWebHelper.GetReqData(url, "", "get");
-                ret = JsonConvert.DeserializeObject<RetEntity<List<ItemEntity>>>(json);
+                ret = JsonConvert.DeserializeObject<RetEntity<List<CAEntity>>>(json);
                 if (ret.code == "200")
                 {
                     //缓存数据
