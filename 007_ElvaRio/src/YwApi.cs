@@ -130,7 +130,8 @@ namespace ElvaRio
                 string url = "/dev-api/jshr/orderreturn/c/" + id;
                 string strResult = HttpWebHelper.GetReqData(url, "", "get", token);
                 MyLogHelper.WriteLog("", strResult, "GetReturnYwList");
-                retEntity = JsonConvert.DeserializeObject<RetEntity<IList<YwEntity>>>(strResult);
+                RetEntity<ReturnEntity> ret = JsonConvert.DeserializeObject<RetEntity<ReturnEntity>>(strResult);
+                retEntity = new RetEntity<IList<YwEntity>> { code = ret.code, msg = ret.msg, data = ret.data?.ywList };
                 return retEntity;
             }
             catch (Exception ex)
