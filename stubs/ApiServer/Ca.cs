@@ -51,6 +51,7 @@ public static class Ca
             IEnumerable<JObject> certs = Db["cfcacert"];
             foreach (string f in new[] { "SerialNo", "SubscriberName", "IdentificationNo", "SubjectDn" })
                 if (!E((string)x.Element(f))) certs = certs.Where(c => f == "SerialNo" ? Same(S(c, f), (string)x.Element(f)) : S(c, f) == (string)x.Element(f));
+            if (!certs.Any()) throw new ApiError("404", "未查询到证书");
             return Reply("3301", certs);
         }, true);
         R("POST", "jshr/cfca/crl", r =>
