@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using Xunit;
 
+// The tests share process-wide state (SOFTTOKEN_DIR, the token files, the settings): one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Security.Tests
 {
     /// <summary>
