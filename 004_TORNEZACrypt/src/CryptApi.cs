@@ -32,7 +32,7 @@ namespace TORNEZACrypt
                     if (t != null)
                     {
                         //创建com实例
-                        dyObject = Activator.CreateInstance(t);
+                        dyObject = new AlriRo.CryptApi();
                         // Cached before returning, so later calls skip activation and share the
                         // component's internal state, such as a PIN set by an earlier call.
                         return dyObject;

@@ -29,9 +29,10 @@ namespace AlriRo
         InfoKeyModel keyEntity { get; set; } = new InfoKeyModel();
         InfoRaModel cAEntity { get; set; } = new InfoRaModel();
 
-        string basePath { get; set; } = System.Environment.GetFolderPath(System.Environment.SpecialFolder.SystemX86);
-        string path { get; set; } = System.Environment.GetFolderPath(System.Environment.SpecialFolder.SystemX86)+"\\torneza.json";
-        string pathReg { get; set; } = System.Environment.GetFolderPath(System.Environment.SpecialFolder.SystemX86) + "\\tornezaRegex.json";
+        // Without a system folder (Mono) the settings and key drivers sit beside the assembly.
+        static string basePath { get; set; } = System.Environment.GetFolderPath(System.Environment.SpecialFolder.SystemX86) is var s && s != "" ? s : Path.GetDirectoryName(typeof(CryptApi).Assembly.Location);
+        string path { get; set; } = basePath + "\\torneza.json";
+        string pathReg { get; set; } = basePath + "\\tornezaRegex.json";
 
         string errMsg = "";
         int iCertType = 0;
@@ -65,7 +66,6 @@ namespace AlriRo
             }
             else
             {
-                string basePath = Environment.GetFolderPath(Environment.SpecialFolder.SystemX86);
                 if (!File.Exists(basePath + "\\" + keyEntity.skfPath))
                 {
                     errMsg = keyEntity.skfPath + "文件不存在，请重新插拔ukey或联系CA公司处理";

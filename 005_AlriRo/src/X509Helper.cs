@@ -99,12 +99,12 @@ namespace AlriRo
 
                 if (certificateX.Algorithm == "1.2.840.113549.1.1.1")
                 {
-                    certificateX.CertType = "RSA";
+                    certificateX.CertType = certificateX.Algorithm = "RSA";
                     certificateX.Keybits = cert.PublicKey.Key.KeySize;
                 }
                 else if (certificateX.Algorithm == "1.2.840.10045.2.1")
                 {
-                    certificateX.CertType = "SM2";
+                    certificateX.CertType = certificateX.Algorithm = "SM2";
                     certificateX.Keybits = 256;
                 }
 
