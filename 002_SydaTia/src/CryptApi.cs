@@ -33,7 +33,7 @@ namespace SydaTia
                     Type objDyType = Type.GetTypeFromCLSID(new Guid(classid));
                     if (objDyType != null)
                     {
-                        dyObject = Activator.CreateInstance(objDyType);
+                        dyObject = new SydaTiaServer.CryptServer();
                         return dyObject;
                     }
                 }

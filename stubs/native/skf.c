@@ -1,7 +1,9 @@
 /* Stand-in for the USB key's SKF driver DLLs (GM/T 0016: SKF_APP.dll, mtoken_gm3000.dll,
-   SKFAPI30910.dll, GEA.dll; one library installed under each name) over the soft token.
+   SKFAPI30910.dll, GEA.dll, the soft token's SKF_SoftToken.dll; one library installed under each
+   name) over the soft token.
    Only the functions the code loads: device, application, container, certificate and public key
-   export, PIN, SM3 digest with the signer's ID (Z value), SM2 signing, files. Sizes that the
+   export, PIN, SM3 digest with the signer's ID (Z value), SM2 signing, SM2 encryption with an
+   outside public key, session key import (SM2 or RSA PKCS#1) and SM4 decryption, files. Sizes that the
    project's delegates pass as IntPtr are pointer-sized (size_t) here, the others 32-bit; the
    structs have GM/T 0016's packed layout (DEVINFO 294 bytes, to be declared with Pack = 1). */
 #include "token.h"
@@ -13,6 +15,7 @@
 #include <sys/stat.h>
 #include <openssl/core_names.h>
 #include <openssl/ec.h>
+#include <openssl/rsa.h>
 
 typedef uint32_t ULONG;
 typedef int BOOL;
@@ -32,6 +35,7 @@ typedef int BOOL;
 #define SAR_APPLICATION_NOT_EXISTS 0x0A00002E
 #define SAR_FILE_NOT_EXIST 0x0A000031
 #define SGD_SM3 0x00000001
+#define SGD_SM4_CBC 0x00000402
 #define USER_TYPE 1
 #define MAX_RETRY 10
 
@@ -47,6 +51,8 @@ typedef struct {
 } DEVINFO;
 typedef struct { ULONG BitLen; unsigned char X[64], Y[64]; } ECCPUBLICKEYBLOB;
 typedef struct { unsigned char r[64], s[64]; } ECCSIGNATUREBLOB;
+typedef struct { unsigned char X[64], Y[64], HASH[32]; ULONG CipherLen; unsigned char Cipher[1]; } ECCCIPHERBLOB;
+typedef struct { unsigned char IV[32]; ULONG IVLen, PaddingType, FeedBitLen; } BLOCKCIPHERPARAM;
 #pragma pack(pop)
 
 static const char DEV[] = "SoftToken", APP[] = "SoftTokenApp";
@@ -342,4 +348,160 @@ ULONG SKF_DeleteFile(void *hApplication, const char *szFileName)
     snprintf(name, sizeof name, "files/%s", szFileName);
     if (!tk_path(p, sizeof p, name) || remove(p) != 0) return SAR_FILE_NOT_EXIST;
     return SAR_OK;
+}
+
+/* SM2 ciphertext: OpenSSL's DER SEQUENCE { x, y, hash, cipher } <-> ECCCIPHERBLOB */
+static int blob_from_der(const unsigned char *der, long n, ECCCIPHERBLOB *blob)
+{
+    STACK_OF(ASN1_TYPE) *seq = d2i_ASN1_SEQUENCE_ANY(NULL, &der, n);
+    ASN1_TYPE *t[4];
+    BIGNUM *x = NULL, *y = NULL;
+    int i, ok = seq && sk_ASN1_TYPE_num(seq) == 4;
+    for (i = 0; ok && i < 4; i++)
+        ok = (t[i] = sk_ASN1_TYPE_value(seq, i))->type == (i < 2 ? V_ASN1_INTEGER : V_ASN1_OCTET_STRING);
+    ok = ok && (x = ASN1_INTEGER_to_BN(t[0]->value.integer, NULL))
+        && (y = ASN1_INTEGER_to_BN(t[1]->value.integer, NULL))
+        && ASN1_STRING_length(t[2]->value.octet_string) == 32
+        && BN_bn2binpad(x, blob->X + 32, 32) == 32 && BN_bn2binpad(y, blob->Y + 32, 32) == 32;
+    if (ok) {
+        memset(blob->X, 0, 32);
+        memset(blob->Y, 0, 32);
+        memcpy(blob->HASH, ASN1_STRING_get0_data(t[2]->value.octet_string), 32);
+        blob->CipherLen = (ULONG)ASN1_STRING_length(t[3]->value.octet_string);
+        memcpy(blob->Cipher, ASN1_STRING_get0_data(t[3]->value.octet_string), blob->CipherLen);
+    }
+    BN_free(x);
+    BN_free(y);
+    sk_ASN1_TYPE_pop_free(seq, ASN1_TYPE_free);
+    return ok;
+}
+
+static int blob_to_der(const ECCCIPHERBLOB *blob, unsigned char **der)
+{
+    STACK_OF(ASN1_TYPE) *seq = sk_ASN1_TYPE_new_null();
+    const unsigned char *part[4] = { blob->X + 32, blob->Y + 32, blob->HASH, blob->Cipher };
+    int len[4] = { 32, 32, 32, (int)blob->CipherLen }, i, n = -1, ok = seq != NULL;
+    for (i = 0; ok && i < 4; i++) {
+        ASN1_TYPE *t = ASN1_TYPE_new();
+        BIGNUM *b = i < 2 ? BN_bin2bn(part[i], 32, NULL) : NULL;
+        ASN1_STRING *v = i < 2 ? (b ? BN_to_ASN1_INTEGER(b, NULL) : NULL) : ASN1_OCTET_STRING_new();
+        ok = t && v && (i < 2 || ASN1_OCTET_STRING_set(v, part[i], len[i]));
+        if (ok) ASN1_TYPE_set(t, i < 2 ? V_ASN1_INTEGER : V_ASN1_OCTET_STRING, v);
+        else { ASN1_TYPE_free(t); ASN1_STRING_free(v); }
+        ok = ok && sk_ASN1_TYPE_push(seq, t);
+        BN_free(b);
+    }
+    if (ok) n = i2d_ASN1_SEQUENCE_ANY(seq, der);
+    sk_ASN1_TYPE_pop_free(seq, ASN1_TYPE_free);
+    return n;
+}
+
+ULONG SKF_ExtECCEncrypt(void *hDev, const ECCPUBLICKEYBLOB *pECCPubKeyBlob, const unsigned char *pbPlainText,
+                        ULONG ulPlainTextLen, ECCCIPHERBLOB *pCipherText)
+{
+    unsigned char pt[65] = { 4 }, *der = NULL;
+    size_t n = 0;
+    EVP_PKEY *k = NULL;
+    EVP_PKEY_CTX *ctx = EVP_PKEY_CTX_new_from_name(NULL, "SM2", NULL), *ec = NULL;
+    OSSL_PARAM p[] = {
+        OSSL_PARAM_utf8_string(OSSL_PKEY_PARAM_GROUP_NAME, "SM2", 0),
+        OSSL_PARAM_octet_string(OSSL_PKEY_PARAM_PUB_KEY, pt, sizeof pt), OSSL_PARAM_END };
+    int ok;
+    if (!tk_get(hDev, 'D')) return SAR_INVALIDHANDLEERR;
+    if (!pECCPubKeyBlob || !pbPlainText || !ulPlainTextLen || !pCipherText) return SAR_INVALIDPARAMERR;
+    memcpy(pt + 1, pECCPubKeyBlob->X + 32, 32);
+    memcpy(pt + 33, pECCPubKeyBlob->Y + 32, 32);
+    ok = ctx && EVP_PKEY_fromdata_init(ctx) > 0 && EVP_PKEY_fromdata(ctx, &k, EVP_PKEY_PUBLIC_KEY, p) > 0
+        && (ec = EVP_PKEY_CTX_new(k, NULL)) && EVP_PKEY_encrypt_init(ec) > 0
+        && EVP_PKEY_encrypt(ec, NULL, &n, pbPlainText, ulPlainTextLen) > 0 && (der = malloc(n))
+        && EVP_PKEY_encrypt(ec, der, &n, pbPlainText, ulPlainTextLen) > 0
+        && blob_from_der(der, (long)n, pCipherText) && pCipherText->CipherLen == ulPlainTextLen;
+    free(der);
+    EVP_PKEY_CTX_free(ec);
+    EVP_PKEY_CTX_free(ctx);
+    EVP_PKEY_free(k);
+    return ok ? SAR_OK : SAR_FAIL;
+}
+
+/* the session key is unwrapped with the container's encryption key (enc_key.pem in an ECC
+   container, rsa_key.pem in an RSA one) and kept in the key handle until SKF_DecryptInit */
+ULONG SKF_ImportSessionKey(void *hContainer, ULONG ulAlgId, const unsigned char *pbWrapedData,
+                           ULONG ulWrapedLen, void **phKey)
+{
+    tk_obj *c = tk_get(hContainer, 'C'), *a, *key;
+    unsigned char *der = NULL;
+    const unsigned char *in = pbWrapedData;
+    size_t inlen = ulWrapedLen, n = sizeof key->dig;
+    EVP_PKEY *k;
+    EVP_PKEY_CTX *ctx = NULL;
+    int ok;
+    if (!c) return SAR_INVALIDHANDLEERR;
+    if (!(a = tk_get(c->parent, 'A')) || !a->login) return SAR_USER_NOT_LOGGED_IN;
+    if (ulAlgId != SGD_SM4_CBC || !pbWrapedData || !phKey) return SAR_INVALIDPARAMERR;
+    if (c->type == TK_ECC) {
+        if (ulWrapedLen < sizeof(ECCCIPHERBLOB) - 1
+            || ((const ECCCIPHERBLOB *)in)->CipherLen != ulWrapedLen - (sizeof(ECCCIPHERBLOB) - 1))
+            return SAR_INVALIDPARAMERR;
+        if ((ok = blob_to_der((const ECCCIPHERBLOB *)pbWrapedData, &der)) <= 0) return SAR_FAIL;
+        in = der;
+        inlen = (size_t)ok;
+    }
+    if (!(k = tk_key(c->type == TK_ECC ? "enc_key.pem" : "rsa_key.pem"))) {
+        OPENSSL_free(der);
+        return SAR_KEYNOTFOUNTERR;
+    }
+    key = tk_open('K');
+    ok = key && (ctx = EVP_PKEY_CTX_new(k, NULL)) && EVP_PKEY_decrypt_init(ctx) > 0
+        && (c->type == TK_ECC || EVP_PKEY_CTX_set_rsa_padding(ctx, RSA_PKCS1_PADDING) > 0)
+        && EVP_PKEY_decrypt(ctx, key->dig, &n, in, inlen) > 0 && n == 16;
+    EVP_PKEY_CTX_free(ctx);
+    EVP_PKEY_free(k);
+    OPENSSL_free(der);
+    if (!ok) {
+        tk_close(key, 'K');
+        return SAR_FAIL;
+    }
+    key->dlen = (unsigned int)n;
+    *phKey = key;
+    return SAR_OK;
+}
+
+ULONG SKF_DecryptInit(void *hKey, BLOCKCIPHERPARAM DecryptParam)
+{
+    tk_obj *key = tk_get(hKey, 'K');
+    if (!key) return SAR_INVALIDHANDLEERR;
+    if (DecryptParam.IVLen != 16) return SAR_INVALIDPARAMERR;
+    EVP_CIPHER_CTX_free(key->cx);
+    if (!(key->cx = EVP_CIPHER_CTX_new())
+        || !EVP_DecryptInit_ex(key->cx, EVP_sm4_cbc(), NULL, key->dig, DecryptParam.IV)
+        || !EVP_CIPHER_CTX_set_padding(key->cx, DecryptParam.PaddingType == 1))
+        return SAR_FAIL;
+    return SAR_OK;
+}
+
+/* one-shot: the data is decrypted whole and its padding taken off */
+ULONG SKF_Decrypt(void *hKey, const unsigned char *pbEncryptedData, ULONG ulEncryptedLen,
+                  unsigned char *pbData, ULONG *pulDataLen)
+{
+    tk_obj *key = tk_get(hKey, 'K');
+    int n = 0, f = 0;
+    if (!key || !key->cx) return SAR_INVALIDHANDLEERR;
+    if (!pbData) {
+        *pulDataLen = ulEncryptedLen;
+        return SAR_OK;
+    }
+    if (*pulDataLen < ulEncryptedLen) {
+        *pulDataLen = ulEncryptedLen;
+        return SAR_BUFFER_TOO_SMALL;
+    }
+    if (!EVP_DecryptUpdate(key->cx, pbData, &n, pbEncryptedData, (int)ulEncryptedLen)
+        || !EVP_DecryptFinal_ex(key->cx, pbData + n, &f))
+        return SAR_FAIL;
+    *pulDataLen = (ULONG)(n + f);
+    return SAR_OK;
+}
+
+ULONG SKF_CloseHandle(void *hHandle)
+{
+    return tk_close(hHandle, 'K') || tk_close(hHandle, 'H') ? SAR_OK : SAR_INVALIDHANDLEERR;
 }

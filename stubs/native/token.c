@@ -140,6 +140,7 @@ int tk_close(void *h, char kind)
     for (i = 0; i < 64; i++)
         if (live[i] == o) live[i] = NULL;
     EVP_MD_CTX_free(o->md);
+    EVP_CIPHER_CTX_free(o->cx);
     free(o);
     return 1;
 }

@@ -18,6 +18,7 @@ typedef struct {
     int login, type, index;
     void *parent;
     EVP_MD_CTX *md;
+    EVP_CIPHER_CTX *cx;
     unsigned char dig[64];
     unsigned int dlen;
     char name[TK_NAME];

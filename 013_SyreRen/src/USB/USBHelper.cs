@@ -22,7 +22,7 @@ namespace SyreRen.USB
             try
             {
                 IList<CAEntity> appEntities = new List<CAEntity>();
-                var mosUsbDevices = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity where DeviceID LIKE 'USB%' ").Get();
+                var mosUsbDevices = new ComStubs.Wmi.ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity where DeviceID LIKE 'USB%' ").Get();
                 if (mosUsbDevices != null)
                 {
                     foreach (var mo in mosUsbDevices)
