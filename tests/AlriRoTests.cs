@@ -1,12 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml.Linq;
 using AlriRo;
-using Org.BouncyCastle.Crypto;
+using ICSharpCode.SharpZipLib.Zip;
 using Org.BouncyCastle.Crypto.Digests;
 using Org.BouncyCastle.Crypto.Engines;
-using Org.BouncyCastle.Crypto.Signers;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Utilities.Encoders;
 using Xunit;
@@ -14,70 +15,140 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// The crypto classes of AlriRo against the soft token's keys; the test plays the key's part
-    /// (private-key decrypt and sign).
+    /// The CA library's CryptApi (AlriRo) against the soft token through the native SKF and CSP
+    /// stand-ins, and its file and envelope classes.
     /// </summary>
+    [Collection("SoftToken")]
     public class AlriRoTests
     {
-        private static string TokenDir()
+        const string Code = "91320100MA17E570XJ";
+        readonly SoftTokenFixture token;
+        readonly CryptApi api = new CryptApi();
+
+        public AlriRoTests(SoftTokenFixture token)
         {
-            string dir = Environment.GetEnvironmentVariable("SOFTTOKEN_DIR");
-            if (!string.IsNullOrEmpty(dir)) return dir;
-            for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
+            this.token = token;
+        }
+
+        string Text(string name) => File.ReadAllText(Path.Combine(token.Dir, name)).Trim();
+
+        static string NewDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "AlriRoTests-" + Guid.NewGuid().ToString("N"))).FullName;
+
+        [Fact]
+        public void Sm2SignatureVerifies()
+        {
+            Assert.True(api.TORNEZA_VerifyPin(Text("pin.txt")));
+            string signature = api.TORNEZA_SignData("投标承诺");
+            string cert = api.TORNEZA_GetCert(0);
+
+            Assert.True(api.TORNEZA_VerifySignData(cert, "投标承诺", signature));
+            Assert.False(api.TORNEZA_VerifySignData(cert, "投标承诺.", signature));
+        }
+
+        [Fact]
+        public void RsaSignatureVerifies()
+        {
+            // A key that holds only the RSA certificate: its container is an RSA one, signed in by the CSP.
+            var own = new SoftTokenFixture();
+            try
             {
-                string candidate = Path.Combine(d.FullName, "stubs", "SoftToken");
-                if (Directory.Exists(candidate)) return candidate;
+                foreach (string file in Directory.GetFiles(own.Dir, "sign_*").Concat(Directory.GetFiles(own.Dir, "enc_*"))) File.Delete(file);
+                var rsaApi = new CryptApi();
+                Assert.True(rsaApi.TORNEZA_VerifyPin(Text("pin.txt")));
+                string signature = rsaApi.TORNEZA_SignData("投标承诺");
+                string cert = rsaApi.TORNEZA_GetCert(0);
+
+                Assert.Equal("1.2.840.113549.1.1.1", new System.Security.Cryptography.X509Certificates.X509Certificate2(Convert.FromBase64String(cert)).GetKeyAlgorithm());
+                Assert.True(rsaApi.TORNEZA_VerifySignData(cert, "投标承诺", signature));
+                Assert.False(rsaApi.TORNEZA_VerifySignData(cert, "投标承诺.", signature));
             }
-            throw new DirectoryNotFoundException("stubs/SoftToken");
+            finally
+            {
+                own.Dispose();
+                Environment.SetEnvironmentVariable("SOFTTOKEN_DIR", token.Dir);
+            }
         }
 
-        private static string Pem(string name)
+        [Fact]
+        public void TextEncryptedByCertificateOpensWithTheKey()
         {
-            string[] lines = File.ReadAllLines(Path.Combine(TokenDir(), name));
-            return string.Concat(lines.Where(l => !l.StartsWith("-----")));
+            string text = string.Concat(Enumerable.Repeat("招标文件内容", 40));
+            string cipher = api.TORNEZA_EncryptDataByCert(text, api.TORNEZA_GetCert(1));
+
+            Assert.Equal(text, api.TORNEZA_DecryptDataByPin(cipher, Text("pin.txt")));
         }
 
-        private static AsymmetricKeyParameter Key(string name)
+        [Fact]
+        public void LongTextEncryptedThroughTheKeyOpens()
         {
-            return PrivateKeyFactory.CreateKey(Convert.FromBase64String(Pem(name)));
+            // 300 bytes and more: the envelope is checked against its own wrapped key.
+            string text = string.Concat(Enumerable.Repeat("招标文件内容", 40));
+            string cipher = api.TORNEZA_EncryptData(text, api.TORNEZA_GetCert(1));
+
+            Assert.Equal(text, api.TORNEZA_DecryptDataByPin(cipher, Text("pin.txt")));
         }
 
-        private static byte[] Sm2Decrypt(byte[] c1c3c2)
+        [Fact]
+        public void FileEncryptedToXmlContainerDecrypts()
         {
+            string dir = NewDir(), src = Path.Combine(dir, "bid.txt");
+            File.WriteAllText(src, string.Concat(Enumerable.Repeat("投标文件 ", 500)));
+            Assert.True(api.TORNEZA_VerifyPin(Text("pin.txt")));
+
+            Assert.True(api.TORNEZA_EncryptFile(api.TORNEZA_GetCert(1), src, src + ".xml"));
+            Assert.NotNull(XDocument.Load(src + ".xml").Root);
+            Assert.True(api.TORNEZA_DecryptFile(src + ".xml", src + ".out"));
+            Assert.Equal(File.ReadAllBytes(src), File.ReadAllBytes(src + ".out"));
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void CAShareZipOpensWithTheEnvelopedKey()
+        {
+            string dir = NewDir(), src = Path.Combine(dir, "bid.pdf"), zip = Path.Combine(dir, "bid.zip");
+            File.WriteAllBytes(src, Enumerable.Range(0, 20000).Select(i => (byte)(i * 7)).ToArray());
+            string cert = api.TORNEZA_GetCert(1);
+
+            Assert.True(api.CAShare_EncryptFileCEB(cert, Code, api.TORNEZA_GetCertInfo(cert, 2), new List<string> { src }, "JSCA", new string('a', 64), "1", "T001", zip, "BD-1"));
+            new FastZip().ExtractZip(zip, dir, null);
+            Assert.True(File.Exists(Path.Combine(dir, "Envelope.xml")));
+
+            // The platform opens the envelope with the bidder's encryption key.
+            string envelope = XDocument.Load(Path.Combine(dir, "Envelope.xml")).Descendants("ENCRYPTION_KEY").Single().Value;
             SM2Engine engine = new SM2Engine(new SM3Digest(), SM2Engine.Mode.C1C3C2);
-            engine.Init(false, Key("enc_key.pem"));
-            return engine.ProcessBlock(c1c3c2, 0, c1c3c2.Length);
+            engine.Init(false, PrivateKeyFactory.CreateKey(Convert.FromBase64String(string.Concat(File.ReadAllLines(Path.Combine(token.Dir, "enc_key.pem")).Where(l => !l.StartsWith("-----"))))));
+            byte[] sm2 = Hex.Decode(SM2Utils.GetEnvelopSM2Data(envelope));
+            string iv, sm4Data = SM2Utils.GetEnvelopSM4Data(envelope, out iv);
+            string fileKey = SM2Utils.GetSm4DecryptStr(sm4Data, Convert.ToBase64String(engine.ProcessBlock(sm2, 0, sm2.Length)), iv);
+
+            Assert.True(api.CAShare_DecryptFile(fileKey, Path.Combine(dir, "bid.pdf.enc"), src + ".out"));
+            Assert.Equal(File.ReadAllBytes(src), File.ReadAllBytes(src + ".out"));
+            Directory.Delete(dir, true);
         }
 
         [Fact]
-        public void Sm2EncryptedSessionKeyOpensWithTokenEncKey()
+        public void CertInfoCodesReadTheTokenCertificate()
         {
-            string publicKey = X509Helper.GetPublicKey(Pem("enc_cert.pem"));
-            byte[] cipher = Convert.FromBase64String(SMCrypto.Sm2EncryptBase64("0123456789abcdef", publicKey));
+            string sign = api.TORNEZA_GetCert(0), enc = api.TORNEZA_GetCert(1);
+            var x509 = new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(Convert.FromBase64String(sign));
 
-            Assert.Equal(113, cipher.Length);
-            Assert.Equal("0123456789abcdef", Encoding.UTF8.GetString(Sm2Decrypt(cipher)));
+            Assert.Equal(x509.SerialNumber.ToString(16).ToUpper(), api.TORNEZA_GetCertInfo(sign, 2));
+            Assert.Equal(new[] { Code, Code, "0", "1" }, new[] { api.TORNEZA_GetCertInfo(sign, 146), api.TORNEZA_GetCertInfo(sign, 144), api.TORNEZA_GetCertInfo(sign, 25), api.TORNEZA_GetCertInfo(enc, 25) });
+            Assert.Contains("JSCA", api.TORNEZA_GetCertInfo(sign, 5));
         }
 
         [Fact]
-        public void CAShareEnvelopeGivesTheFileKeyBack()
+        public void WrongPinIsRefused()
         {
-            string key = Convert.ToBase64String(Encoding.UTF8.GetBytes("a1b2c3d4e5f60718"));
-            string envelope = SM2Utils.EnvelopDataHex(Pem("enc_cert.pem"), key);
-
-            byte[] sessionKey = Sm2Decrypt(Hex.Decode(SM2Utils.GetEnvelopSM2Data(envelope)));
-            string iv;
-            string sm4Data = SM2Utils.GetEnvelopSM4Data(envelope, out iv);
-            string fileKey = SM2Utils.GetSm4DecryptStr(sm4Data, Convert.ToBase64String(sessionKey), iv);
-
-            Assert.Equal(Hex.ToHexString(Convert.FromBase64String(key)), fileKey);
+            Assert.False(api.TORNEZA_VerifyPin("000000"));
+            Assert.Equal("", api.TORNEZA_DecryptDataByPin(api.TORNEZA_EncryptDataByCert("abc", api.TORNEZA_GetCert(1)), "000000"));
+            Assert.True(api.TORNEZA_VerifyPin(Text("pin.txt")));
         }
 
         [Fact]
         public void Sm4FileEncryptedWithBase64KeyDecryptsWithHexKey()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "AlriRoTests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
+            string dir = NewDir();
             try
             {
                 byte[] data = Enumerable.Range(0, 20000).Select(i => (byte)(i * 7)).ToArray();
@@ -93,36 +164,6 @@ namespace Security.Tests
             {
                 Directory.Delete(dir, true);
             }
-        }
-
-        [Fact]
-        public void RsaSignatureOfTheTokenVerifiesAgainstRsaCert()
-        {
-            // GetRSAP1 has the CSP sign SHA1 over the UTF-8 data and hands back the big-endian value.
-            ISigner signer = SignerUtilities.GetSigner("SHA1withRSA");
-            signer.Init(true, Key("rsa_key.pem"));
-            byte[] data = Encoding.UTF8.GetBytes("投标文件摘要");
-            signer.BlockUpdate(data, 0, data.Length);
-            string signature = Convert.ToBase64String(signer.GenerateSignature());
-
-            RSACrypto rsaCrypto = new RSACrypto();
-            Assert.True(rsaCrypto.ValidationPublicKey2("投标文件摘要", signature, Pem("rsa_cert.pem")));
-            Assert.False(rsaCrypto.ValidationPublicKey2("投标文件摘要.", signature, Pem("rsa_cert.pem")));
-        }
-
-        [Fact]
-        public void Sm2SignatureOfTheTokenVerifies()
-        {
-            // The key signs with the default SM2 ID and hands back DER (r, s), as GetSM2Pk1 builds it.
-            SM2Signer signer = new SM2Signer(new SM3Digest());
-            signer.Init(true, Key("sign_key.pem"));
-            byte[] data = Encoding.UTF8.GetBytes("投标文件摘要");
-            signer.BlockUpdate(data, 0, data.Length);
-            byte[] signature = signer.GenerateSignature();
-
-            byte[] publicKey = SM2Utils.Decode(X509Helper.GetPublicKey(Pem("sign_cert.pem")));
-            Assert.True(SMCrypto.VerifySign(data, publicKey, signature, null));
-            Assert.False(SMCrypto.VerifySign(Encoding.UTF8.GetBytes("投标文件摘要."), publicKey, signature, null));
         }
     }
 }

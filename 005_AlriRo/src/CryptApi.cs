@@ -29,8 +29,8 @@ namespace AlriRo
         InfoKeyModel keyEntity { get; set; } = new InfoKeyModel();
         InfoRaModel cAEntity { get; set; } = new InfoRaModel();
 
-        // Without a system folder (Mono) the settings and key drivers sit beside the assembly.
-        static string basePath { get; set; } = System.Environment.GetFolderPath(System.Environment.SpecialFolder.SystemX86) is var s && s != "" ? s : Path.GetDirectoryName(typeof(CryptApi).Assembly.Location);
+        // Without a system folder (Mono) the settings and key drivers sit where the assembly was loaded from.
+        static string basePath { get; set; } = System.Environment.GetFolderPath(System.Environment.SpecialFolder.SystemX86) is var s && s != "" ? s : Path.GetDirectoryName(new Uri(typeof(CryptApi).Assembly.CodeBase).LocalPath);
         string path { get; set; } = basePath + "\\torneza.json";
         string pathReg { get; set; } = basePath + "\\tornezaRegex.json";
 

@@ -2,7 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using ICSharpCode.SharpZipLib.Zip;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Digests;
+using Org.BouncyCastle.Crypto.Engines;
+using Org.BouncyCastle.OpenSsl;
+using Org.BouncyCastle.Utilities.Encoders;
 
 namespace CryptApiExample
 {
@@ -53,7 +59,15 @@ namespace CryptApiExample
             {
                 Show("zip entries", string.Join(", ", archive.Cast<ZipEntry>().Select(e => e.Name)));
             }
-            Show("CAShare_DecryptFile with a wrong session key", api.CAShare_DecryptFile(Convert.ToBase64String(new byte[16]), Path.Combine(Path.GetTempPath(), "CAShare", "bid.txt.enc"), src + ".ceb"));
+            // The trading platform opens the envelope with the bidder's encryption key and hands the file key back.
+            new FastZip().ExtractZip(zip, Path.Combine(dir, "zip"), null);
+            string envelope = XDocument.Load(Path.Combine(dir, "zip", "Envelope.xml")).Descendants("ENCRYPTION_KEY").First().Value;
+            var engine = new SM2Engine(new SM3Digest(), SM2Engine.Mode.C1C3C2);
+            engine.Init(false, (AsymmetricKeyParameter)new PemReader(File.OpenText(Path.Combine(Environment.GetEnvironmentVariable("SOFTTOKEN_DIR"), "enc_key.pem"))).ReadObject());
+            byte[] wrapped = Hex.Decode(AlriRo.SM2Utils.GetEnvelopSM2Data(envelope));
+            string iv, sm4Data = AlriRo.SM2Utils.GetEnvelopSM4Data(envelope, out iv);
+            string fileKey = AlriRo.SM2Utils.GetSm4DecryptStr(sm4Data, Convert.ToBase64String(engine.ProcessBlock(wrapped, 0, wrapped.Length)), iv);
+            Show("CAShare_DecryptFile", api.CAShare_DecryptFile(fileKey, Path.Combine(dir, "zip", "bid.txt.enc"), src + ".ceb") && File.ReadAllText(src + ".ceb") == File.ReadAllText(src));
 
             RsaToken(() =>
             {
