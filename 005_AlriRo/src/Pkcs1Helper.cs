@@ -23,12 +23,16 @@ namespace AlriRo
         /// <returns></returns>
         internal static string GetRSAP1(string provider, string container,string sPbData)
         {
+            //对传人的数据 值二进制编码格式化进行hash计算
+            return GetRSAP1(provider, container, System.Text.Encoding.UTF8.GetBytes(sPbData));
+        }
+
+        internal static string GetRSAP1(string provider, string container, byte[] dataToBeSigned)
+        {
             // API failures return null after showing the Win32 error, but any exception returns an
             // empty string. Callers must treat both null and empty as failure.
             try
             {
-                //对传人的数据 值二进制编码格式化进行hash计算
-                byte[] dataToBeSigned = System.Text.Encoding.UTF8.GetBytes(sPbData);
                 IntPtr hProv = IntPtr.Zero;
                 // Provider type 1 is PROV_RSA_FULL, and flags 0 open the named existing container
                 // without creating one.

@@ -100,10 +100,10 @@ namespace NordaLio
             model.reason = "验证PDF的完整性及签名者身份";
             model.local = GetIP();
             model.date = dt.ToString("yyyy-MM-dd HH:mm:ss");
-            //签名值是对TBS_Sign的DER编码的SM2签名，dataHash是签章范围的SM3摘要
+            //签名值是锁对TBS_Sign签名原文（DER的Base64）的SM2签名，dataHash是签章范围的SM3摘要
             ISigner signer = SignerUtilities.GetSigner("SM3withSM2");
             signer.Init(false, new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(certBytes).GetPublicKey());
-            byte[] tbs = toSign.GetEncoded();
+            byte[] tbs = System.Text.Encoding.UTF8.GetBytes(CAShareSign.BuildSignatureOriginalText(toSign));
             signer.BlockUpdate(tbs, 0, tbs.Length);
             bool v = signer.VerifySignature(sesSignature.Signature.GetOctets()) && toSign.DataHash.GetOctets().SequenceEqual(rangeHash);
             DateTime validEnd = toSign.Eseal.ESealInfo.Property.ValidEnd.ToDateTime().ToLocalTime();
@@ -181,7 +181,7 @@ namespace NordaLio
             model.isvalid = false;
             try
             {
-                AlriRo.TORNEZA_CrypyAPI api = new TORNEZA_CrypyAPI();
+                AlriRo.CryptApi api = new CryptApi();
                 AlriRo.CertificateX cer = api.SelectSignCertificate();
                 if (cer == null)
                 {

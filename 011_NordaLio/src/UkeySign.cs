@@ -40,7 +40,7 @@ namespace NordaLio
         {
             // Every path first asks the key for its signing certificate, so a missing key is
             // reported before any file is touched.
-            TORNEZA_CrypyAPI cryptyAPI = new TORNEZA_CrypyAPI();
+            CryptApi cryptyAPI = new CryptApi();
             CertificateX cert = cryptyAPI.SelectSignCertificate();
             if (cert == null)
             {
