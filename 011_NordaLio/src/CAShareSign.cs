@@ -165,6 +165,7 @@ namespace NordaLio
                 // The source bytes are read before the stamper runs, and it is these bytes that
                 // get hashed below.
                 byte[] aa = File.ReadAllBytes(sourceFile) ;
+                pdfbufferlen = aa.Length;
                   using (PdfReader reader = new PdfReader(sourceFile))
                 {
                     using (FileStream fs = File.OpenWrite(tempPdf))

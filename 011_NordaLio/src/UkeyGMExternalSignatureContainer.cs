@@ -34,8 +34,11 @@ namespace NordaLio
         public byte[] Sign(Stream data)
         {
             CertificateX cert = new SKFHelper(skfPath).lisCertificateX.First(c => c.KeyUsage == 1);
+            //签章范围读完为止（读到末尾返回-1）
             MemoryStream range = new MemoryStream();
-            data.CopyTo(range);
+            byte[] buffer = new byte[8192];
+            for (int n; (n = data.Read(buffer, 0, buffer.Length)) > 0;)
+                range.Write(buffer, 0, n);
             range.Position = 0;
             SESeal seSeal = UkeySM2Sign.BuildSESeal(cert.Content, null);
             TBS_Sign tbsSign = CAShareSign.BuildTBS_Sign(Convert.ToBase64String(seSeal.GetEncoded()), CAShareSign.GetHash(range));

@@ -132,6 +132,12 @@ namespace NordaLio
                     // msg is passed on so a failure during embedding replaces the empty success
                     // state.
                     bool signResult = CAShareSign.EmbedSignature(tbsSign, tempPdf, destFile, hashAlgorithm, signature, cert.Content, ref msg);
+                    // 分页批量签字的摘要是未盖章原文的，签章范围同RSA改为原文长度
+                    if (signResult && type == 5)
+                    {
+                        using (PdfReader tempReader = new PdfReader(tempPdf))
+                            UpdateRange(pageCount, destFile, destFile, tempReader.AcroFields.GetSignatureDictionary(hashAlgorithm).GetAsArray(PdfName.BYTERANGE));
+                    }
                     return signResult;
                 }
                 else return false;
