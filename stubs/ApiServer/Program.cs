@@ -210,6 +210,7 @@ public static class Program
             SendFile(ns, Uri.UnescapeDataString(path));
             return;
         }
+        if (path.StartsWith("/cloudseal")) { Send(ns, 200, "application/json;charset=utf-8", CloudSeal.Answer(r, path)); return; }
         JObject ret;
         lock (routes) ret = Handle(r, method, path.StartsWith("/dev-api/") ? path.Substring(8) : path);
         Log(method + " " + path + query + " -> " + ret["code"]);
