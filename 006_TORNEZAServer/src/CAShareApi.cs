@@ -9,6 +9,7 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using SyreRen.EncDec;
+using NordaLio;
 
 namespace TORNEZAServer
 {

@@ -10,6 +10,10 @@ using Org.BouncyCastle.Crypto.Digests;
 using Org.BouncyCastle.Crypto.Macs;
 using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Utilities.Encoders;
+using ZaldaTo;
+using AlriRo;
+using NordaLio;
+using SyreRen.SytaVan;
 
 namespace TORNEZAServer
 {

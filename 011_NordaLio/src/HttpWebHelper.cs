@@ -9,7 +9,7 @@ namespace NordaLio
     /// Sends one form POST with the signing headers. Transport errors come back as a JSON error
     /// string instead of an exception.
     /// </summary>
-    class HttpWebHelper
+    public class HttpWebHelper
     {
         private static Stream GetReqStream(string url, string param, ShareReqModel reqModel, string reqMethod = "POST", string contentType = "application/x-www-form-urlencoded")
         {

@@ -730,6 +730,21 @@ namespace ZaldaTo
         public object param { get; set; }
     }
 
+    public class SOF_ReqParam
+    {
+        public int type { get; set; }
+        public string sPin { get; set; }
+        public string sCert { get; set; }
+        public string nType { get; set; }
+        public string sData { get; set; }
+        public string sSignData { get; set; }
+        public string sSrcFileName { get; set; }
+        public string sDstFileName { get; set; }
+        public string sTbrCert { get; set; }
+        public string sZbrCert { get; set; }
+        public string SessionKey { get; set; }
+    }
+
     public class SOF_GetCertInfoParam
     {
         public string cert { get; set; }

@@ -15,7 +15,7 @@ using System.Web;
 
 namespace SyreRen.SytaVan
 {
-    class AppHelper
+    public class AppHelper
     {
         public static string appkeyid = "YOUR_APP_KEY_ID";
         public static string appsecret = "YOUR_APP_SECRET";
@@ -140,6 +140,42 @@ namespace SyreRen.SytaVan
             }
         }
         /// <summary>
+        /// 获取应用配置（按系统编码）
+        /// </summary>
+        public static AppResModel<AppConifgModel> GetConifgModel(string systemCode)
+        {
+            string url = baseUrl + "GetConfig";
+            AppConifgModel paramModel = new AppConifgModel() { systemCode = systemCode };
+            string signature = HMACSHA1Text(JsonConvert.SerializeObject(paramModel), appsecret);
+            string resPonseText = HttpWebJHHelper.GetReqData(url,
+                JsonConvert.SerializeObject(paramModel), "post", appkeyid, signature);
+            return JsonConvert.DeserializeObject<AppResModel<AppConifgModel>>(resPonseText);
+        }
+        /// <summary>
+        /// 生成二维码（应用配置）
+        /// </summary>
+        public static AppResModel<AppQrModel> GetQrCode(AppConifgModel conifgModel, string type, string data)
+        {
+            string url = baseUrl + "CreateQRData";
+            AppQrModel param = new AppQrModel() { type = type, data = data };
+            string signature = HMACSHA1Text(JsonConvert.SerializeObject(param), conifgModel.appsecret);
+            string resPonseText = HttpWebJHHelper.GetReqData(url,
+                JsonConvert.SerializeObject(param), "post", conifgModel.appkeyid, signature);
+            return JsonConvert.DeserializeObject<AppResModel<AppQrModel>>(resPonseText);
+        }
+        /// <summary>
+        /// 查询扫码结果（应用配置）
+        /// </summary>
+        public static AppResModel<AppQrModel> QueryQRResult(AppConifgModel conifgModel, string uuid)
+        {
+            string url = baseUrl + "QueryQRResult";
+            AppQrModel paramModel = new AppQrModel() { uuid = uuid };
+            string signature = HMACSHA1Text(JsonConvert.SerializeObject(paramModel), conifgModel.appsecret);
+            string resPonseText = HttpWebJHHelper.GetReqData(url,
+                JsonConvert.SerializeObject(paramModel), "post", conifgModel.appkeyid, signature);
+            return JsonConvert.DeserializeObject<AppResModel<AppQrModel>>(resPonseText);
+        }
+        /// <summary>
         /// Level H recovers roughly 30% of damaged modules. The UTF-8 hint lets non-ASCII data
         /// encode, and the margin is one module.
         /// </summary>
@@ -206,7 +242,7 @@ namespace SyreRen.SytaVan
     /// <summary>
     /// 扫码入参
     /// </summary>
-    class AppQrModel
+    public class AppQrModel
     {
         public string uuid { get; set; }
         public string type { get; set; }
@@ -216,7 +252,7 @@ namespace SyreRen.SytaVan
     /// <summary>
     /// 接口响应
     /// </summary>
-    class AppResModel<T>
+    public class AppResModel<T>
     {
         public T data { get; set; }
         public string msg { get; set; }
@@ -224,6 +260,15 @@ namespace SyreRen.SytaVan
         /// Defaults to "500" so a response without a code counts as failure.
         /// </summary>
         public string code { get; set; } = "500";
+    }
+    /// <summary>
+    /// 应用配置
+    /// </summary>
+    public class AppConifgModel
+    {
+        public string systemCode { get; set; }
+        public string appkeyid { get; set; }
+        public string appsecret { get; set; }
     }
     /// <summary>
     /// 文件加密
