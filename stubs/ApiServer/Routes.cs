@@ -378,6 +378,7 @@ public static class Routes
             "status", S(c, "CertStatus"), "noafterdate", S(c, "NotAfter"), "nobeforedate", S(c, "NotBefore"), "cardtype", S(c, "IdentificationType"),
             "keyalg", S(c, "KeyAlg"), "keylength", S(c, "KeyLength"), "certtype", S(c, "CertType"), "keyno", S(c, "KeyNo")))));
         Ca.Add();
+        QrApp.Add();
         R("POST", "renbevex/certrevokesq/c/sq", r =>
         {
             r.Body["status"] = "01";
