@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using Newtonsoft.Json;
+
+namespace ZaldaToExample
+{
+    /// <summary>
+    /// Creates the two ActiveX classes as the page's object tags do and calls each job once; then
+    /// starts the local web service and calls it as the page's script does.
+    /// </summary>
+    internal static class Program
+    {
+        private static void Main()
+        {
+            string src = Path.Combine(Path.GetTempPath(), "ZaldaToExample.txt");
+            File.WriteAllText(src, "开标一览表 bid summary");
+
+            var activeX = new ZaldaTo.CertActiveX();
+            var collection = new ZaldaTo.CertificateCollectionX();
+            ZaldaTo.CertInfoModel info = collection.GetCertInfo();
+            Show("GetCertInfo", info == null ? "null" : info.OrgName + " " + info.OrgCode + " " + info.CertType + " key " + info.DeviceSN + " until " + info.NotAfterSystemTime);
+            Show("CertActiveX.PKCS1String", activeX.PKCS1String(Convert.ToBase64String(Encoding.UTF8.GetBytes("投标承诺"))));
+            Show("ExtSealFile", collection.ExtSealFile(src, src + ".env"));
+            string opened = collection.EnvOpen(Convert.ToBase64String(File.ReadAllBytes(src + ".env")));
+            Show("EnvOpen", Encoding.UTF8.GetString(Convert.FromBase64String(opened)));
+
+            var server = new PelleTia.WebServer();
+            string part = Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { method = "SOF_GetSignCertInfo", param = (object)null })));
+            for (int port = 9000; port < 9010; port++)
+            {
+                try
+                {
+                    using (WebClient web = new WebClient { Encoding = Encoding.UTF8 })
+                    {
+                        string reply = web.DownloadString("http://127.0.0.1:" + port + "/onecertx?part=" + Uri.EscapeDataString(part) + "&total=1&sort=0&callback=cb");
+                        Show("127.0.0.1:" + port + "/onecertx SOF_GetSignCertInfo", reply.Substring(0, Math.Min(reply.Length, 160)) + "...");
+                        break;
+                    }
+                }
+                catch (WebException)
+                {
+                }
+            }
+            server.CloseServer();
+        }
+
+        private static void Show(string job, object result)
+        {
+            Console.WriteLine(job + ": " + result);
+        }
+    }
+}
