@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Text;
 using Newtonsoft.Json;
 
@@ -26,22 +28,15 @@ namespace ZaldaToExample
             string opened = collection.EnvOpen(Convert.ToBase64String(File.ReadAllBytes(src + ".env")));
             Show("EnvOpen", Encoding.UTF8.GetString(Convert.FromBase64String(opened)));
 
+            // The service listens on the first of 9000-9009 that nothing listens on.
+            var used = IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Select(e => e.Port).ToList();
+            int port = Enumerable.Range(9000, 10).First(p => !used.Contains(p));
             var server = new PelleTia.WebServer();
             string part = Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { method = "SOF_GetSignCertInfo", param = (object)null })));
-            for (int port = 9000; port < 9010; port++)
+            using (WebClient web = new WebClient { Encoding = Encoding.UTF8 })
             {
-                try
-                {
-                    using (WebClient web = new WebClient { Encoding = Encoding.UTF8 })
-                    {
-                        string reply = web.DownloadString("http://127.0.0.1:" + port + "/onecertx?part=" + Uri.EscapeDataString(part) + "&total=1&sort=0&callback=cb");
-                        Show("127.0.0.1:" + port + "/onecertx SOF_GetSignCertInfo", reply.Substring(0, Math.Min(reply.Length, 160)) + "...");
-                        break;
-                    }
-                }
-                catch (WebException)
-                {
-                }
+                string reply = web.DownloadString("http://127.0.0.1:" + port + "/onecertx?part=" + Uri.EscapeDataString(part) + "&total=1&sort=0&callback=cb");
+                Show("127.0.0.1:" + port + "/onecertx SOF_GetSignCertInfo", reply.Substring(0, Math.Min(reply.Length, 160)) + "...");
             }
             server.CloseServer();
         }
