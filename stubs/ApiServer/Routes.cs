@@ -214,7 +214,9 @@ public static class Routes
         R("GET", "system/user/userlist1", r =>
         {
             Page p = Paged(Filter(Db["user"], r, "userName~,itemId"), r);
-            p.List = Arr(p.List.Children<JObject>().Select(Clean));
+            // The back-office columns: item name, last login, last order, orders and paid orders.
+            p.List = Arr(p.List.Children<JObject>().Select(Clean).Select(u => { var os = Db.By("order", "userid", S(u, "UserId")).ToList(); u.Merge(Obj("itemName", S(Db.Find("item", "id", S(u, "itemId")), "name"),
+                "loginTime", S(u, "LoginDate"), "orderTime", S(Newest(os), "createTime"), "orderNum", os.Count.ToString(), "payNum", os.Count(o => paid.Contains(S(o, "status"))).ToString())); return u; }));
             return p;
         });
         R("POST|PUT", "system/user/c/user", r => Clean(Db.Upsert("user", "UserId", r.Body, "用户")));
@@ -421,6 +423,10 @@ public static class Routes
         {
             bool isNew = S(r.Body, "id") == null;
             if (isNew) { r.Body["status"] = S(r.Body, "status") ?? "10"; r.Body["userId"] = Uid(r); r.Body["createtime"] = Now(); }
+            // A new refund carries the order of its business records, as the lists show and filter it.
+            JObject o = isNew ? Db.Find("order", "orderid", S(Db.Find("yw", "ywid", (S(r.Body, "orderYwId") ?? "").Split(',')[0]), "orderId")) : null;
+            if (o != null) r.Body.Merge(Obj("cusname", S(o, "cusname"), "itemid", S(o, "itemid"), "itemName", S(OrderView(o), "itemName"), "ordertype", S(o, "ordertype"),
+                "num", S(r.Body, "num") ?? S(r.Body, "orderYwId").Split(',').Length.ToString(), "sqUser", S(r.User, "UserName")));
             JObject ret = Db.Upsert("orderreturn", "id", r.Body, "退款申请");
             Db.Add("returnlog", "id", Obj("returnId", S(ret, "id"), "status", S(ret, "status"), "userId", Uid(r), "userName", S(r.User, "UserName"),
                 "remark", isNew ? S(ret, "reason") : S(r.Body, "remark") ?? S(r.Body, "reason"), "createtime", Now()));
