@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 
 using System.IO;
 using iTextSharp.text.pdf;
+using SyreRen.Common;
 using SyreRen.Log;
 
 using O2S.Components.PDFRender4NET;
@@ -63,10 +64,11 @@ namespace SyreRen.File
 
                 BaseFont bfHelevetica = BaseFont.CreateFont("Helvetica", "Cp1252", false);
 
-                // The substitution font supplies Chinese glyphs that field fonts lack. If this
+                // The substitution font supplies Chinese glyphs that field fonts lack: the TrueType
+                // file named by the PdfFont setting (on Windows C:\Windows\Fonts\simfang.ttf). If this
                 // font file is missing, the exception is logged, but the finally block still
                 // closes the stamper and writes the output without values.
-                BaseFont bfChinese = BaseFont.CreateFont("C:\\Windows\\Fonts\\simfang.ttf", BaseFont.IDENTITY_H, BaseFont.EMBEDDED);
+                BaseFont bfChinese = BaseFont.CreateFont(ConfigHelper.GetConfigValue("PdfFont"), BaseFont.IDENTITY_H, BaseFont.EMBEDDED);
                 pdfFormFields.AddSubstitutionFont(bfChinese);
 
                 foreach (KeyValuePair<string, string> item in parameters)
@@ -141,7 +143,7 @@ namespace SyreRen.File
                     g.DrawImage(pageImage, new Rectangle(0, 0, width, height),
                         new Rectangle(0, 0, pageImage.Width, pageImage.Height), GraphicsUnit.Pixel);
 
-                    newImage.Save(imageOutputPath + imageName + "." + imageFormat);
+                    newImage.Save(imageOutputPath + imageName + i + "." + imageFormat, imageFormat);
 
                     g.Dispose();
 
