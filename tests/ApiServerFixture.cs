@@ -1,18 +1,10 @@
 using System;
-using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
-using System.Xml.Linq;
 using Xunit;
-
-namespace System.Runtime.CompilerServices
-{
-    [AttributeUsage(AttributeTargets.Method)]
-    internal sealed class ModuleInitializerAttribute : Attribute { }
-}
 
 namespace Security.Tests
 {
@@ -22,33 +14,13 @@ namespace Security.Tests
     /// </summary>
     public class ApiServerFixture : IDisposable
     {
-        static readonly string[] keys = { "ApiUrl", "FileUrl", "JHApiUrl" };
-
         readonly Process server;
         public string Url { get; }
         public string DataDir { get; }
 
-        /// <summary>
-        /// Writes http://127.0.0.1:&lt;port&gt; under ApiUrl, FileUrl and JHApiUrl into
-        /// Security.Tests.dll.config as the assembly loads, with a port drawn below Linux's ephemeral
-        /// range. Under Mono the settings are read once (the first socket reads them too) and can't be
-        /// changed at run time, so the file must hold the address before anything reads it.
-        /// </summary>
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void PickPort()
-        {
-            string file = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
-            if (file == null || !File.Exists(file)) return;
-            int port = new Random().Next(20000, 32768);
-            XDocument config = XDocument.Load(file);
-            foreach (XElement add in config.Root.Element("appSettings").Elements("add").Where(e => keys.Contains((string)e.Attribute("key"))))
-                add.SetAttributeValue("value", "http://127.0.0.1:" + port);
-            config.Save(file);
-        }
-
         public ApiServerFixture()
         {
-            Url = ConfigurationManager.AppSettings["ApiUrl"];
+            Url = SyreRen.Common.ConfigHelper.GetConfigValue("ApiUrl");
             int port = new Uri(Url).Port;
             DataDir = Path.Combine(Path.GetTempPath(), "apiserver-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataDir);
