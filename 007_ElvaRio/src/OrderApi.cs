@@ -1,3 +1,4 @@
+using SyreRen.Common;
 using ElvaRio;
 using System;
 using System.Collections.Generic;
@@ -540,7 +541,7 @@ namespace ElvaRio
                 // The name is concatenated into the query string without encoding. Any failure,
                 // including a missing "infocnt", is swallowed, and the raw response or an empty
                 // string is returned.
-                string url = "http://203.0.113.10:8086/AlvorioSuZhouWebService/rest/infoToWangzhanaction/getTbdwinfo?type=17&danweiname=" + name + "&first=0&pagesize=15";
+                string url = ConfigHelper.GetConfigValue("AlvorioSzUrl") + "/AlvorioSuZhouWebService/rest/infoToWangzhanaction/getTbdwinfo?type=17&danweiname=" + name + "&first=0&pagesize=15";
                 info = HttpWebHelper.GetReqData(url, "", "get", "");
                 if (string.IsNullOrEmpty(info))
                 {

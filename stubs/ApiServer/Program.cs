@@ -140,6 +140,8 @@ public static class Program
     public static Store Db;
     public static string Dir, DataDir;
     static readonly List<Tuple<string, string[], bool, Func<Req, object>>> routes = new List<Tuple<string, string[], bool, Func<Req, object>>>();
+    /// <summary>Services answering in their own shape, by path prefix: the reply text to a call.</summary>
+    public static readonly Dictionary<string, Func<Req, string, string>> Services = new Dictionary<string, Func<Req, string, string>>();
 
     /// <summary>Adds a route: methods like "GET" or "POST|PUT", path with {name} parts after /dev-api.</summary>
     public static void R(string methods, string path, Func<Req, object> h, bool anonymous = false)
@@ -211,6 +213,16 @@ public static class Program
             return;
         }
         if (path.StartsWith("/cloudseal")) { Send(ns, 200, "application/json;charset=utf-8", CloudSeal.Answer(r, path)); return; }
+        string service = Services.Keys.FirstOrDefault(k => path.StartsWith(k, StringComparison.OrdinalIgnoreCase));
+        if (service != null)
+        {
+            string text = null;
+            try { lock (routes) text = Services[service](r, path); }
+            catch (Exception e) { Log(e is ApiError ? e.Message : e.ToString()); }
+            Log(method + " " + path + " -> " + (text == null ? "500" : "200"));
+            Send(ns, text == null ? 500 : 200, "application/json;charset=utf-8", Encoding.UTF8.GetBytes(text ?? "error"));
+            return;
+        }
         JObject ret;
         lock (routes) ret = Handle(r, method, path.StartsWith("/dev-api/") ? path.Substring(8) : path);
         Log(method + " " + path + query + " -> " + ret["code"]);
@@ -294,7 +306,7 @@ public static class Program
 
     static void Send(Stream ns, int status, string type, byte[] b)
     {
-        Write(ns, "HTTP/1.1 " + status + (status == 200 ? " OK" : " Not Found") + "\r\nContent-Type: " + type + "\r\nContent-Length: " + b.Length + "\r\nConnection: close\r\n\r\n", b);
+        Write(ns, "HTTP/1.1 " + status + (status == 200 ? " OK" : status == 500 ? " Internal Server Error" : " Not Found") + "\r\nContent-Type: " + type + "\r\nContent-Length: " + b.Length + "\r\nConnection: close\r\n\r\n", b);
     }
 
     static void Write(Stream ns, string head, byte[] b)

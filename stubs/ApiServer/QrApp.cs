@@ -74,7 +74,7 @@ public static class QrApp
     static JObject Qr(JObject q) => new JObject { ["uuid"] = S(q, "uuid"), ["type"] = S(q, "type"), ["data"] = S(q, "data"), ["result"] = S(q, "result") };
 
     /// <summary>The app of the appId header, when the signature header is the HMAC-SHA1 of the body with its secret.</summary>
-    static JObject App(Req r)
+    public static JObject App(Req r)
     {
         JObject app = Db.Find("qrapp", "appkeyid", r.Headers["appId"]);
         if (app == null) throw new ApiError("403", "appId无效");

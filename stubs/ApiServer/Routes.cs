@@ -381,6 +381,9 @@ public static class Routes
             "keyalg", S(c, "KeyAlg"), "keylength", S(c, "KeyLength"), "certtype", S(c, "CertType"), "keyno", S(c, "KeyNo")))));
         Ca.Add();
         QrApp.Add();
+        XsSeal.Add();
+        SytaVanSeal.Add();
+        WestAlvorio.Add();
         R("POST", "renbevex/certrevokesq/c/sq", r =>
         {
             r.Body["status"] = "01";

@@ -39,4 +39,11 @@ int tk_delete_container(const char *name);
 EVP_PKEY *tk_key(const char *name);
 int tk_cert_der(const char *name, unsigned char *out, size_t *len);
 
+/* the token's seals/ folder (seals.c): one JSON object per seal in seals/<vendor>_<id>.json */
+int sl_clear(const char *vendor);
+int sl_write(const char *vendor, const char *id, const char *json);
+char *sl_list(const char *vendor, int *count);
+char *sl_quote(const char *s);
+void *sl_bstr(const char *utf8);
+
 #endif

@@ -1,3 +1,4 @@
+using SyreRen.Common;
 using MitaVo;
 using SyreRen.Http;
 using SyreRen.Log;
@@ -122,7 +123,7 @@ namespace SyreRen.Alvorio
             // code becomes "200" only at the very end, after every seal has been written.
             RetEntity<object> retEntity = new RetEntity<object>();
 
-            string url = "https://midgard.sealassistant.example:21345/";
+            string url = ConfigHelper.GetConfigValue("AlvorioAssistantUrl");
             try
             {
                 // Order matters: init the environment, then CA init, then clear ExtSeal01..05,

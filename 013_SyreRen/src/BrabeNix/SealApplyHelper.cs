@@ -1,5 +1,8 @@
 using MitaVo;
+using Newtonsoft.Json;
+using SyreRen.Common;
 using SyreRen.EncDec;
+using SyreRen.Http;
 using SyreRen.Log;
 using SyreRen.Xml;
 using System;
@@ -21,7 +24,11 @@ namespace SyreRen.BrabeNix
         /// <summary>
         /// 签章服务接口地址
         /// </summary>
-        public static string bstrUrl = "http://seal-service.example/xsexternalservice/tools/XS_API_AddNewBussiness.ashx";
+        public static string bstrUrl = ConfigHelper.GetConfigValue("XsSealUrl");
+        /// <summary>
+        /// 开票接口地址
+        /// </summary>
+        public static string bstrFpUrl = ConfigHelper.GetConfigValue("XsFpUrl");
         /// <summary>
         /// 标识
         /// </summary>
@@ -968,9 +975,33 @@ namespace SyreRen.BrabeNix
         public static RetEntity<MitaVo.YwFpEntity> InvoiceFp(ref MitaVo.YwFpEntity fpEntity)
         {
             RetEntity<MitaVo.YwFpEntity> reModule = new RetEntity<MitaVo.YwFpEntity>();
-
-
-            // Returns an empty RetEntity and leaves fpEntity as it was.
+            try
+            {
+                //申请开票
+                string resultmsg = HttpWebHelper.GetReqData(SealConfig.bstrFpUrl, JsonConvert.SerializeObject(fpEntity), "post", "");
+                LogHelper.WriteLog("申请开票结果", resultmsg);
+                XS_FpEntity xS_FpEntity = JsonConvert.DeserializeObject<XS_FpEntity>(resultmsg);
+                if (xS_FpEntity.status == "200" && xS_FpEntity.data != null)
+                {
+                    fpEntity.fpqqlsh = xS_FpEntity.data.FPQQLSH;
+                    fpEntity.fpDm = xS_FpEntity.data.FP_DM;
+                    fpEntity.fpHm = xS_FpEntity.data.FP_HM;
+                    fpEntity.pdfUrl = xS_FpEntity.data.PDF_URL;
+                    fpEntity.fpstate = "9";
+                    fpEntity.fptime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                    reModule.code = "200";
+                    reModule.data = fpEntity;
+                }
+                else
+                {
+                    reModule.msg = xS_FpEntity.msg;
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.WriteLog(ex.Message, ex);
+                reModule.msg = ex.Message;
+            }
             return reModule;
         }
     }

@@ -1,3 +1,4 @@
+using SyreRen.Common;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -73,7 +74,7 @@ namespace SyreRen.KingGrid
         /// The vendor's local service endpoint is used only by the *Old methods. Their calls POST
         /// to GetInterface or MethodCall under it.
         /// </summary>
-        private static string WebUrl = "https://local.kinggrid.com:9582/";
+        private static string WebUrl = ConfigHelper.GetConfigValue("KingGridLocalUrl");
         /// <summary>
         /// Sent as usercode with every local-service request, and also as the fourth parameter of
         /// KGWriteLicensedOld.

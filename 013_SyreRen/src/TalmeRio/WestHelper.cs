@@ -1,3 +1,4 @@
+using SyreRen.Common;
 using MitaVo;
 using SyreRen.Http;
 using SyreRen.Log;
@@ -29,7 +30,7 @@ namespace SyreRen.TalmeRio
 
                 // The Authorization value goes with every seal-server call; the local client calls
                 // below pass an empty string instead.
-                string picRet = HttpWestHelper.GetReqData("https://203.0.113.10:18000/api/open/seals/generatePicture", JsonConvert.SerializeObject(param), "post", Authorization);
+                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestSealUrl") + "/api/open/seals/generatePicture", JsonConvert.SerializeObject(param), "post", Authorization);
                 // A null or non-JSON reply makes this line or the next throw, and the catch turns
                 // that into ret.msg.
                 RetEntity<string> ret_t = JsonConvert.DeserializeObject<RetEntity<string>>(picRet);
@@ -61,7 +62,7 @@ namespace SyreRen.TalmeRio
                 //通用标识
                 string Authorization = "YOUR_BASE64_APPID_APPSECRET";
 
-                string picRet = HttpWestHelper.GetReqData("https://203.0.113.10:18000/api/open/seals/generateSingleSeal", JsonConvert.SerializeObject(param), "post", Authorization);
+                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestSealUrl") + "/api/open/seals/generateSingleSeal", JsonConvert.SerializeObject(param), "post", Authorization);
                 // The server returns a list; only its first element is passed on.
                 RetEntity<List<West_GenerateSingleSealRes>> ret_t = JsonConvert.DeserializeObject<RetEntity<List<West_GenerateSingleSealRes>>>(picRet);
                 if (ret_t.code == "200")
@@ -99,7 +100,7 @@ namespace SyreRen.TalmeRio
                 m_ESParam.function = "ES_GetVersion";
 
 
-                string picRet = HttpWestHelper.GetReqData("http://127.0.0.1:24624/es", JsonConvert.SerializeObject(m_ESParam), "post", "");
+                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
                 // The client's reply replaces ret, so code and data come straight from the client,
                 // and "0" means success.
                 ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet);
@@ -139,7 +140,7 @@ namespace SyreRen.TalmeRio
                 // vendor, change this name.
                 m_ESParam.libname = "scsk_EsecuKey_KGM_API_sheca.dll";
 
-                string picRet = HttpWestHelper.GetReqData("http://127.0.0.1:24624/es", JsonConvert.SerializeObject(m_ESParam), "post", "");
+                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
                 ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet);
                 if (ret.code != "0")
                 {
@@ -168,7 +169,7 @@ namespace SyreRen.TalmeRio
                 m_ESParam.function = "ES_GetDevSerial";
 
 
-                string picRet = HttpWestHelper.GetReqData("http://127.0.0.1:24624/es", JsonConvert.SerializeObject(m_ESParam), "post", "");
+                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
                 ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet);
                 if (ret.code != "0")
                 {
@@ -195,7 +196,7 @@ namespace SyreRen.TalmeRio
                 m_ESParam.function = "ES_GetUserList";
 
 
-                string picRet = HttpWestHelper.GetReqData("http://127.0.0.1:24624/es", JsonConvert.SerializeObject(m_ESParam), "post", "");
+                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
                 ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet);
                 if (ret.code != "0")
                 {
@@ -224,7 +225,7 @@ namespace SyreRen.TalmeRio
                 m_ESParam.optid = optid;
 
 
-                string picRet = HttpWestHelper.GetReqData("http://127.0.0.1:24624/es", JsonConvert.SerializeObject(m_ESParam), "post", "");
+                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
                 ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet);
                 if (ret.code != "0")
                 {
@@ -253,7 +254,7 @@ namespace SyreRen.TalmeRio
                 m_ESParam.devserial = devserial;
 
 
-                string picRet = HttpWestHelper.GetReqData("http://127.0.0.1:24624/es", JsonConvert.SerializeObject(m_ESParam), "post", "");
+                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
                 ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet);
                 if (ret.code != "0")
                 {
@@ -282,7 +283,7 @@ namespace SyreRen.TalmeRio
                 m_ESParam.filename = filename;
 
 
-                string picRet = HttpWestHelper.GetReqData("http://127.0.0.1:24624/es", JsonConvert.SerializeObject(m_ESParam), "post", "");
+                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
                 ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet);
                 if (ret.code != "0")
                 {
@@ -313,7 +314,7 @@ namespace SyreRen.TalmeRio
                 m_ESParam.filecontent = filecontent;
 
 
-                string picRet = HttpWestHelper.GetReqData("http://127.0.0.1:24624/es", JsonConvert.SerializeObject(m_ESParam), "post", "");
+                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
                 ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet);
                 if (ret.code != "0")
                 {
