@@ -1,6 +1,7 @@
 // Stand-in for the business server that the client part 007 (ElvaRio) calls: a small HTTP/1.1
 // server on 127.0.0.1:<port> that keeps one JSON store per resource (seeded from seed/) and answers
-// every call with HTTP 200 and {code, msg, data, total}. Usage: mono ApiServer.exe <port> [dataDir]
+// every call with HTTP 200 and {code, msg, data, total}; the outside services it also plays answer in
+// their own shape (Services, by path prefix). Usage: mono ApiServer.exe <port> [dataDir]
 // (TcpListener, not HttpListener: Mono's HttpListener answers 411 to the bodiless POSTs that Mono's
 // HttpWebRequest sends for the client's empty-body calls.)
 using System;
