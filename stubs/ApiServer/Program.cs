@@ -165,6 +165,7 @@ public static class Program
         Directory.CreateDirectory(DataDir);
         Db = new Store(DataDir, Path.Combine(Dir, "seed"));
         Routes.Add();
+        KingGridLicence.Add();
         TcpListener listener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
         listener.Start();
         Log("listening on http://127.0.0.1:" + args[0] + "/, data in " + DataDir);
