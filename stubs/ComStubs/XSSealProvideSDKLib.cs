@@ -12,6 +12,7 @@ namespace XSSealProvideSDKLib
         public string XS_API_GetSealInfo(int type) => null;
         public string XS_API_ApplyUniqueCode(string applyData) => null;
         public string XS_API_ApplyBianGeng(string applyData) => null;
+        public string XS_API_ApplyDefer(string applyData) => null;
         public string XS_API_SearchBuBan(string applyData) => null;
         public bool XS_API_ApplyBuBan(string applyData, string sealImage) => false;
         public string XS_API_SearchTuiBan(string applyData) => null;
