@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 namespace PriraVio.Ywbl
 {
-    [System.Runtime.InteropServices.ComVisible(true)]
     public partial class ApplyDwForm : Form
     {
         /// <summary>

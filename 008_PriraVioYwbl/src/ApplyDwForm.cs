@@ -7,7 +7,6 @@ using System.IO;
 using ElvaRio;
 using MitaVo;
 using SyreRen.Form;
-using SyreRen.Image;
 using System.Runtime.InteropServices;
 using SyreRen.File;
 

@@ -1,8 +1,5 @@
 using ElvaRio;
-using PriraVio.Models;
 using MitaVo;
-using MitaVo.OpenApi.Base;
-using MitaVo.OpenApi.Request;
 using SyreRen.CFCA;
 using SyreRen.Cert;
 using SyreRen.Common;

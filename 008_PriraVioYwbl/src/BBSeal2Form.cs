@@ -17,7 +17,6 @@ using SyreRen.File;
 using System.Runtime.InteropServices;
 using SyreRen.Form;
 using SyreRen.BrabeNix;
-using PriraVio.tools;
 using SyreRen.USB;
 
 namespace PriraVio.Ywbl
@@ -1174,6 +1173,7 @@ namespace PriraVio.Ywbl
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.CenterScreen;
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.BgSqForm_FormClosing);
             this.Text = "BBSeal2Form";
             this.ResumeLayout(false);
         }

@@ -1,7 +1,6 @@
 using ElvaRio;
 using PriraVio.Properties;
 using MitaVo;
-using SyreRen.ECT;
 using SyreRen.Form;
 using SyreRen.KingGrid;
 using SyreRen.BrabeNix;
@@ -12,7 +11,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using SyreRen.Common;
-using GarvedexCALib;
+using AlriRo;
 using SyreRen;
 using System.Data;
 

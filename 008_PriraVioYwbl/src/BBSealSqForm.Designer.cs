@@ -53,6 +53,7 @@ namespace PriraVio.Ywbl
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.BgSqForm_FormClosing);
             this.Text = "BBSealSqForm";
             this.ResumeLayout(false);
 

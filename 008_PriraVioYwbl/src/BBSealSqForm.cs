@@ -1,12 +1,8 @@
-using Garvedex.Common;
 
-using Garvedex.CommonUtility;
-using Garvedex.Crypt;
 using ElvaRio;
-using GarvedexCALib;
+using AlriRo;
 using MitaVo;
 using SyreRen.Common;
-using SyreRen.Files;
 using SyreRen.Log;
 using SyreRen.USB;
 using Newtonsoft.Json;
@@ -21,15 +17,10 @@ using System.Net;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using SyreRen.File;
-using PriraVio.Common;
-using SyreRen.Files;
-using SyreRen.Validate;
 using SyreRen.Form;
 using SyreRen.KingGrid;
-using SyreRen.Md5;
 
 using SyreRen.BrabeNix;
-using PriraVio.Kgsoft;
 using System.Runtime.ExceptionServices;
 using System.Security.Permissions;
 
@@ -139,7 +130,7 @@ namespace PriraVio.Ywbl
                             if (retObjEntity.code == "200")
                             {
                                 ItemStr = JsonConvert.SerializeObject(this.retItemEntity.data);
-                                LogHelper.WriteLog("TestCodes", this.TestCodes);
+                                SyreRen.Log.LogHelper.WriteLog("TestCodes", this.TestCodes);
                             }
                         }
                     }

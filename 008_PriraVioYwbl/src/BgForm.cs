@@ -470,8 +470,8 @@ namespace PriraVio.Ywbl
         /// Shared by BlSeal and Tui. Each overwrites it before its completion reads it.
         /// </summary>
         MitaVo.RetEntity<object> retObjEntity = new MitaVo.RetEntity<object>();
-        GarvedexCALib.SealListModel sealList = new GarvedexCALib.SealListModel();
-        GarvedexCALib.SealToolHelper sealToolHelper = new GarvedexCALib.SealToolHelper("");
+        AlriRo.SealListModel sealList = new AlriRo.SealListModel();
+        AlriRo.SealToolHelper sealToolHelper = new AlriRo.SealToolHelper("");
         /// <summary>
         /// 变更光格盾
         /// </summary>
@@ -785,7 +785,7 @@ namespace PriraVio.Ywbl
         {
             SyreRen.Form.BackWorkHelper.Run(() =>
             {
-                PriraVio.Ywbl.SealExpand seal = new PriraVio.Ywbl.SealExpand();
+                SealExpand seal = new SealExpand();
                 // Called before dllPath is read in the next step.
                 this.sealToolHelper.TORNEZA_IsExist("");
 

@@ -699,6 +699,7 @@ namespace PriraVio.Ywbl
             this.Name = "BgSLForm";
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.SealApplyForm_FormClosing);
             this.Text = "BgSLForm";
             this.ResumeLayout(false);
 

@@ -1,5 +1,5 @@
 using ElvaRio;
-using GarvedexCALib;
+using AlriRo;
 using MitaVo;
 using SyreRen.CFCA;
 using SyreRen.Common;
@@ -147,7 +147,7 @@ namespace PriraVio.Ywbl
                     {
                         ItemStr = JsonConvert.SerializeObject(retItemEntity.data);
 
-                        LogHelper.WriteLog("TestCodes", TestCodes);
+                        SyreRen.Log.LogHelper.WriteLog("TestCodes", TestCodes);
 
                         //该项目下支付账榜的收款账户
                         retPaymentAccountListEntity = PaymentAccountApi.GetPaymentAccountList(retItemEntity.data.id, Program.configEntity.AppType, Program.configEntity.Access_Token);

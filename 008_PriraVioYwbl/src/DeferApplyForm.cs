@@ -9,8 +9,7 @@ using System.Net;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using ElvaRio;
-using PriraVio.Common;
-using GarvedexCALib;
+using AlriRo;
 using MitaVo;
 using SyreRen;
 using SyreRen.CFCA;
@@ -122,7 +121,7 @@ namespace PriraVio.Ywbl
                     if (retItemEntity.code == "200")
                     {
                         ItemStr = JsonConvert.SerializeObject(retItemEntity.data);
-                        LogHelper.WriteLog("TestCodes", TestCodes);
+                        SyreRen.Log.LogHelper.WriteLog("TestCodes", TestCodes);
                         retPaymentAccountListEntity = PaymentAccountApi.GetPaymentAccountList(retItemEntity.data.id, Program.configEntity.AppType, Program.configEntity.Access_Token);
                         if (retPaymentAccountListEntity.code == "200")
                         {
@@ -290,7 +289,7 @@ namespace PriraVio.Ywbl
                 entity.oldsealdate = sealList.seallist[0].validend;
                 // Throws if the dictionary call returns no data.
                 List<DicEntity> lisDic = DicApi.GetDicListByType("henrytech_orderfile_type", Program.configEntity.Access_Token).data.ToList();
-                LogHelper.WriteLog("lisDic", JsonConvert.SerializeObject(lisDic));
+                SyreRen.Log.LogHelper.WriteLog("lisDic", JsonConvert.SerializeObject(lisDic));
                 foreach (SealItemModel model in sealList.seallist)
                 {
                     OrderFileEntity orderFileEntity = new OrderFileEntity();
@@ -303,7 +302,7 @@ namespace PriraVio.Ywbl
                     {
                         sealname = sealname.Split('-')[1];
                     }
-                    LogHelper.WriteLog("sealname", sealname);
+                    SyreRen.Log.LogHelper.WriteLog("sealname", sealname);
                     // First() throws when no dictionary entry has a label containing the seal name
                     // and a value starting with "2", the same prefix SetSeal builds.
                     String fileType = lisDic.Where(u => u.DictLabel.Contains(sealname) && u.DictValue.StartsWith("2")).First().DictValue;

@@ -1292,6 +1292,7 @@ namespace PriraVio.Ywbl
             this.Name = "HSForm";
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.BgSqForm_FormClosing);
             this.Text = "HSForm";
             this.ResumeLayout(false);
         }

@@ -8,8 +8,6 @@ using System.Windows.Forms;
 using SyreRen.Common;
 using Newtonsoft.Json;
 using System.IO;
-using ElvaRio.Lis.Common;
-using PriraVio.Common;
 using System.Net;
 using MitaVo;
 

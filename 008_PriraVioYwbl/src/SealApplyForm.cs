@@ -1,6 +1,5 @@
 using ElvaRio;
-using GarvedexCALib;
-using PriraVio.Common;
+using AlriRo;
 using MitaVo;
 using SyreRen.Form;
 using SyreRen.CFCA;
@@ -306,7 +305,7 @@ namespace PriraVio.Ywbl
                 entity.oldprojectname = sealList.seallist[0].projectcode[0];
                 entity.oldsealdate = sealList.seallist[0].validend;
                 var lisDic = DicApi.GetDicListByType("pelbevo_orderfile_type", Program.configEntity.Access_Token).data.ToList();
-                LogHelper.WriteLog("lisDic", JsonConvert.SerializeObject(lisDic));
+                SyreRen.Log.LogHelper.WriteLog("lisDic", JsonConvert.SerializeObject(lisDic));
                 foreach (var item in sealList.seallist)
                 {
                     OrderFileEntity file = new OrderFileEntity();
@@ -318,7 +317,7 @@ namespace PriraVio.Ywbl
                     {
                         sealname = sealname.Split('-')[1];
                     }
-                    LogHelper.WriteLog("sealname", sealname);
+                    SyreRen.Log.LogHelper.WriteLog("sealname", sealname);
                     // Seal file types are the dictionary values starting with "2". First throws
                     // when no label contains the seal name.
                     var fileType = lisDic.Where(u => u.DictLabel.Contains(sealname) && u.DictValue.StartsWith("2")).First().DictValue;

@@ -304,7 +304,7 @@ namespace PriraVio
         /// <param name="htFile"></param>
         /// <param name="retSealEntity"></param>
         /// <returns></returns>
-        public static List<OrderFileEntity> GetOrderFile(UserEntity userEntity, System.Collections.Hashtable htFile, RetEntity<SyreRen.BrabeNix.XS_API_SealInfo> retSealEntity, GarvedexCALib.SealListModel sealList, out string msg_errorName)
+        public static List<OrderFileEntity> GetOrderFile(UserEntity userEntity, System.Collections.Hashtable htFile, RetEntity<SyreRen.BrabeNix.XS_API_SealInfo> retSealEntity, AlriRo.SealListModel sealList, out string msg_errorName)
         {
             List<OrderFileEntity> lisOrderFile = new List<OrderFileEntity>();
             try
@@ -843,7 +843,7 @@ namespace PriraVio
             bool flag = false;
             try
             {
-                GarvedexCALib.SealToolHelper helper = new GarvedexCALib.SealToolHelper(dllPath);
+                AlriRo.SealToolHelper helper = new AlriRo.SealToolHelper(dllPath);
                 // The seal data is read only when the device reports a seal. An empty BSTR is
                 // treated as no seal. Any exception leaves flag false.
                 flag = helper.TORNEZA_IsExistByPath(dllPath);

@@ -1,6 +1,5 @@
 using ElvaRio;
-using GarvedexCALib;
-using PriraVio.Order;
+using AlriRo;
 using MitaVo;
 using SyreRen.Cert;
 using SyreRen.Common;
@@ -187,7 +186,7 @@ namespace PriraVio
                     // and createTime must parse as dates, or the exception handler returns the
                     // parse message.
                     List<XS_API_Business> bs_DicsList = resData.Where(u => u.keysn == model.keysn && DateTime.Parse(u.successtime) > DateTime.Parse(orderEntity.createTime)).ToList();
-                    LogHelper.WriteLog("11:" + bs_DicsList.Count.ToString());
+                    SyreRen.Log.LogHelper.WriteLog("11:" + bs_DicsList.Count.ToString());
                     if (bs_DicsList.Count == 0)
                     {
                         //没有匹配到 有两种情况，签章记录用完或者未使用。可有签章续费判断
@@ -839,11 +838,11 @@ namespace PriraVio
                 // chosen by which CSP names appear in the configured list.
                 if (Program.configEntity.lisCsp.Contains("HSIC SKF CSP For HD Provider"))
                 {
-                    SKFHelper.RepaireLicensed("SKF_APP.dll");
+                    SyreRen.USB.SKFHelper.RepaireLicensed("SKF_APP.dll");
                 }
                 else if (Program.configEntity.lisCsp.Contains("30686"))
                 {
-                    SKFHelper.RepaireLicensed("C:\\Program Files (x86)\\HTDriver\\30686\\GEA.dll");
+                    SyreRen.USB.SKFHelper.RepaireLicensed("C:\\Program Files (x86)\\HTDriver\\30686\\GEA.dll");
                 }
                 return retEntity;
             }
