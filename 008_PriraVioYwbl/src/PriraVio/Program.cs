@@ -48,7 +48,6 @@ namespace PriraVio
                 return false;
             }
             configEntity.Access_Token = retToken.data.access_token;
-            configEntity.TokenTime = DateTime.Now;
             RetEntity<UserEntity> retUser = LoginApi.GetUserInfo(configEntity.UserName, configEntity.Access_Token);
             if (retUser.code != "200")
             {
