@@ -275,6 +275,11 @@ namespace PelleTia {
                             }
                         }
                     }
+                    catch (InvalidOperationException)
+                    {
+                        // CloseServer stopped the listener: AcceptSocket no longer waits.
+                        break;
+                    }
                     catch (Exception ex)
                     {
                         Console.WriteLine("发生错误 : {0} ", ex);
