@@ -2,6 +2,7 @@
 # Starts the program (part 008, GarvedexSeal.exe) under Mono against the stand-ins: builds it, runs the
 # business server stand-in on the port of ApiUrl in its App.config with a fresh data folder, and gives
 # it a copy of the soft token. Without a display it runs under Xvfb. Usage: bash start.sh
+# (or: bash start.sh <exe> [args], e.g. the form driver, run the same way from the program's folder)
 set -e
 root=$(cd "$(dirname "$0")" && pwd)
 dotnet build -v q -nologo -clp:ErrorsOnly "$root/008_PriraVioYwbl/PriraVio.csproj"
@@ -10,11 +11,13 @@ bin=$root/008_PriraVioYwbl/bin/Debug
 port=$(sed -n 's|.*key="ApiUrl" value="http://127.0.0.1:\([0-9]*\)".*|\1|p' "$bin/GarvedexSeal.exe.config")
 run=$(mktemp -d)
 cp -r "$root/stubs/SoftToken" "$run/token"
+export SOFTTOKEN_DIR=$run/token LD_LIBRARY_PATH=$root/stubs/native/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}
+export MONO_IOMAP=all MONO_BROWSER_ENGINE=webkit HRSEAL_URL=http://127.0.0.1:$port
 mono "$root/stubs/ApiServer/bin/Debug/ApiServer.exe" "$port" "$run/server" > "$run/server.out" 2>&1 &
 server=$!
 trap 'kill $server' EXIT
 until (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null; do sleep 0.2; done
-export SOFTTOKEN_DIR=$run/token LD_LIBRARY_PATH=$root/stubs/native/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}
-export MONO_IOMAP=all MONO_BROWSER_ENGINE=webkit
 cd "$bin"
-if [ -n "$DISPLAY" ]; then mono GarvedexSeal.exe; else xvfb-run -a mono GarvedexSeal.exe; fi
+exe=${1:-GarvedexSeal.exe}
+[ $# -gt 0 ] && shift
+if [ -n "$DISPLAY" ]; then mono "$exe" "$@"; else xvfb-run -a mono "$exe" "$@"; fi

@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// Plays the user at the program's windows: logs in through PriraVio.Program with the seed
+    /// account, opens a form from HomeForm's button as the user would, and answers each message box
+    /// the job shows (the first button), recording its text. The form's page is played by the test,
+    /// which calls the form's public methods as the page's script would.
+    /// </summary>
+    public static class FormHarness
+    {
+        static readonly Type Program = typeof(PriraVio.HomeForm).Assembly.GetType("PriraVio.Program");
+        static readonly FieldInfo MessageText = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic)
+            .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        public static MitaVo.ConfigEntity Config => (MitaVo.ConfigEntity)Program.GetField("configEntity").GetValue(null);
+
+        /// <summary>Logs in with the seed account and the program's settings (on the token of the SoftTokenFixture in force).</summary>
+        public static void Login()
+        {
+            Config.APP_TITLE = "CA助手";
+            Config.APP_NAME = "-业务办理";
+            Config.APP_ID = "1";
+            Config.AppType = "1";
+            Config.OrderSource = "01";
+            Config.CAOU = "entCert";
+            Config.UserName = "13800000001";
+            Config.PassWord = "Test@123456";
+            if (!(bool)Program.GetMethod("Login").Invoke(null, null)) throw new InvalidOperationException("login failed");
+        }
+
+        /// <summary>Runs job, answering every message box it shows; returns their texts.</summary>
+        public static List<string> Run(Action job)
+        {
+            List<string> shown = new List<string>();
+            using (Timer timer = new Timer { Interval = 150 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => MessageText.DeclaringType.IsInstanceOfType(f)).ToList())
+                    {
+                        shown.Add((string)MessageText.GetValue(box));
+                        box.AcceptButton?.PerformClick();
+                        box.Close();
+                    }
+                };
+                timer.Start();
+                job();
+                Application.DoEvents();
+            }
+            return shown;
+        }
+
+        /// <summary>Clicks HomeForm's button named text and returns the form it opened (null when it closed itself).</summary>
+        public static T Open<T>(string text, string orderId = null) where T : Form
+        {
+            PriraVio.HomeForm home = Application.OpenForms.OfType<PriraVio.HomeForm>().FirstOrDefault() ?? new PriraVio.HomeForm();
+            home.Show();
+            if (orderId != null) home.Controls[0].Controls.OfType<TextBox>().First().Text = orderId;
+            home.Controls[0].Controls.OfType<Button>().First(b => b.Text == text).PerformClick();
+            Application.DoEvents();
+            return Application.OpenForms.OfType<T>().LastOrDefault();
+        }
+
+        /// <summary>The script calls the form made to its page (function and argument text).</summary>
+        public static List<Mono.WebKit.ScriptCall> Calls(string function) => Mono.WebKit.ScriptLog.Calls.Where(c => c.Function == function).ToList();
+    }
+}
