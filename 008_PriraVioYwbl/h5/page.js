@@ -15,7 +15,7 @@ function show(id, on) { var e = $(id); if (e) e.style.display = on ? '' : 'none'
 function parse(s) { return s ? JSON.parse(s) : null; }
 function fill(o) { var k; for (k in o) put(k, o[k]); }
 // The fields named (ids are the OrderEntity's names), added to o, as JSON.
-function form(names, o) {
+function fields(names, o) {
     var i;
     o = o || {};
     for (i = 0; i < names.length; i++) o[names[i]] = val(names[i]);
