@@ -641,13 +641,13 @@ namespace PriraVio.Ywbl
                 {
                     FormHelper.ShowWarning(retEntity.msg, "支付");
                     // Tells the page to stop its timer after an error.
-                    webBrowser1.Document.InvokeScript("clearDingshi", null);
+                    webBrowser1.Document.InvokeScript("clearDingshi");
                 }
             }
             catch (Exception ex)
             {
                 FormHelper.ShowWarning(ex.Message, "支付");
-                webBrowser1.Document.InvokeScript("clearDingshi", null);
+                webBrowser1.Document.InvokeScript("clearDingshi");
             }
         }
 

@@ -813,13 +813,13 @@ namespace PriraVio.Ywbl
                 {
                     FormHelper.ShowWarning(retPayEntity.msg, "支付");
                     // Failures call clearDingshi on the page as well as warning.
-                    webBrowser1.Document.InvokeScript("clearDingshi", null);
+                    webBrowser1.Document.InvokeScript("clearDingshi");
                 }
             }
             catch (Exception ex)
             {
                 FormHelper.ShowWarning(ex.Message, "支付");
-                webBrowser1.Document.InvokeScript("clearDingshi", null);
+                webBrowser1.Document.InvokeScript("clearDingshi");
             }
         }
         public void ReQrCode()
