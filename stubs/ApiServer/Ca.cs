@@ -124,10 +124,11 @@ public static class Ca
         values.Add(name);
         X509Name subject = new X509Name(oids, values);
 
+        // A key update (3402) adds its period to the old end when that is still ahead; a modify (3401B) keeps the old end.
         int months;
-        DateTime nb = DateTime.Now, na;
-        if (int.TryParse(X("Period"), out months) && months > 0) na = nb.AddMonths(months);
-        else if (!DateTime.TryParse(X("NotAfter"), out na)) na = nb.AddMonths(12);
+        DateTime nb = DateTime.Now, na, end = old == null ? nb : DateTime.Parse(S(old, "NotAfter"));
+        if (int.TryParse(X("Period"), out months) && months > 0) na = (type == "3402" && end > nb ? end : nb).AddMonths(months);
+        else if (!DateTime.TryParse(X("NotAfter"), out na)) na = type == "3401B" ? end : nb.AddMonths(12);
 
         string kind = sm2 ? "sm2" : "rsa", dir = Path.Combine(Dir, "ca");
         X509Certificate caCert = new X509CertificateParser().ReadCertificate(File.ReadAllBytes(Path.Combine(dir, "ca_" + kind + "_cert.pem")));
