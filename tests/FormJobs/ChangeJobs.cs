@@ -99,7 +99,7 @@ namespace Security.FormJobs
                 JObject package = JArray.Parse(form.PackageListStr).Cast<JObject>().First();
                 string paid = PayOrder(form, "03", package, () => form.SaveCp(Cp(package)), form.SaveFp, form.CreateOrder, form.IsPay);
                 Await(form, "showSuccess", form.DeferCert);
-                return paid + "; renewed: " + Key() + ", " + Seals("JSZY_SealTool.dll");
+                return paid + "; renewed: status " + NewestOrder("03").status + ", " + Key() + ", " + Seals("JSZY_SealTool.dll");
             });
         }
 
@@ -116,7 +116,7 @@ namespace Security.FormJobs
                 JObject package = JArray.Parse(form.PackageListStr).Cast<JObject>().First();
                 string paid = PayOrder(form, "03", package, () => form.SaveCp(Cp(package)), form.SaveFp, form.CreateOrder, form.IsPay);
                 Await(form, "showSuccess", form.DeferCert);
-                return paid + "; renewed: " + Key() + ", " + Seals("JSZY_SealTool.dll");
+                return paid + "; renewed: status " + NewestOrder("03").status + ", " + Key() + ", " + Seals("JSZY_SealTool.dll");
             });
         }
 
@@ -140,7 +140,9 @@ namespace Security.FormJobs
         {
             return Play(() =>
             {
-                Wait(() => CacheApi.ZhushouNewPlugList().data != null, "the cached plug-in list");
+                // The login caches the plug-in list in the background; MelraTia reads it once written.
+                string cache = Path.Combine(Application.StartupPath, "Cache", "ZhuShouNewPlugList.txt");
+                Wait(() => File.Exists(cache) && File.GetLastWriteTime(cache) >= loggedIn && CacheApi.ZhushouNewPlugList().data != null, "the cached plug-in list");
                 ZhushouNewPlugEntity plug = CacheApi.ZhushouNewPlugList().data.First();
                 string file = Path.Combine(Application.StartupPath, "chajian", plug.id + "(" + plug.version + ")" + Path.GetExtension(plug.downurl));
                 File.Delete(file);
@@ -220,7 +222,7 @@ namespace Security.FormJobs
 
         internal static OrderEntity NewestOrder(string type)
         {
-            return OrderApi.GetWebList(new OrderParamEntity { pageNum = 1, pageSize = 1, orderType = type }, FormHarness.Config.Access_Token).data.First();
+            return OrderApi.GetWebList(new OrderParamEntity { pageNum = 1, pageSize = 5, orderType = type }, FormHarness.Config.Access_Token).data.OrderByDescending(o => o.orderid).First();
         }
 
         /// <summary>The signing certificate on the key now (logging in again reads the key).</summary>
@@ -240,6 +242,7 @@ namespace Security.FormJobs
 
         // What the job has produced so far, reported with the step it stopped at.
         static string produced;
+        static DateTime loggedIn;
 
         static string Play(Func<string> job)
         {
@@ -247,6 +250,7 @@ namespace Security.FormJobs
             produced = null;
             // The program's Main reads this setting with the others; the harness's login leaves it out.
             FormHarness.Config.FileUrl = SyreRen.Common.ConfigHelper.GetConfigValue("FileUrl");
+            loggedIn = DateTime.Now;
             FormHarness.Login();
             List<string> shown = FormHarness.Run(() =>
             {
