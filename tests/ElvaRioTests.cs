@@ -45,7 +45,7 @@ namespace Security.Tests
             string token = Token();
             Assert.Contains(ItemApi.GetItemListByUserId(token).data, i => i.id == "1");
             // A package with a certificate and no seal.
-            RetEntity<System.Collections.Generic.IList<PackageEntity>> packages = PackageApi.GetPackageList("01", "normal", "1", "1", token, true, false);
+            RetEntity<System.Collections.Generic.IList<PackageEntity>> packages = PackageApi.GetPackageList("01", "01", "1", "1", token, true, false, "01");
             Assert.Equal("12", Assert.Single(packages.data).id);
             Assert.Equal("103", ProductApi.GetCAProduct(ProductApi.GetProductListByPackageId("12", token)).id);
         }
