@@ -41,13 +41,45 @@ namespace Security.FormJobs
                 string payText = Pay(Await("showQrCode", mark));
                 form.IsPay();
                 Await("payBack", mark);
-                string orderid = Order(form).orderid;
-                MitaVo.OrderEntity order = ElvaRio.OrderApi.GetOrderDetail(orderid, FormHarness.Config.Access_Token).data;
                 form.CloseForm();
-                result = "order " + orderid + " (" + order.cusname + ", package " + order.packageid + ", " + order.jine + ", files "
-                    + string.Join(",", order.orderFiles.Select(f => f.fileType).OrderBy(t => t)) + "), QR " + payText + ", status " + order.status;
+                result = Describe(Order(form).orderid) + ", QR " + payText;
             }).ForEach(m => Console.WriteLine("  [message] " + m));
             return result;
+        }
+
+        /// <summary>个人新办: applicant, documents, package, invoice and post, order paid by transfer (voucher).</summary>
+        public static string NewPersonalCA()
+        {
+            string result = null;
+            FormHarness.Run(() =>
+            {
+                int mark = ScriptLog.Calls.Count;
+                ApplyGrForm form = FormHarness.Open<ApplyGrForm>("个人新办");
+                Wait(() => form.ItemStr != null && form.PaymentAccountListStr != "");
+                Choose(() => form.ChooseImg("05", "imgSfzzm", "身份证人像面", 800), Image("sfzzm"));
+                Choose(() => form.ChooseImg("06", "imgSfzfm", "身份证国徽面", 800), Image("sfzfm"));
+                form.SaveJbr(JsonConvert.SerializeObject(new { jbrName = "李个人", jbrCardNo = "320102198505054321", jbrEmail = "li@example.com" }));
+                Choose(() => form.ChooseImg("01", "imgSqd", "申请单", 800), Image("sqd"));
+                JObject package = JArray.Parse(form.PackageListStr).Cast<JObject>().First();
+                form.SaveCp(JsonConvert.SerializeObject(new { packageid = package["id"] + "@" + package["year"], num = "1", jine = (string)package["price"] }));
+                form.SaveFp(JsonConvert.SerializeObject(new { needfp = "1", gmfMc = "李个人", gmfNssbh = "320102198505054321", gmfDzyx = "li@example.com", sendLx = "1", sendAddres = "南京市玄武区测试路1号" }));
+                form.GetTransferPay();
+                string transfer = Await("showTransfer", mark).Arguments;
+                Choose(() => form.ChooseImg("31", "imgZzpz", "转账凭证", 800), Image("zzpz"));
+                form.CreateOrder("09");
+                Await("showkf", mark);
+                form.CloseForm();
+                result = Describe(Order(form).orderid) + ", transfer to " + transfer;
+            }).ForEach(m => Console.WriteLine("  [message] " + m));
+            return result;
+        }
+
+        /// <summary>The order as the server holds it.</summary>
+        static string Describe(string orderid)
+        {
+            MitaVo.OrderEntity order = ElvaRio.OrderApi.GetOrderDetail(orderid, FormHarness.Config.Access_Token).data;
+            return "order " + orderid + " (" + order.cusname + " " + order.cuszjlx + " " + order.cuszjhm + ", package " + order.packageid + ", " + order.jine + ", pay " + order.payType
+                + ", files " + string.Join(",", order.orderFiles.Select(f => f.fileType).OrderBy(t => t)) + ") status " + order.status;
         }
 
         /// <summary>The order the form made (its field orderEntity).</summary>
