@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -22,8 +23,7 @@ namespace Security.FormJobs
         /// <summary>单位新办: agent, unit, documents, package, invoice, order, payment QR, paid status.</summary>
         public static string NewUnitCA()
         {
-            string result = null;
-            FormHarness.Run(() =>
+            return Play(() =>
             {
                 int mark = ScriptLog.Calls.Count;
                 ApplyDwForm form = FormHarness.Open<ApplyDwForm>("单位新办");
@@ -42,16 +42,14 @@ namespace Security.FormJobs
                 form.IsPay();
                 Await("payBack", mark);
                 form.CloseForm();
-                result = Describe(Order(form).orderid) + ", QR " + payText;
-            }).ForEach(m => Console.WriteLine("  [message] " + m));
-            return result;
+                return Describe(Order(form).orderid) + ", QR " + payText;
+            });
         }
 
         /// <summary>个人新办: applicant, documents, package, invoice and post, order paid by transfer (voucher).</summary>
         public static string NewPersonalCA()
         {
-            string result = null;
-            FormHarness.Run(() =>
+            return Play(() =>
             {
                 int mark = ScriptLog.Calls.Count;
                 ApplyGrForm form = FormHarness.Open<ApplyGrForm>("个人新办");
@@ -69,9 +67,53 @@ namespace Security.FormJobs
                 form.CreateOrder("09");
                 Await("showkf", mark);
                 form.CloseForm();
-                result = Describe(Order(form).orderid) + ", transfer to " + transfer;
-            }).ForEach(m => Console.WriteLine("  [message] " + m));
-            return result;
+                return Describe(Order(form).orderid) + ", transfer to " + transfer;
+            });
+        }
+
+        /// <summary>订单办理: the operator approves a paid unit order; its certificate is issued into a new key.</summary>
+        public static string ApproveAndIssue()
+        {
+            return Play(() =>
+            {
+                int mark = ScriptLog.Calls.Count;
+                string token = FormHarness.Config.Access_Token;
+                MitaVo.OrderEntity order = ElvaRio.OrderApi.AddOrder(new MitaVo.OrderEntity
+                {
+                    itemid = "1", packageid = "12", year = "1", freemonth = "0", num = "1", jine = "300", custype = "01", ordertype = "01", status = "4",
+                    cusname = "南京签发测试有限公司", cuszjlx = "38_N", cuszjhm = "91320100MA1QF0001X", rylx = "1_22", itemExt = ElvaRio.ItemApi.GetItemByID("1", token).data.ext,
+                    jbrName = "张测试", jbrEmail = "zhang@example.com", jbrTelphone = "13800000001"
+                }, token).data;
+                // The CFCA control's installer registers its class under the 32-bit view; the request step checks it.
+                Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"WOW6432Node\CLSID\{71BB5253-EF2B-4C5B-85FF-1FD6A03C29A6}").Close();
+                string key = Environment.GetEnvironmentVariable("SOFTTOKEN_DIR"), newKey = NewKey(key);
+                Environment.SetEnvironmentVariable("SOFTTOKEN_DIR", newKey);
+                try
+                {
+                    ApplyForm form = FormHarness.Open<ApplyForm>("订单办理", order.orderid);
+                    Wait(() => form.OrderStr != null);
+                    form.BanLi("1", "");
+                    Await("showSuccess", mark);
+                    IEnumerable<string> certs = SyreRen.Cert.OneCertHelper.GeCerttList(FormHarness.Config.lisCsp).data.Select(c => c.SerialNumber + " " + c.CertType + " " + c.Subject);
+                    form.CloseForm();
+                    return Describe(order.orderid) + ", key " + File.ReadAllText(Path.Combine(newKey, "serial.txt")) + " holds " + string.Join("; ", certs);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("SOFTTOKEN_DIR", key);
+                    Directory.Delete(newKey, true);
+                }
+            });
+        }
+
+        /// <summary>A new key as it comes from the maker: the device files of the key in use, its own number, nothing on it.</summary>
+        static string NewKey(string key)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "newkey-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            foreach (string f in new[] { "pin.txt", "provider.txt", "usb.txt" }) File.Copy(Path.Combine(key, f), Path.Combine(dir, f));
+            File.WriteAllText(Path.Combine(dir, "serial.txt"), "JS" + DateTime.Now.ToString("yyMMddHHmmss"));
+            return dir;
         }
 
         /// <summary>The order as the server holds it.</summary>
@@ -79,7 +121,19 @@ namespace Security.FormJobs
         {
             MitaVo.OrderEntity order = ElvaRio.OrderApi.GetOrderDetail(orderid, FormHarness.Config.Access_Token).data;
             return "order " + orderid + " (" + order.cusname + " " + order.cuszjlx + " " + order.cuszjhm + ", package " + order.packageid + ", " + order.jine + ", pay " + order.payType
-                + ", files " + string.Join(",", order.orderFiles.Select(f => f.fileType).OrderBy(t => t)) + ") status " + order.status;
+                + ", files " + string.Join(",", (order.orderFiles ?? new List<MitaVo.OrderFileEntity>()).Select(f => f.fileType).OrderBy(t => t)) + ") status " + order.status;
+        }
+
+        /// <summary>Plays job through the harness: what it produced, or where it stopped, and the messages shown.</summary>
+        static string Play(Func<string> job)
+        {
+            string result = null;
+            List<string> shown = FormHarness.Run(() =>
+            {
+                try { result = job(); }
+                catch (InvalidOperationException e) { result = "stopped: " + e.Message; }
+            });
+            return result + (shown.Count > 0 ? " [messages: " + string.Join(" | ", shown) + "]" : "");
         }
 
         /// <summary>The order the form made (its field orderEntity).</summary>
@@ -142,12 +196,14 @@ namespace Security.FormJobs
             return call;
         }
 
+        /// <summary>Pumps the window messages until done, or throws when the job's forms are closed or after a minute.</summary>
         static void Wait(Func<bool> done)
         {
             DateTime end = DateTime.Now.AddSeconds(60);
             while (!done())
             {
-                if (DateTime.Now > end) throw new TimeoutException("the form did not get there; page calls: " + string.Join(" ", ScriptLog.Calls.Select(c => c.Function)));
+                if (DateTime.Now > end || !Application.OpenForms.Cast<Form>().Any(f => f.Name != "HomeForm"))
+                    throw new InvalidOperationException("the form stopped; its page calls: " + string.Join(" ", ScriptLog.Calls.Select(c => c.Function)));
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(20);
             }
