@@ -106,6 +106,29 @@ namespace Security.FormJobs
             });
         }
 
+        /// <summary>退回订单重新提交: the operator returns an order (订单办理), the user resubmits it with new documents and name.</summary>
+        public static string ResubmitReturned()
+        {
+            return Play(() =>
+            {
+                string token = FormHarness.Config.Access_Token;
+                string orderid = ElvaRio.OrderApi.AddOrder(new MitaVo.OrderEntity { itemid = "1", packageid = "12", year = "1", num = "1", jine = "300", custype = "01", ordertype = "01",
+                    status = "4", cusname = "南京退回测试有限公司", cuszjlx = "38_N", cuszjhm = "91320100MA1TH0001X" }, token).data.orderid;
+                ApplyForm apply = FormHarness.Open<ApplyForm>("订单办理", orderid);
+                Wait(() => apply.OrderStr != null);
+                apply.BanLi("0", "营业执照不清晰，名称有误");
+                Wait(() => apply.IsDisposed);
+                string returned = ElvaRio.OrderApi.GetOrderDetail(orderid, token).data.bz;
+                CxTjForm form = FormHarness.Open<CxTjForm>("退回订单重新提交", orderid);
+                Wait(() => form.OrderStr != null);
+                Choose(() => form.ChooseImg("01", "imgSqd", "申请单", 800), Image("sqd"));
+                Choose(() => form.ChooseImg("02", "imgYyzz", "营业执照", 800), Image("yyzz"));
+                form.Tj(JsonConvert.SerializeObject(new { needfp = "0" }), "南京退回测试科技有限公司", "南京退回测试科技有限公司");
+                Wait(() => form.IsDisposed);
+                return "returned (" + returned + "), resubmitted " + Describe(orderid) + ", dialog " + form.DialogResult;
+            });
+        }
+
         /// <summary>A new key as it comes from the maker: the device files of the key in use, its own number, nothing on it.</summary>
         static string NewKey(string key)
         {
