@@ -129,6 +129,26 @@ namespace Security.FormJobs
             });
         }
 
+        /// <summary>驱动检测: the drivers the key needs that are missing or outdated, each downloaded and installed.</summary>
+        public static string DriverCheck()
+        {
+            return Play(() =>
+            {
+                int mark = ScriptLog.Calls.Count;
+                JianCeForm form = FormHarness.Open<JianCeForm>("驱动检测");
+                List<string> missing = JsonConvert.DeserializeObject<List<string>>(form.LisCodes);
+                foreach (string code in missing)
+                {
+                    form.InstallFile(code);
+                    if (ScriptLog.Calls.Skip(mark).All(c => c.Function != "showNormalInfo"))
+                        form.InstallFile(JsonConvert.DeserializeObject<string>(Await("installFile", mark).Arguments));
+                    Await("showNormalInfo", mark);
+                }
+                form.CloseForm();
+                return "missing drivers " + form.LisCodes + ", page calls " + string.Join(" ", ScriptLog.Calls.Skip(mark));
+            });
+        }
+
         /// <summary>A new key as it comes from the maker: the device files of the key in use, its own number, nothing on it.</summary>
         static string NewKey(string key)
         {
