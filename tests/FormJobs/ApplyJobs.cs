@@ -149,6 +149,38 @@ namespace Security.FormJobs
             });
         }
 
+        /// <summary>其他CA换锁: the key's certificate read through the other CAs' interface, an order for a new one, paid, issued into the key.</summary>
+        public static string KeyOfOtherCA()
+        {
+            return Play(() =>
+            {
+                int mark = ScriptLog.Calls.Count;
+                // The CFCA control's installer registers its class under the 32-bit view; the request step checks it.
+                Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"WOW6432Node\CLSID\{71BB5253-EF2B-4C5B-85FF-1FD6A03C29A6}").Close();
+                HSForm form = FormHarness.Open<HSForm>("其他CA换锁");
+                string drivers = form.LisCodes;
+                form.GetKeyInfo();
+                string key = Await("setKeyInfo", mark).Arguments;
+                Choose(() => form.ChooseImg("05", "imgSfzzm", "身份证人像面", 800), Image("sfzzm"));
+                Choose(() => form.ChooseImg("06", "imgSfzfm", "身份证国徽面", 800), Image("sfzfm"));
+                form.SaveJbr(JsonConvert.SerializeObject(new { jbrName = "张测试", jbrCardNo = "320102199001011234", jbrEmail = "zhang@example.com" }));
+                Await("getPackageList", mark);
+                Choose(() => form.ChooseImg("01", "imgSqd", "申请单", 800), Image("sqd"));
+                JObject package = JArray.Parse(form.PackageListStr).Cast<JObject>().First();
+                form.SaveCp(JsonConvert.SerializeObject(new { packageid = package["id"] + "@" + package["year"], num = "1", jine = (string)package["price"] }), "", "");
+                form.SaveFp(JsonConvert.SerializeObject(new { needfp = "0", sendLx = "0" }));
+                form.CreateOrder("01");
+                Pay(Await("showQrCode", mark));
+                form.IsPay();
+                Await("payBack", mark);
+                form.DeferCert();
+                Await("showSuccess", mark);
+                IEnumerable<string> certs = SyreRen.Cert.OneCertHelper.GeCerttList(FormHarness.Config.lisCsp).data.Select(c => c.SerialNumber + " " + c.CertType + " " + c.Subject);
+                form.CloseForm();
+                return "drivers missing " + drivers + ", key " + key + "; " + Describe(Order(form).orderid) + ", key holds " + string.Join("; ", certs);
+            });
+        }
+
         /// <summary>A new key as it comes from the maker: the device files of the key in use, its own number, nothing on it.</summary>
         static string NewKey(string key)
         {
