@@ -145,7 +145,7 @@ namespace Security.FormJobs
                     Await("showNormalInfo", mark);
                 }
                 form.CloseForm();
-                return "missing drivers " + form.LisCodes + ", page calls " + string.Join(" ", ScriptLog.Calls.Skip(mark));
+                return "missing drivers " + form.LisCodes + (missing.Count == 0 ? ", nothing to install" : ", installed: " + string.Join(" ", ScriptLog.Calls.Skip(mark)));
             });
         }
 
@@ -160,7 +160,9 @@ namespace Security.FormJobs
                 HSForm form = FormHarness.Open<HSForm>("其他CA换锁");
                 string drivers = form.LisCodes;
                 form.GetKeyInfo();
-                string key = Await("setKeyInfo", mark).Arguments;
+                Await("setKeyInfo", mark);
+                MitaVo.OrderEntity old = Order(form);
+                string key = old.oldkeyno + " with " + old.oldcetno + " (" + old.oldcusname + ", " + old.freemonth + " months left)";
                 Choose(() => form.ChooseImg("05", "imgSfzzm", "身份证人像面", 800), Image("sfzzm"));
                 Choose(() => form.ChooseImg("06", "imgSfzfm", "身份证国徽面", 800), Image("sfzfm"));
                 form.SaveJbr(JsonConvert.SerializeObject(new { jbrName = "张测试", jbrCardNo = "320102199001011234", jbrEmail = "zhang@example.com" }));
