@@ -1,0 +1,289 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Windows.Forms;
+using Mono.WebKit;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using PriraVio.Ywbl;
+using Security.Tests;
+
+namespace Security.FormJobs
+{
+    /// <summary>
+    /// New certificates and orders: new unit and personal CA, approving and issuing an order,
+    /// resubmitting a returned order, the driver check and the keys of other CAs.
+    /// </summary>
+    public static class ApplyJobs
+    {
+        /// <summary>单位新办: agent, unit, documents, package, invoice, order, payment QR, paid status.</summary>
+        public static string NewUnitCA()
+        {
+            return Play(() =>
+            {
+                int mark = ScriptLog.Calls.Count;
+                ApplyDwForm form = FormHarness.Open<ApplyDwForm>("单位新办");
+                Wait(() => form.PackageListStr != null && form.PaymentAccountListStr != "");
+                Choose(() => form.ChooseImg("05", "imgSfzzm", "身份证人像面", 800), Image("sfzzm"));
+                Choose(() => form.ChooseImg("06", "imgSfzfm", "身份证国徽面", 800), Image("sfzfm"));
+                form.SaveJbr(JsonConvert.SerializeObject(new { jbrName = "张测试", jbrCardNo = "320102199001011234", jbrEmail = "zhang@example.com" }));
+                Choose(() => form.ChooseImg("02", "imgYyzz", "营业执照", 800), Image("yyzz"));
+                form.SaveDw(JsonConvert.SerializeObject(new { cusname = "南京表单测试有限公司", cuszjlx = "38_N", cuszjhm = "91320100MA1FRM001X" }));
+                Choose(() => form.ChooseImg("01", "imgSqd", "申请单", 800), Image("sqd"));
+                JObject package = JArray.Parse(form.PackageListStr).Cast<JObject>().Last();
+                form.SaveCp(JsonConvert.SerializeObject(new { packageid = package["id"] + "@" + package["year"], num = "1", jine = (string)package["price"] }));
+                form.SaveFp(JsonConvert.SerializeObject(new { needfp = "0", sendLx = "0" }));
+                form.CreateOrder("01");
+                string payText = Pay(Await("showQrCode", mark));
+                form.IsPay();
+                Await("payBack", mark);
+                form.CloseForm();
+                return Describe(Order(form).orderid) + ", QR " + payText;
+            });
+        }
+
+        /// <summary>个人新办: applicant, documents, package, invoice and post, order paid by transfer (voucher).</summary>
+        public static string NewPersonalCA()
+        {
+            return Play(() =>
+            {
+                int mark = ScriptLog.Calls.Count;
+                ApplyGrForm form = FormHarness.Open<ApplyGrForm>("个人新办");
+                Wait(() => form.ItemStr != null && form.PaymentAccountListStr != "");
+                Choose(() => form.ChooseImg("05", "imgSfzzm", "身份证人像面", 800), Image("sfzzm"));
+                Choose(() => form.ChooseImg("06", "imgSfzfm", "身份证国徽面", 800), Image("sfzfm"));
+                form.SaveJbr(JsonConvert.SerializeObject(new { jbrName = "李个人", jbrCardNo = "320102198505054321", jbrEmail = "li@example.com" }));
+                Choose(() => form.ChooseImg("01", "imgSqd", "申请单", 800), Image("sqd"));
+                JObject package = JArray.Parse(form.PackageListStr).Cast<JObject>().First();
+                form.SaveCp(JsonConvert.SerializeObject(new { packageid = package["id"] + "@" + package["year"], num = "1", jine = (string)package["price"] }));
+                form.SaveFp(JsonConvert.SerializeObject(new { needfp = "1", gmfMc = "李个人", gmfNssbh = "320102198505054321", gmfDzyx = "li@example.com", sendLx = "1", sendAddres = "南京市玄武区测试路1号" }));
+                form.GetTransferPay();
+                string transfer = Await("showTransfer", mark).Arguments;
+                Choose(() => form.ChooseImg("31", "imgZzpz", "转账凭证", 800), Image("zzpz"));
+                form.CreateOrder("09");
+                Await("showkf", mark);
+                form.CloseForm();
+                return Describe(Order(form).orderid) + ", transfer to " + transfer;
+            });
+        }
+
+        /// <summary>订单办理: the operator approves a paid unit order; its certificate is issued into a new key.</summary>
+        public static string ApproveAndIssue()
+        {
+            return Play(() =>
+            {
+                int mark = ScriptLog.Calls.Count;
+                string token = FormHarness.Config.Access_Token;
+                MitaVo.OrderEntity order = ElvaRio.OrderApi.AddOrder(new MitaVo.OrderEntity
+                {
+                    itemid = "1", packageid = "12", year = "1", freemonth = "0", num = "1", jine = "300", custype = "01", ordertype = "01", status = "4",
+                    cusname = "南京签发测试有限公司", cuszjlx = "38_N", cuszjhm = "91320100MA1QF0001X", rylx = "1_22", itemExt = ElvaRio.ItemApi.GetItemByID("1", token).data.ext,
+                    jbrName = "张测试", jbrEmail = "zhang@example.com", jbrTelphone = "13800000001"
+                }, token).data;
+                // The CFCA control's installer registers its class under the 32-bit view; the request step checks it.
+                Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"WOW6432Node\CLSID\{71BB5253-EF2B-4C5B-85FF-1FD6A03C29A6}").Close();
+                string key = Environment.GetEnvironmentVariable("SOFTTOKEN_DIR"), newKey = NewKey(key);
+                Environment.SetEnvironmentVariable("SOFTTOKEN_DIR", newKey);
+                try
+                {
+                    ApplyForm form = FormHarness.Open<ApplyForm>("订单办理", order.orderid);
+                    Wait(() => form.OrderStr != null);
+                    form.BanLi("1", "");
+                    Await("showSuccess", mark);
+                    IEnumerable<string> certs = SyreRen.Cert.OneCertHelper.GeCerttList(FormHarness.Config.lisCsp).data.Select(c => c.SerialNumber + " " + c.CertType + " " + c.Subject);
+                    form.CloseForm();
+                    return Describe(order.orderid) + ", key " + File.ReadAllText(Path.Combine(newKey, "serial.txt")) + " holds " + string.Join("; ", certs);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("SOFTTOKEN_DIR", key);
+                    Directory.Delete(newKey, true);
+                }
+            });
+        }
+
+        /// <summary>退回订单重新提交: the operator returns an order (订单办理), the user resubmits it with new documents and name.</summary>
+        public static string ResubmitReturned()
+        {
+            return Play(() =>
+            {
+                string token = FormHarness.Config.Access_Token;
+                string orderid = ElvaRio.OrderApi.AddOrder(new MitaVo.OrderEntity { itemid = "1", packageid = "12", year = "1", num = "1", jine = "300", custype = "01", ordertype = "01",
+                    status = "4", cusname = "南京退回测试有限公司", cuszjlx = "38_N", cuszjhm = "91320100MA1TH0001X" }, token).data.orderid;
+                ApplyForm apply = FormHarness.Open<ApplyForm>("订单办理", orderid);
+                Wait(() => apply.OrderStr != null);
+                apply.BanLi("0", "营业执照不清晰，名称有误");
+                Wait(() => apply.IsDisposed);
+                string returned = ElvaRio.OrderApi.GetOrderDetail(orderid, token).data.bz;
+                CxTjForm form = FormHarness.Open<CxTjForm>("退回订单重新提交", orderid);
+                Wait(() => form.OrderStr != null);
+                Choose(() => form.ChooseImg("01", "imgSqd", "申请单", 800), Image("sqd"));
+                Choose(() => form.ChooseImg("02", "imgYyzz", "营业执照", 800), Image("yyzz"));
+                form.Tj(JsonConvert.SerializeObject(new { needfp = "0" }), "南京退回测试科技有限公司", "南京退回测试科技有限公司");
+                Wait(() => form.IsDisposed);
+                return "returned (" + returned + "), resubmitted " + Describe(orderid) + ", dialog " + form.DialogResult;
+            });
+        }
+
+        /// <summary>驱动检测: the drivers the key needs that are missing or outdated, each downloaded and installed.</summary>
+        public static string DriverCheck()
+        {
+            return Play(() =>
+            {
+                int mark = ScriptLog.Calls.Count;
+                JianCeForm form = FormHarness.Open<JianCeForm>("驱动检测");
+                List<string> missing = JsonConvert.DeserializeObject<List<string>>(form.LisCodes);
+                foreach (string code in missing)
+                {
+                    form.InstallFile(code);
+                    if (ScriptLog.Calls.Skip(mark).All(c => c.Function != "showNormalInfo"))
+                        form.InstallFile(JsonConvert.DeserializeObject<string>(Await("installFile", mark).Arguments));
+                    Await("showNormalInfo", mark);
+                }
+                form.CloseForm();
+                return "missing drivers " + form.LisCodes + (missing.Count == 0 ? ", nothing to install" : ", installed: " + string.Join(" ", ScriptLog.Calls.Skip(mark)));
+            });
+        }
+
+        /// <summary>其他CA换锁: the key's certificate read through the other CAs' interface, an order for a new one, paid, issued into the key.</summary>
+        public static string KeyOfOtherCA()
+        {
+            return Play(() =>
+            {
+                int mark = ScriptLog.Calls.Count;
+                // The CFCA control's installer registers its class under the 32-bit view; the request step checks it.
+                Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"WOW6432Node\CLSID\{71BB5253-EF2B-4C5B-85FF-1FD6A03C29A6}").Close();
+                HSForm form = FormHarness.Open<HSForm>("其他CA换锁");
+                string drivers = form.LisCodes;
+                form.GetKeyInfo();
+                Await("setKeyInfo", mark);
+                MitaVo.OrderEntity old = Order(form);
+                string key = old.oldkeyno + " with " + old.oldcetno + " (" + old.oldcusname + ", " + old.freemonth + " months left)";
+                Choose(() => form.ChooseImg("05", "imgSfzzm", "身份证人像面", 800), Image("sfzzm"));
+                Choose(() => form.ChooseImg("06", "imgSfzfm", "身份证国徽面", 800), Image("sfzfm"));
+                form.SaveJbr(JsonConvert.SerializeObject(new { jbrName = "张测试", jbrCardNo = "320102199001011234", jbrEmail = "zhang@example.com" }));
+                Await("getPackageList", mark);
+                Choose(() => form.ChooseImg("01", "imgSqd", "申请单", 800), Image("sqd"));
+                JObject package = JArray.Parse(form.PackageListStr).Cast<JObject>().First();
+                form.SaveCp(JsonConvert.SerializeObject(new { packageid = package["id"] + "@" + package["year"], num = "1", jine = (string)package["price"] }), "", "");
+                form.SaveFp(JsonConvert.SerializeObject(new { needfp = "0", sendLx = "0" }));
+                form.CreateOrder("01");
+                Pay(Await("showQrCode", mark));
+                form.IsPay();
+                Await("payBack", mark);
+                form.DeferCert();
+                Await("showSuccess", mark);
+                IEnumerable<string> certs = SyreRen.Cert.OneCertHelper.GeCerttList(FormHarness.Config.lisCsp).data.Select(c => c.SerialNumber + " " + c.CertType + " " + c.Subject);
+                form.CloseForm();
+                return "drivers missing " + drivers + ", key " + key + "; " + Describe(Order(form).orderid) + ", key holds " + string.Join("; ", certs);
+            });
+        }
+
+        /// <summary>A new key as it comes from the maker: the device files of the key in use, its own number, nothing on it.</summary>
+        static string NewKey(string key)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "newkey-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            foreach (string f in new[] { "pin.txt", "provider.txt", "usb.txt" }) File.Copy(Path.Combine(key, f), Path.Combine(dir, f));
+            File.WriteAllText(Path.Combine(dir, "serial.txt"), "JS" + DateTime.Now.ToString("yyMMddHHmmss"));
+            return dir;
+        }
+
+        /// <summary>The order as the server holds it.</summary>
+        static string Describe(string orderid)
+        {
+            MitaVo.OrderEntity order = ElvaRio.OrderApi.GetOrderDetail(orderid, FormHarness.Config.Access_Token).data;
+            return "order " + orderid + " (" + order.cusname + " " + order.cuszjlx + " " + order.cuszjhm + ", package " + order.packageid + ", " + order.jine + ", pay " + order.payType
+                + ", files " + string.Join(",", (order.orderFiles ?? new List<MitaVo.OrderFileEntity>()).Select(f => f.fileType).OrderBy(t => t)) + ") status " + order.status;
+        }
+
+        /// <summary>Plays job through the harness: what it produced, or where it stopped, and the messages shown.</summary>
+        static string Play(Func<string> job)
+        {
+            string result = null;
+            List<string> shown = FormHarness.Run(() =>
+            {
+                try { result = job(); }
+                catch (InvalidOperationException e) { result = "stopped: " + e.Message; }
+            });
+            return result + (shown.Count > 0 ? " [messages: " + string.Join(" | ", shown) + "]" : "");
+        }
+
+        /// <summary>The order the form made (its field orderEntity).</summary>
+        static MitaVo.OrderEntity Order(Form form)
+        {
+            return (MitaVo.OrderEntity)form.GetType().GetField("orderEntity", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        /// <summary>Reads the payment text from the QR code shown and confirms the payment, as the payment provider does.</summary>
+        static string Pay(ScriptCall showQrCode)
+        {
+            string data = showQrCode.Arguments.Trim('"');
+            using (Bitmap bitmap = new Bitmap(new MemoryStream(Convert.FromBase64String(data.Substring(data.IndexOf(',') + 1)))))
+            {
+                string text = new ZXing.BarcodeReader().Decode(bitmap).Text;
+                using (WebClient web = new WebClient())
+                    web.UploadString(text, "POST", "");
+                return text;
+            }
+        }
+
+        /// <summary>A small picture standing for a scanned document.</summary>
+        static string Image(string name)
+        {
+            string file = Path.Combine(Path.GetTempPath(), name + ".jpg");
+            using (Bitmap bitmap = new Bitmap(60, 40))
+            {
+                using (Graphics g = Graphics.FromImage(bitmap)) g.Clear(Color.SteelBlue);
+                bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
+            return file;
+        }
+
+        /// <summary>Runs choose and answers the file dialog it opens with file (its path typed in, Open pressed).</summary>
+        static void Choose(Action choose, string file)
+        {
+            Type dialogForm = typeof(CommonDialog).GetNestedType("DialogForm", BindingFlags.NonPublic);
+            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            using (Timer timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(dialogForm.IsInstanceOfType);
+                    if (dialog == null) return;
+                    timer.Stop();
+                    object owner = dialogForm.GetField("owner", flags).GetValue(dialog);
+                    ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", flags).GetValue(owner)).Text = file;
+                    ((Button)typeof(FileDialog).GetField("openSaveButton", flags).GetValue(owner)).PerformClick();
+                };
+                timer.Start();
+                choose();
+            }
+        }
+
+        /// <summary>Waits (pumping the window messages) for the form's call of fn to its page after mark.</summary>
+        static ScriptCall Await(string fn, int mark)
+        {
+            ScriptCall call = null;
+            Wait(() => (call = ScriptLog.Calls.Skip(mark).LastOrDefault(c => c.Function == fn)) != null);
+            return call;
+        }
+
+        /// <summary>Pumps the window messages until done, or throws when the job's forms are closed or after a minute.</summary>
+        static void Wait(Func<bool> done)
+        {
+            DateTime end = DateTime.Now.AddSeconds(60);
+            while (!done())
+            {
+                if (DateTime.Now > end || !Application.OpenForms.Cast<Form>().Any(f => f.Name != "HomeForm"))
+                    throw new InvalidOperationException("the form stopped; its page calls: " + string.Join(" ", ScriptLog.Calls.Select(c => c.Function)));
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+    }
+}
