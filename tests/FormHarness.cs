@@ -67,6 +67,37 @@ namespace Security.Tests
             return Application.OpenForms.OfType<T>().LastOrDefault();
         }
 
+        /// <summary>Pumps the message loop until done holds (the forms call the server in the background); false after 60 s.</summary>
+        public static bool Until(Func<bool> done)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(60); !done(); System.Threading.Thread.Sleep(20))
+            {
+                if (DateTime.Now > end) return false;
+                Application.DoEvents();
+            }
+            return true;
+        }
+
+        /// <summary>Runs pick, answering the file dialog it opens with file, as the user choosing it.</summary>
+        public static void Pick(string file, Action pick)
+        {
+            using (Timer timer = new Timer { Interval = 150 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        FileDialog dialog = form.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) as FileDialog;
+                        if (dialog == null) continue;
+                        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).Text = file;
+                        typeof(FileDialog).GetMethod("OnClickOpenSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, EventArgs.Empty });
+                    }
+                };
+                timer.Start();
+                pick();
+            }
+        }
+
         /// <summary>The script calls the form made to its page (function and argument text).</summary>
         public static List<Mono.WebKit.ScriptCall> Calls(string function) => Mono.WebKit.ScriptLog.Calls.Where(c => c.Function == function).ToList();
     }

@@ -628,13 +628,13 @@ namespace PriraVio.Ywbl
                 else
                 {
                     FormHelper.ShowWarning(retEntity.msg, "支付");
-                    webBrowser1.Document.InvokeScript("clearDingshi", null);
+                    webBrowser1.Document.InvokeScript("clearDingshi");
                 }
             }
             catch (Exception ex)
             {
                 FormHelper.ShowWarning(ex.Message, "支付");
-                webBrowser1.Document.InvokeScript("clearDingshi", null);
+                webBrowser1.Document.InvokeScript("clearDingshi");
             }
         }
         public void ReQrCode()

@@ -877,14 +877,14 @@ namespace PriraVio.Ywbl
                     string sealName = dr["sealname"].ToString();
                     // The part before the first '-' must be an integer, or int.Parse throws.
                     int sealType = int.Parse(sealName.Split('-')[0]);
-                    string tempDir = Application.StartupPath + "\\temp";
+                    string tempDir = Path.Combine(Application.StartupPath, "temp");
                     if (!Directory.Exists(tempDir))
                     {
                         Directory.CreateDirectory(tempDir);
                     }
                     // Seals of the same type share this file. Each one is uploaded before the next
                     // overwrites it.
-                    string pngPath = tempDir + "\\" + sealType.ToString() + ".png";
+                    string pngPath = Path.Combine(tempDir, sealType.ToString() + ".png");
                     byte[] sealBytes = Convert.FromBase64String(dr["sealdata"].ToString());
                     MemoryStream sealStream = new MemoryStream(sealBytes);
                     Bitmap sealImage = new Bitmap(sealStream);

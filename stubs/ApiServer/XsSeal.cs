@@ -8,7 +8,7 @@
 //     newest business of the project), valid validtime ("12月", "1年") from now, for a renewal from
 //     the end of the old one -> <business>
 //   SearchBuBan / SearchTuiBan  requestinfo projectname, customername (, keysn) -> <businesslist>
-//   ApplyBuBan  <businesslist> with the business and its seals -> the reissued business (type 8)
+//   ApplyBuBan  <businesslist> with the business and its seals (each part may carry its XML declaration) -> the reissued business (type 8)
 //     now of the key in use;  ApplyTuiBan -> the business withdrawn (istuiban 1)
 //   WriteSealInfos  a business of this key (its XML or requestinfo/businessid) -> the business
 // and the XS invoice service at the setting XsFpUrl (.../XS_API_Invoice.ashx): a JSON POST of the
@@ -51,7 +51,7 @@ public static class XsSeal
         using (HMACSHA1 mac = new HMACSHA1(Encoding.UTF8.GetBytes(S(app, "appsecret") ?? "")))
             if (app == null || BitConverter.ToString(mac.ComputeHash(Encoding.UTF8.GetBytes(action + keysn + data))).Replace("-", "") != f["sign"])
                 throw new ApiError("403", "应用认证失败");
-        XElement x = XElement.Parse(Gbk.GetString(Convert.FromBase64String(data)));
+        XElement x = XElement.Parse(Regex.Replace(Gbk.GetString(Convert.FromBase64String(data)), @"<\?xml[^>]*\?>", ""));
         string T(string name) => (string)x.Element(name) ?? "";
         switch (action)
         {
