@@ -300,6 +300,7 @@ namespace PriraVio.Ywbl
             {
                 FormHelper.ShowWarning("当前签章已过期，无法补发，请延期后再补发！", "检测");
                 Close();
+                return;
             }
             string oe = JsonConvert.SerializeObject(orderEntity);
             webBrowser1.Document.InvokeScript("setKeyInfo", new object[] { oe });

@@ -360,7 +360,8 @@ public static class Routes
         R("GET", "jshr/yw/new/{orderid}", r => Newest(Db.By("yw", "orderId", r.P["orderid"])));
         R("GET", "jshr/yw/qz/key/{keyno}", r => Newest(Db.By("yw", "keyno", r.P["keyno"])));
         R("GET", "jshr/yw/c/list", r => Arr(Filter(Db["yw"], r, "orderId")));
-        R("GET", "jshr/yw/query/seals/type/{keyno}", r => new JArray(Db.By("yw", "keyno", r.P["keyno"]).Select(y => S(y, "ywType")).Distinct()));
+        R("GET", "jshr/yw/query/seals/type/{keyno}", r => S(Newest(Db.By("yw", "keyno", r.P["keyno"]).Where(y => new[] { "02", "05", "22" }.Contains(S(y, "ywType"))))
+            ?? throw new ApiError("404", "未查询到签章记录"), "ywType"));
         R("GET", "jshr/xsyw/new/{orderid}/{ywlx}", r =>
         {
             JObject o = Order(r.P["orderid"]);

@@ -142,5 +142,50 @@ namespace Security.FormJobs
             return "order " + order?.orderid + " type " + order?.ordertype + " status " + order?.status + ", business " + yw?.ywlx + " status " + yw?.status
                 + ", seals on the key: " + Describe(XsSeals(), before) + "; messages: " + string.Join(" | ", shown);
         }
+    
+        /// <summary>
+        /// Seal reissue: the key's XS seals and their business record, the order from BBSealSqForm, then BBSealForm
+        /// with it reissues the seals to the key.
+        /// </summary>
+        public static string SealReissue()
+        {
+            XsSealsOnKey();
+            YwApi.AddXsYw(new YwEntity { ywid = Guid.NewGuid().ToString("N"), keyno = FormHarness.Config.lisCert[0].DeviceSN, ywType = "02", ywlx = "01", status = "1" }, Token);
+            List<AlriRo.SealItemModel> before = XsSeals();
+            // The seals are lost from the key; the reissue brings them back.
+            foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("SOFTTOKEN_DIR"), "seals"), "XS_*.json")) File.Delete(file);
+            int lost = XsSeals().Count;
+            List<string> shown = FormHarness.Run(() =>
+            {
+                BBSealSqForm sq = FormHarness.Open<BBSealSqForm>("签章补办");
+                int mark = Loaded(sq);
+                sq.GetKeyInfo();
+                FormHarness.Until(() => Called(sq, "setKeyInfo", mark));
+                Documents(sq.ChooseImg);
+                sq.SaveJbr(Jbr);
+                sq.GetPackageList();
+                sq.SaveCp(JsonConvert.SerializeObject(new OrderEntity { bz = "签章补办", sendLx = "2" }));
+                FormHarness.Until(() => Called(sq, "showKfInfo", mark));
+                sq.CloseForm();
+            });
+            OrderEntity order = NewestOrder("22");
+            if (order == null) return "no order; messages: " + string.Join(" | ", shown);
+            // The back office's review names the old seal's business by its success time (nothing in the program fills it).
+            string success = SyreRen.BrabeNix.SealApplyHelper.SearchBuBan(Project, Holder).data.Last(b => b.keysn == order.oldkeyno).successtime;
+            OrderApi.ShOrder(new OrderEntity { orderid = order.orderid, oldsealsdate = success }, Token);
+            shown.AddRange(FormHarness.Run(() =>
+            {
+                BBSealForm bl = FormHarness.Open<BBSealForm>("签章补办办理", order.orderid);
+                FormHarness.Until(() => bl.IsDisposed || bl.OrderStr != null);
+                Loaded(bl);
+                if (bl.IsDisposed) return;
+                bl.BanLi("1", "");
+                FormHarness.Until(() => bl.IsDisposed);
+            }));
+            order = OrderApi.GetOrderDetail(order.orderid, Token).data;
+            YwEntity yw = YwApi.GetNewestYw(order.orderid, Token).data;
+            return "order " + order.orderid + " type " + order.ordertype + " status " + order.status + ", business " + yw?.ywType + " status " + yw?.status
+                + ", seals on the key: " + lost + " before, now " + Describe(XsSeals(), before) + "; messages: " + string.Join(" | ", shown);
+        }
     }
 }

@@ -226,9 +226,9 @@ namespace PriraVio
                             retEntity.msg = @"未支持的订单类型";
                             return retEntity;
                         }
-                        return retEntity;
+                        if (orderEntity.ordertype != "22") return retEntity;
                     }
-                    else if (bs_DicsList.Count == 1)
+                    if (bs_DicsList.Count == 1)
                     {
                         retXs_API_Business.code = "200";
                         retXs_API_Business.data = bs_DicsList[0];
