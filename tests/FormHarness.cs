@@ -32,11 +32,23 @@ namespace Security.Tests
             Config.UserName = "13800000001";
             Config.PassWord = "Test@123456";
             if (!(bool)Program.GetMethod("Login").Invoke(null, null)) throw new InvalidOperationException("login failed");
+            // Login fills the helper caches in the background; HomeForm's buttons read the plug-in list at once.
+            Until(() => ElvaRio.CacheApi.ZhushouNewPlugList()?.data != null);
         }
 
         /// <summary>Runs job, answering every message box it shows; returns their texts.</summary>
         public static List<string> Run(Action job)
         {
+            // Mono's WinForms posts every background completion to the thread that made its first form;
+            // the tests run on more than one thread, so completions are posted to this one.
+            FieldInfo invoke = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static);
+            if (invoke != null && ((Control)invoke.GetValue(null)).InvokeRequired)
+            {
+                Control control = new Control();
+                control.CreateControl();
+                invoke.SetValue(null, control);
+            }
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             List<string> shown = new List<string>();
             using (Timer timer = new Timer { Interval = 150 })
             {
