@@ -106,6 +106,7 @@ namespace Security.FormJobs
             shown.AddRange(FormHarness.Run(() =>
             {
                 BBCertForm bl = FormHarness.Open<BBCertForm>("证书补办办理", order.orderid);
+                if (bl == null) return;
                 FormHarness.Until(() => bl.IsDisposed || bl.OrderStr != null);
                 int mark = Loaded(bl);
                 if (bl.IsDisposed) return;
@@ -176,6 +177,7 @@ namespace Security.FormJobs
             shown.AddRange(FormHarness.Run(() =>
             {
                 BBSealForm bl = FormHarness.Open<BBSealForm>("签章补办办理", order.orderid);
+                if (bl == null) return;
                 FormHarness.Until(() => bl.IsDisposed || bl.OrderStr != null);
                 Loaded(bl);
                 if (bl.IsDisposed) return;
