@@ -32,11 +32,23 @@ namespace Security.Tests
             Config.UserName = "13800000001";
             Config.PassWord = "Test@123456";
             if (!(bool)Program.GetMethod("Login").Invoke(null, null)) throw new InvalidOperationException("login failed");
+            // Login fills the helper caches in the background; HomeForm's buttons read the plug-in list at once.
+            Until(() => ElvaRio.CacheApi.ZhushouNewPlugList()?.data != null);
         }
 
         /// <summary>Runs job, answering every message box it shows; returns their texts.</summary>
         public static List<string> Run(Action job)
         {
+            // Mono's WinForms posts every background completion to the thread that made its first form;
+            // the tests run on more than one thread, so completions are posted to this one.
+            FieldInfo invoke = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static);
+            if (invoke != null && ((Control)invoke.GetValue(null)).InvokeRequired)
+            {
+                Control control = new Control();
+                control.CreateControl();
+                invoke.SetValue(null, control);
+            }
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             List<string> shown = new List<string>();
             using (Timer timer = new Timer { Interval = 150 })
             {
@@ -65,6 +77,37 @@ namespace Security.Tests
             home.Controls[0].Controls.OfType<Button>().First(b => b.Text == text).PerformClick();
             Application.DoEvents();
             return Application.OpenForms.OfType<T>().LastOrDefault();
+        }
+
+        /// <summary>Pumps the message loop until done holds (the forms call the server in the background); false after 60 s.</summary>
+        public static bool Until(Func<bool> done)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(60); !done(); System.Threading.Thread.Sleep(20))
+            {
+                if (DateTime.Now > end) return false;
+                Application.DoEvents();
+            }
+            return true;
+        }
+
+        /// <summary>Runs pick, answering the file dialog it opens with file, as the user choosing it.</summary>
+        public static void Pick(string file, Action pick)
+        {
+            using (Timer timer = new Timer { Interval = 150 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        FileDialog dialog = form.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) as FileDialog;
+                        if (dialog == null) continue;
+                        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).Text = file;
+                        typeof(FileDialog).GetMethod("OnClickOpenSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, EventArgs.Empty });
+                    }
+                };
+                timer.Start();
+                pick();
+            }
         }
 
         /// <summary>The script calls the form made to its page (function and argument text).</summary>
