@@ -71,9 +71,11 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void DriverCheckFindsTheKeysDriverInstalled()
+        public void DriverCheckListsTheMissingDriverAndInstallsIt()
         {
-            Assert.StartsWith("missing drivers [], ", Run(ApplyJobs.DriverCheck));
+            string result = Run(ApplyJobs.DriverCheck);
+            Assert.StartsWith("missing drivers [\"6001\"], installed: ", result);
+            Assert.Contains("showNormalInfo", result);
         }
 
         [Fact]
