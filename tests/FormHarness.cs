@@ -90,6 +90,15 @@ namespace Security.Tests
             return true;
         }
 
+        /// <summary>Scans the payment QR code the form shows (a data URI) as the payer's phone would; returns the server's answer.</summary>
+        public static string Pay(string qr)
+        {
+            string data = qr.Trim('"');
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(new System.IO.MemoryStream(Convert.FromBase64String(data.Substring(data.IndexOf(',') + 1)))))
+            using (System.Net.WebClient web = new System.Net.WebClient())
+                return web.UploadString(new ZXing.BarcodeReader { Options = { PureBarcode = true } }.Decode(bitmap).Text, "POST", "");
+        }
+
         /// <summary>Runs pick, answering the file dialog it opens with file, as the user choosing it.</summary>
         public static void Pick(string file, Action pick)
         {

@@ -16,23 +16,14 @@ namespace AlriRo
     /// (session key wrapped with the certificate's public key, then the data in SM4-CBC with
     /// SMCrypto.ivBytes). The key is opened for each call and closed after it.
     /// </summary>
-    public class SKFHelper : IDisposable
+    public class SKFHelper : SyreRen.SKF.SKFHelper, IDisposable
     {
         #region SKF接口
-        public delegate int SKF_EnumDev(bool bPresent, StringBuilder szNameList, out IntPtr pulSize);
-        public delegate int SKF_ConnectDev(string szName, out IntPtr phDev);
-        public delegate int SKF_DisConnectDev(IntPtr hDev);
-        public delegate int SKF_GetDevInfo(IntPtr hDev, out DEVINFO pDevInfo);
-        public delegate int SKF_EnumApplication(IntPtr hDev, byte[] szAppName, out IntPtr pulSize);
-        public delegate int SKF_OpenApplication(IntPtr hDev, string szAppName, out IntPtr phApplication);
-        public delegate int SKF_CloseApplication(IntPtr hApplication);
-        public delegate int SKF_VerifyPIN(IntPtr hApplication, int ulPINType, string szPIN, out int pulRetryCount);
+        public new delegate int SKF_EnumApplication(IntPtr hDev, byte[] szAppName, out IntPtr pulSize);
         /// <summary>
         /// The PIN as bytes; they must end with a NUL.
         /// </summary>
         public delegate int SKF_VerifyPIN2(IntPtr hApplication, int ulPINType, byte[] szPIN, out int pulRetryCount);
-        public delegate int SKF_EnumContainer(IntPtr hApplication, byte[] szContainerName, out IntPtr pulSize);
-        public delegate int SKF_OpenContainer(IntPtr hApplication, string szContainerName, out IntPtr phContainer);
         public delegate int SKF_CloseContainer(IntPtr hContainer);
         /// <summary>
         /// 0 empty, 1 RSA, 2 SM2.
@@ -40,12 +31,6 @@ namespace AlriRo
         public delegate int SKF_GetContainerType(IntPtr hContainer, out int pulContainerType);
         public delegate int SKF_ExportCertificate(IntPtr hContainer, bool bSignFlag, byte[] pbCert, out IntPtr pulCertLen);
         public delegate int SKF_ExportPublicKey(IntPtr hContainer, bool bSignFlag, byte[] pbBlob, ref int pulBlobLen);
-        public delegate int SKF_DigestInit(IntPtr hDev, int ulAlgID, byte[] pPubKey, string pucID, int ulIDLen, out IntPtr phHash);
-        public delegate int SKF_Digest(IntPtr hHash, byte[] pbData, int ulDataLen, byte[] pbHashData, ref int pulHashLen);
-        /// <summary>
-        /// pSignature is an ECCSIGNATUREBLOB: r and s, 64 bytes each, values right-aligned.
-        /// </summary>
-        public delegate int SKF_ECCSignData(IntPtr hContainer, byte[] pbData, int ulDataLen, byte[] pSignature);
         /// <summary>
         /// pPubKey is an ECCPUBLICKEYBLOB (BitLen, X[64], Y[64]); pCipherText receives an
         /// ECCCIPHERBLOB (X[64], Y[64], HASH[32], CipherLen, Cipher).
@@ -69,39 +54,6 @@ namespace AlriRo
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        public struct VERSION
-        {
-            public byte major;
-            public byte minor;
-        }
-
-        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
-        public struct DEVINFO
-        {
-            public VERSION Version;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
-            public string Manufacturer;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
-            public string Issuer;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
-            public string Label;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
-            public string SerialNumber;
-            public VERSION HWVersion;
-            public VERSION FirmwareVersion;
-            public uint AlgSymCap;
-            public uint AlgAsymCap;
-            public uint AlgHashCap;
-            public uint DevAuthAlgId;
-            public uint TotalSpace;
-            public uint FreeSpace;
-            public uint MaxECCBufferSize;
-            public uint MaxBufferSize;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
-            public byte[] Reserved;
-        }
-
-        [StructLayout(LayoutKind.Sequential, Pack = 1)]
         public struct BLOCKCIPHERPARAM
         {
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
@@ -109,19 +61,6 @@ namespace AlriRo
             public uint IVLen;
             public uint PaddingType;
             public uint FeedBitLen;
-        }
-
-        public struct Struct_ECCPUBLICKEYBLOB
-        {
-            public int BitLen;
-            public byte[] XCoordinate;
-            public byte[] YCoordinate;
-        }
-
-        public struct Struct_ECCSIGNATUREBLOB
-        {
-            public byte[] r;
-            public byte[] s;
         }
         #endregion
 

@@ -295,6 +295,10 @@ public static class Routes
             o["userid"] = S(o, "userid") ?? Uid(r);
             o["userCode"] = S(o, "userCode") ?? S(r.User, "userCode");
             o["status"] = S(o, "status") ?? "2";
+            // What the server derives for a new order: no free months, the item's certificate extension, the personnel type by customer type.
+            o["freemonth"] = S(o, "freemonth") ?? "0";
+            o["itemExt"] = S(o, "itemExt") ?? S(Db.Find("item", "id", S(o, "itemid")), "ext");
+            o["rylx"] = S(o, "rylx") ?? (S(o, "custype") == "02" ? "99_53" : "1_22");
             return OrderView(Db.Add("order", "orderid", o));
         });
         R("PUT", "jshr/order", r => { Db.Merge("order", "orderid", Body(r, "orderid"), "订单"); return null; });

@@ -28,21 +28,21 @@ namespace Security.FormJobs
                 int mark = ScriptLog.Calls.Count;
                 ApplyDwForm form = FormHarness.Open<ApplyDwForm>("单位新办");
                 Wait(() => form.PackageListStr != null && form.PaymentAccountListStr != "");
-                Choose(() => form.ChooseImg("05", "imgSfzzm", "身份证人像面", 800), Image("sfzzm"));
-                Choose(() => form.ChooseImg("06", "imgSfzfm", "身份证国徽面", 800), Image("sfzfm"));
+                FormHarness.Pick(Image("sfzzm"), () => form.ChooseImg("05", "imgSfzzm", "身份证人像面", 800));
+                FormHarness.Pick(Image("sfzfm"), () => form.ChooseImg("06", "imgSfzfm", "身份证国徽面", 800));
                 form.SaveJbr(JsonConvert.SerializeObject(new { jbrName = "张测试", jbrCardNo = "320102199001011234", jbrEmail = "zhang@example.com" }));
-                Choose(() => form.ChooseImg("02", "imgYyzz", "营业执照", 800), Image("yyzz"));
+                FormHarness.Pick(Image("yyzz"), () => form.ChooseImg("02", "imgYyzz", "营业执照", 800));
                 form.SaveDw(JsonConvert.SerializeObject(new { cusname = "南京表单测试有限公司", cuszjlx = "38_N", cuszjhm = "91320100MA1FRM001X" }));
-                Choose(() => form.ChooseImg("01", "imgSqd", "申请单", 800), Image("sqd"));
+                FormHarness.Pick(Image("sqd"), () => form.ChooseImg("01", "imgSqd", "申请单", 800));
                 JObject package = JArray.Parse(form.PackageListStr).Cast<JObject>().Last();
                 form.SaveCp(JsonConvert.SerializeObject(new { packageid = package["id"] + "@" + package["year"], num = "1", jine = (string)package["price"] }));
                 form.SaveFp(JsonConvert.SerializeObject(new { needfp = "0", sendLx = "0" }));
                 form.CreateOrder("01");
-                string payText = Pay(Await("showQrCode", mark));
+                string paid = FormHarness.Pay(Await("showQrCode", mark).Arguments);
                 form.IsPay();
                 Await("payBack", mark);
                 form.CloseForm();
-                return Describe(Order(form).orderid) + ", QR " + payText;
+                return Describe(Order(form).orderid) + ", paid " + paid;
             });
         }
 
@@ -54,16 +54,16 @@ namespace Security.FormJobs
                 int mark = ScriptLog.Calls.Count;
                 ApplyGrForm form = FormHarness.Open<ApplyGrForm>("个人新办");
                 Wait(() => form.ItemStr != null && form.PaymentAccountListStr != "");
-                Choose(() => form.ChooseImg("05", "imgSfzzm", "身份证人像面", 800), Image("sfzzm"));
-                Choose(() => form.ChooseImg("06", "imgSfzfm", "身份证国徽面", 800), Image("sfzfm"));
+                FormHarness.Pick(Image("sfzzm"), () => form.ChooseImg("05", "imgSfzzm", "身份证人像面", 800));
+                FormHarness.Pick(Image("sfzfm"), () => form.ChooseImg("06", "imgSfzfm", "身份证国徽面", 800));
                 form.SaveJbr(JsonConvert.SerializeObject(new { jbrName = "李个人", jbrCardNo = "320102198505054321", jbrEmail = "li@example.com" }));
-                Choose(() => form.ChooseImg("01", "imgSqd", "申请单", 800), Image("sqd"));
+                FormHarness.Pick(Image("sqd"), () => form.ChooseImg("01", "imgSqd", "申请单", 800));
                 JObject package = JArray.Parse(form.PackageListStr).Cast<JObject>().First();
                 form.SaveCp(JsonConvert.SerializeObject(new { packageid = package["id"] + "@" + package["year"], num = "1", jine = (string)package["price"] }));
                 form.SaveFp(JsonConvert.SerializeObject(new { needfp = "1", gmfMc = "李个人", gmfNssbh = "320102198505054321", gmfDzyx = "li@example.com", sendLx = "1", sendAddres = "南京市玄武区测试路1号" }));
                 form.GetTransferPay();
                 string transfer = Await("showTransfer", mark).Arguments;
-                Choose(() => form.ChooseImg("31", "imgZzpz", "转账凭证", 800), Image("zzpz"));
+                FormHarness.Pick(Image("zzpz"), () => form.ChooseImg("31", "imgZzpz", "转账凭证", 800));
                 form.CreateOrder("09");
                 Await("showkf", mark);
                 form.CloseForm();
@@ -80,8 +80,8 @@ namespace Security.FormJobs
                 string token = FormHarness.Config.Access_Token;
                 MitaVo.OrderEntity order = ElvaRio.OrderApi.AddOrder(new MitaVo.OrderEntity
                 {
-                    itemid = "1", packageid = "12", year = "1", freemonth = "0", num = "1", jine = "300", custype = "01", ordertype = "01", status = "4",
-                    cusname = "南京签发测试有限公司", cuszjlx = "38_N", cuszjhm = "91320100MA1QF0001X", rylx = "1_22", itemExt = ElvaRio.ItemApi.GetItemByID("1", token).data.ext,
+                    itemid = "1", packageid = "12", year = "1", num = "1", jine = "300", custype = "01", ordertype = "01", status = "4",
+                    cusname = "南京签发测试有限公司", cuszjlx = "38_N", cuszjhm = "91320100MA1QF0001X",
                     jbrName = "张测试", jbrEmail = "zhang@example.com", jbrTelphone = "13800000001"
                 }, token).data;
                 // The CFCA control's installer registers its class under the 32-bit view; the request step checks it.
@@ -121,8 +121,8 @@ namespace Security.FormJobs
                 string returned = ElvaRio.OrderApi.GetOrderDetail(orderid, token).data.bz;
                 CxTjForm form = FormHarness.Open<CxTjForm>("退回订单重新提交", orderid);
                 Wait(() => form.OrderStr != null);
-                Choose(() => form.ChooseImg("01", "imgSqd", "申请单", 800), Image("sqd"));
-                Choose(() => form.ChooseImg("02", "imgYyzz", "营业执照", 800), Image("yyzz"));
+                FormHarness.Pick(Image("sqd"), () => form.ChooseImg("01", "imgSqd", "申请单", 800));
+                FormHarness.Pick(Image("yyzz"), () => form.ChooseImg("02", "imgYyzz", "营业执照", 800));
                 form.Tj(JsonConvert.SerializeObject(new { needfp = "0" }), "南京退回测试科技有限公司", "南京退回测试科技有限公司");
                 Wait(() => form.IsDisposed);
                 return "returned (" + returned + "), resubmitted " + Describe(orderid) + ", dialog " + form.DialogResult;
@@ -163,16 +163,16 @@ namespace Security.FormJobs
                 Await("setKeyInfo", mark);
                 MitaVo.OrderEntity old = Order(form);
                 string key = old.oldkeyno + " with " + old.oldcetno + " (" + old.oldcusname + ", " + old.freemonth + " months left)";
-                Choose(() => form.ChooseImg("05", "imgSfzzm", "身份证人像面", 800), Image("sfzzm"));
-                Choose(() => form.ChooseImg("06", "imgSfzfm", "身份证国徽面", 800), Image("sfzfm"));
+                FormHarness.Pick(Image("sfzzm"), () => form.ChooseImg("05", "imgSfzzm", "身份证人像面", 800));
+                FormHarness.Pick(Image("sfzfm"), () => form.ChooseImg("06", "imgSfzfm", "身份证国徽面", 800));
                 form.SaveJbr(JsonConvert.SerializeObject(new { jbrName = "张测试", jbrCardNo = "320102199001011234", jbrEmail = "zhang@example.com" }));
                 Await("getPackageList", mark);
-                Choose(() => form.ChooseImg("01", "imgSqd", "申请单", 800), Image("sqd"));
+                FormHarness.Pick(Image("sqd"), () => form.ChooseImg("01", "imgSqd", "申请单", 800));
                 JObject package = JArray.Parse(form.PackageListStr).Cast<JObject>().First();
                 form.SaveCp(JsonConvert.SerializeObject(new { packageid = package["id"] + "@" + package["year"], num = "1", jine = (string)package["price"] }), "", "");
                 form.SaveFp(JsonConvert.SerializeObject(new { needfp = "0", sendLx = "0" }));
                 form.CreateOrder("01");
-                Pay(Await("showQrCode", mark));
+                FormHarness.Pay(Await("showQrCode", mark).Arguments);
                 form.IsPay();
                 Await("payBack", mark);
                 form.DeferCert();
@@ -219,19 +219,6 @@ namespace Security.FormJobs
             return (MitaVo.OrderEntity)form.GetType().GetField("orderEntity", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
 
-        /// <summary>Reads the payment text from the QR code shown and confirms the payment, as the payment provider does.</summary>
-        static string Pay(ScriptCall showQrCode)
-        {
-            string data = showQrCode.Arguments.Trim('"');
-            using (Bitmap bitmap = new Bitmap(new MemoryStream(Convert.FromBase64String(data.Substring(data.IndexOf(',') + 1)))))
-            {
-                string text = new ZXing.BarcodeReader().Decode(bitmap).Text;
-                using (WebClient web = new WebClient())
-                    web.UploadString(text, "POST", "");
-                return text;
-            }
-        }
-
         /// <summary>A small picture standing for a scanned document.</summary>
         static string Image(string name)
         {
@@ -242,27 +229,6 @@ namespace Security.FormJobs
                 bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
             return file;
-        }
-
-        /// <summary>Runs choose and answers the file dialog it opens with file (its path typed in, Open pressed).</summary>
-        static void Choose(Action choose, string file)
-        {
-            Type dialogForm = typeof(CommonDialog).GetNestedType("DialogForm", BindingFlags.NonPublic);
-            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
-            using (Timer timer = new Timer { Interval = 100 })
-            {
-                timer.Tick += (s, e) =>
-                {
-                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(dialogForm.IsInstanceOfType);
-                    if (dialog == null) return;
-                    timer.Stop();
-                    object owner = dialogForm.GetField("owner", flags).GetValue(dialog);
-                    ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", flags).GetValue(owner)).Text = file;
-                    ((Button)typeof(FileDialog).GetField("openSaveButton", flags).GetValue(owner)).PerformClick();
-                };
-                timer.Start();
-                choose();
-            }
         }
 
         /// <summary>Waits (pumping the window messages) for the form's call of fn to its page after mark.</summary>

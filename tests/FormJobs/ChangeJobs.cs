@@ -37,8 +37,8 @@ namespace Security.FormJobs
                 XsSealOnKey();
                 BgSqForm form = FormHarness.Open<BgSqForm>("名称变更");
                 JObject package = AgentAndPackage(form);
-                Pick(Image("licence"), () => form.ChooseImg("02", "yyzz", "新营业执照", 800));
-                Pick(Image("seal"), () => form.ChooseImg("11", "seal1", "公章", 300));
+                FormHarness.Pick(Image("licence"), () => form.ChooseImg("02", "yyzz", "新营业执照", 800));
+                FormHarness.Pick(Image("seal"), () => form.ChooseImg("11", "seal1", "公章", 300));
                 Await(form, "showKfInfo", () => form.SaveCp(Cp(package), name, name));
                 OrderEntity order = NewestOrder("41");
                 produced = "order " + order.orderid + " type " + order.ordertype + " status " + order.status + " name " + order.cusname;
@@ -54,7 +54,7 @@ namespace Security.FormJobs
                 XsSealOnKey();
                 BgSqForm form = FormHarness.Open<BgSqForm>("签章变更");
                 JObject package = AgentAndPackage(form);
-                Pick(Image("seal"), () => form.ChooseImg("11", "seal1", "公章", 300));
+                FormHarness.Pick(Image("seal"), () => form.ChooseImg("11", "seal1", "公章", 300));
                 return PayOrder(form, "42", package, () => form.SaveCp(Cp(package), "", ""), form.SaveFp, form.CreateOrder, form.IsPay) + "; " + Handle(NewestOrder("42").orderid);
             });
         }
@@ -67,7 +67,7 @@ namespace Security.FormJobs
                 XsSealOnKey();
                 BgSqForm form = FormHarness.Open<BgSqForm>("副锁加章");
                 JObject package = AgentAndPackage(form);
-                Pick(Image("seal"), () => form.ChooseImg("11", "seal1", "公章", 300));
+                FormHarness.Pick(Image("seal"), () => form.ChooseImg("11", "seal1", "公章", 300));
                 return PayOrder(form, "12", package, () => form.SaveCp(Cp(package), "", ""), form.SaveFp, form.CreateOrder, form.IsPay) + "; " + Handle(NewestOrder("12").orderid);
             });
         }
@@ -87,35 +87,23 @@ namespace Security.FormJobs
         }
 
         /// <summary>证书展期: a paid renewal order, then the certificate renewed on the key and its XS seals deferred.</summary>
-        public static string RenewCert()
-        {
-            return Play(() =>
-            {
-                XsSealOnKey();
-                DeferForm form = FormHarness.Open<DeferForm>("证书展期");
-                Await(form, "setKeyInfo", form.GetKeyInfo);
-                IdCard(form.ChooseImg);
-                Await(form, "getPackageList", () => form.SaveJbr(Agent));
-                JObject package = JArray.Parse(form.PackageListStr).Cast<JObject>().First();
-                string paid = PayOrder(form, "03", package, () => form.SaveCp(Cp(package)), form.SaveFp, form.CreateOrder, form.IsPay);
-                Await(form, "showSuccess", form.DeferCert);
-                return paid + "; renewed: status " + NewestOrder("03").status + ", " + Key() + ", " + Seals("JSZY_SealTool.dll");
-            });
-        }
+        public static string RenewCert() => Renew<DeferForm>("证书展期");
 
         /// <summary>展期申请: the same renewal through DeferApplyForm.</summary>
-        public static string ApplyRenewal()
+        public static string ApplyRenewal() => Renew<DeferApplyForm>("展期申请");
+
+        static string Renew<T>(string button) where T : Form
         {
             return Play(() =>
             {
                 XsSealOnKey();
-                DeferApplyForm form = FormHarness.Open<DeferApplyForm>("展期申请");
-                Await(form, "setKeyInfo", form.GetKeyInfo);
-                IdCard(form.ChooseImg);
-                Await(form, "getPackageList", () => form.SaveJbr(Agent));
-                JObject package = JArray.Parse(form.PackageListStr).Cast<JObject>().First();
-                string paid = PayOrder(form, "03", package, () => form.SaveCp(Cp(package)), form.SaveFp, form.CreateOrder, form.IsPay);
-                Await(form, "showSuccess", form.DeferCert);
+                dynamic form = FormHarness.Open<T>(button);
+                Await((Form)form, "setKeyInfo", () => form.GetKeyInfo());
+                IdCard((a, b, c, d) => form.ChooseImg(a, b, c, d));
+                Await((Form)form, "getPackageList", () => form.SaveJbr(Agent));
+                JObject package = JArray.Parse((string)form.PackageListStr).Cast<JObject>().First();
+                string paid = PayOrder((Form)form, "03", package, () => form.SaveCp(Cp(package)), s => form.SaveFp(s), s => form.CreateOrder(s), () => form.IsPay());
+                Await((Form)form, "showSuccess", () => form.DeferCert());
                 return paid + "; renewed: status " + NewestOrder("03").status + ", " + Key() + ", " + Seals("JSZY_SealTool.dll");
             });
         }
@@ -127,7 +115,7 @@ namespace Security.FormJobs
             {
                 SealApplyForm form = FormHarness.Open<SealApplyForm>("签章申请");
                 Await(form, "setKeyInfo", form.GetKeyInfo);
-                Pick(Image("seal"), () => form.ChooseImg("11", "seal1", "公章", 300));
+                FormHarness.Pick(Image("seal"), () => form.ChooseImg("11", "seal1", "公章", 300));
                 JObject package = AgentAndPackage(form, form.ChooseImg, form.SaveJbr, () => form.PackageListStr);
                 string paid = PayOrder(form, "32", package, () => form.SaveCp(Cp(package), "", ""), form.SaveFp, form.CreateOrder, form.IsPay);
                 Await(form, "showSuccess", form.DeferCert);
@@ -178,14 +166,14 @@ namespace Security.FormJobs
         {
             IdCard(chooseImg);
             Await(form, "getPackageList", () => saveJbr(Agent));
-            Pick(Image("form"), () => chooseImg("01", "sqd", "申请单", 800));
+            FormHarness.Pick(Image("form"), () => chooseImg("01", "sqd", "申请单", 800));
             return JArray.Parse(packages()).Cast<JObject>().Single();
         }
 
         static void IdCard(Action<string, string, string, int> chooseImg)
         {
-            Pick(Image("front"), () => chooseImg("05", "sfzzm", "身份证正面", 800));
-            Pick(Image("back"), () => chooseImg("06", "sfzfm", "身份证反面", 800));
+            FormHarness.Pick(Image("front"), () => chooseImg("05", "sfzzm", "身份证正面", 800));
+            FormHarness.Pick(Image("back"), () => chooseImg("06", "sfzfm", "身份证反面", 800));
         }
 
         static string Cp(JObject package) => new JObject { ["itemid"] = (string)package["itemId"], ["packageid"] = package["id"] + "@" + package["year"], ["num"] = "1", ["jine"] = (string)package["price"] }.ToString();
@@ -196,10 +184,7 @@ namespace Security.FormJobs
             Await(form, "getFpInfo", saveCp);
             Await(form, "activeStep", () => saveFp(Invoice));
             string qr = Await(form, "showQrCode", () => createOrder("01"));
-            string paid;
-            using (Bitmap bitmap = new Bitmap(new MemoryStream(Convert.FromBase64String(qr.Substring(qr.IndexOf(',') + 1).TrimEnd('"')))))
-            using (WebClient web = new WebClient())
-                paid = web.UploadString(new ZXing.BarcodeReader().Decode(bitmap).Text, "POST", "");
+            string paid = FormHarness.Pay(qr);
             Await(form, "payBack", isPay);
             OrderEntity order = NewestOrder(type);
             return produced = "order " + order.orderid + " type " + order.ordertype + " package " + package["alias"] + " " + order.jine + " paid (" + JObject.Parse(paid)["data"] + ") status " + order.status;
@@ -290,25 +275,6 @@ namespace Security.FormJobs
                 if (DateTime.Now > end) throw new JobStopped("no " + what);
                 Application.DoEvents();
                 Thread.Sleep(20);
-            }
-        }
-
-        /// <summary>Runs act, answering its file dialog with file (as the user picks it).</summary>
-        static void Pick(string file, Action act)
-        {
-            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 })
-            {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "DialogForm").ToList())
-                    {
-                        FileDialog owner = (FileDialog)dialog.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
-                        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner)).Text = file;
-                        typeof(FileDialog).GetMethod("OnClickOpenSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, new object[] { null, EventArgs.Empty });
-                    }
-                };
-                timer.Start();
-                act();
             }
         }
 

@@ -84,23 +84,30 @@ namespace Security.FormJobs
         static OrderEntity NewestOrder(string ordertype) =>
             OrderApi.GetWebList(new OrderParamEntity { pageNum = 1, pageSize = 1, orderType = ordertype }, Token).data.FirstOrDefault();
 
+        /// <summary>The reissue application on the form of button: the key read, the documents, the applicant, the package; the order is made.</summary>
+        static List<string> Apply<T>(string button) where T : Form
+        {
+            return FormHarness.Run(() =>
+            {
+                T form = FormHarness.Open<T>(button);
+                dynamic page = form;
+                int mark = Loaded(form);
+                page.GetKeyInfo();
+                FormHarness.Until(() => Called(form, "setKeyInfo", mark));
+                Documents((code, name, title, size) => page.ChooseImg(code, name, title, size));
+                page.SaveJbr(Jbr);
+                page.GetPackageList();
+                page.SaveCp(JsonConvert.SerializeObject(new OrderEntity { bz = button, sendLx = "2" }));
+                FormHarness.Until(() => Called(form, "showKfInfo", mark));
+                page.CloseForm();
+            });
+        }
+
         /// <summary>Certificate reissue: the order from BBCertSqForm, then BBCertForm with it puts a new certificate into the token.</summary>
         public static string CertReissue()
         {
             string before = File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("SOFTTOKEN_DIR"), "sign_cert.pem"));
-            List<string> shown = FormHarness.Run(() =>
-            {
-                BBCertSqForm sq = FormHarness.Open<BBCertSqForm>("证书补办");
-                int mark = Loaded(sq);
-                sq.GetKeyInfo();
-                FormHarness.Until(() => Called(sq, "setKeyInfo", mark));
-                Documents(sq.ChooseImg);
-                sq.SaveJbr(Jbr);
-                sq.GetPackageList();
-                sq.SaveCp(JsonConvert.SerializeObject(new OrderEntity { bz = "证书补办", sendLx = "2" }));
-                FormHarness.Until(() => Called(sq, "showKfInfo", mark));
-                sq.CloseForm();
-            });
+            List<string> shown = Apply<BBCertSqForm>("证书补办");
             OrderEntity order = NewestOrder("21");
             if (order == null) return "no order; messages: " + string.Join(" | ", shown);
             shown.AddRange(FormHarness.Run(() =>
@@ -156,19 +163,7 @@ namespace Security.FormJobs
             // The seals are lost from the key; the reissue brings them back.
             foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("SOFTTOKEN_DIR"), "seals"), "XS_*.json")) File.Delete(file);
             int lost = XsSeals().Count;
-            List<string> shown = FormHarness.Run(() =>
-            {
-                BBSealSqForm sq = FormHarness.Open<BBSealSqForm>("签章补办");
-                int mark = Loaded(sq);
-                sq.GetKeyInfo();
-                FormHarness.Until(() => Called(sq, "setKeyInfo", mark));
-                Documents(sq.ChooseImg);
-                sq.SaveJbr(Jbr);
-                sq.GetPackageList();
-                sq.SaveCp(JsonConvert.SerializeObject(new OrderEntity { bz = "签章补办", sendLx = "2" }));
-                FormHarness.Until(() => Called(sq, "showKfInfo", mark));
-                sq.CloseForm();
-            });
+            List<string> shown = Apply<BBSealSqForm>("签章补办");
             OrderEntity order = NewestOrder("22");
             if (order == null) return "no order; messages: " + string.Join(" | ", shown);
             // The back office's review names the old seal's business by its success time (nothing in the program fills it).

@@ -21,13 +21,10 @@ namespace SyreRen.BrabeNix
         public static RetEntity<string> GetSealInfos_JSGGZY()
         {
             RetEntity<string> _returnM = new RetEntity<string>();
-            try
+            Call(_returnM, p =>
             {
-                //对应COM中的对象
-                XSSealProvideSDKLib.XSSealOperatorClass p = new XSSealProvideSDKLib.XSSealOperatorClass();
                 //获取章信息
-                string bstrSealInfo = p.XS_API_GetSealInfo(2);
-                string bstrSealInfo_decode = Base64Helper.DecodeBase64("gbk", bstrSealInfo);
+                string bstrSealInfo_decode = Base64Helper.DecodeBase64("gbk", p.XS_API_GetSealInfo(2));
                 LogHelper.WriteLog("获取锁信息（江苏公共资源）", bstrSealInfo_decode);
                 if (!string.IsNullOrEmpty(XmlHelper.GetXmlNodeList(bstrSealInfo_decode, "sealinfos/sealinfo", "sealinfo")))
                 {
@@ -39,21 +36,7 @@ namespace SyreRen.BrabeNix
                     _returnM.code = "404";
                     _returnM.msg = "请确认当前锁是否为副锁（没有签章）？";
                 }
-            }
-            catch (System.Runtime.InteropServices.COMException cexp)
-            {
-                LogHelper.WriteLog("GetSealInfos_JSGGZY=" + cexp.Message, cexp);
-                _returnM.msg = "翔晟控件安装异常，请关闭当前应用，重新安装！";
-            }
-            catch (System.IO.FileNotFoundException)
-            {
-                _returnM.msg = "翔晟控件安装异常，请关闭当前应用，重新安装！";
-            }
-            catch (Exception ex)
-            {
-                LogHelper.WriteLog(ex.Message, ex);
-                _returnM.msg = ex.Message;
-            }
+            });
             return _returnM;
         }
 
@@ -62,57 +45,36 @@ namespace SyreRen.BrabeNix
         #region 延期接口
 
         /// <summary>
-        /// 延期接口，返回办件信息（gbk编码的base64）
+        /// 延期接口，返回办件信息（gbk编码的base64）；印章沿用原办件
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
         public static RetEntity<object> Defer(XsSealEntity model)
         {
             RetEntity<object> _returnM = new RetEntity<object>();
-            try
+            Call(_returnM, p =>
             {
-                //对应COM中的对象
-                XSSealProvideSDKLib.XSSealOperatorClass p = new XSSealProvideSDKLib.XSSealOperatorClass();
                 //设置服务参数（url、秘钥）
                 p.XS_API_SetServiceParams(SealConfig.bstrUrl, SealConfig.bstrAppKeyID, SealConfig.bstrAppSecret);
-
                 model.remark = "江苏在线接口延期";
-                //默认微信支付
-                model.paytype = "47";
-                //金额大于0为现金支付
-                if (decimal.Parse(model.receivables) > decimal.Zero)
+                //金额大于0为现金支付，否则微信支付
+                model.paytype = decimal.Parse(model.receivables) > decimal.Zero ? "43" : "47";
+                string paperType1 = string.IsNullOrEmpty(model.paperType1) ? (model.customerType == "1" ? "38" : "34") : model.paperType1;
+                StringBuilder str = new StringBuilder("<requestinfo>");
+                foreach (string[] field in new[]
                 {
-                    model.paytype = "43";
-                }
-                //延期信息拼接（印章沿用原办件）
-                StringBuilder str = new StringBuilder();
-                str.AppendFormat("<requestinfo>");
-                str.AppendFormat("<projectname>{0}</projectname>", model.projectname);
-                str.AppendFormat("<customername>{0}</customername>", model.customername);
-                str.AppendFormat("<keysn>{0}</keysn>", model.keysn);
-                str.AppendFormat("<ownedEnterprises>{0}</ownedEnterprises>", model.ownedEnterprises);
-                str.AppendFormat("<receivables>{0}</receivables>", model.receivables);
-                str.AppendFormat("<validtime>{0}</validtime>", model.validtime + "月");
-                str.AppendFormat("<paperNum1>{0}</paperNum1>", model.paperNum1);
-                str.AppendFormat("<customerType>{0}</customerType>", model.customerType);
-                str.AppendFormat("<contactor>{0}</contactor>", "1");
-                str.AppendFormat("<contactorNum>{0}</contactorNum>", "1");
-                str.AppendFormat("<typesOfPersonnel>{0}</typesOfPersonnel>", model.typesOfPersonnel);
-                if (string.IsNullOrEmpty(model.paperType1))
+                    new[] { "projectname", model.projectname }, new[] { "customername", model.customername }, new[] { "keysn", model.keysn },
+                    new[] { "ownedEnterprises", model.ownedEnterprises }, new[] { "receivables", model.receivables }, new[] { "validtime", model.validtime + "月" },
+                    new[] { "paperNum1", model.paperNum1 }, new[] { "customerType", model.customerType }, new[] { "contactor", "1" }, new[] { "contactorNum", "1" },
+                    new[] { "typesOfPersonnel", model.typesOfPersonnel }, new[] { "paperType1", paperType1 }, new[] { "remark", model.remark }, new[] { "paytype", model.paytype }
+                })
                 {
-                    str.AppendFormat("<paperType1>{0}</paperType1>", model.customerType == "1" ? "38" : "34");
+                    str.AppendFormat("<{0}>{1}</{0}>", field[0], field[1]);
                 }
-                else
-                {
-                    str.AppendFormat("<paperType1>{0}</paperType1>", model.paperType1);
-                }
-                str.AppendFormat("<remark>{0}</remark>", model.remark);
-                str.AppendFormat("<paytype>{0}</paytype>", model.paytype);
-                str.AppendFormat("</requestinfo>");
+                str.Append("</requestinfo>");
                 LogHelper.WriteLog("申请延期", str.ToString());
-                string bstrApplyData = Base64Helper.EncodeBase64("gbk", str.ToString());
                 //申请延期
-                string resultmsg = p.XS_API_ApplyYanQi(bstrApplyData);
+                string resultmsg = p.XS_API_ApplyYanQi(Base64Helper.EncodeBase64("gbk", str.ToString()));
                 if (string.IsNullOrEmpty(resultmsg))
                 {
                     _returnM.msg = "申请延期失败！";
@@ -122,14 +84,22 @@ namespace SyreRen.BrabeNix
                     _returnM.code = "200";
                     _returnM.data = resultmsg;
                 }
-            }
-            catch (System.Runtime.InteropServices.COMException cexp)
+            });
+            return _returnM;
+        }
+
+        /// <summary>
+        /// 调用翔晟控件（COM对象），控件异常时提示重新安装
+        /// </summary>
+        private static void Call<T>(RetEntity<T> _returnM, Action<XSSealProvideSDKLib.XSSealOperatorClass> call)
+        {
+            try
             {
-                LogHelper.WriteLog(cexp.Message, cexp);
-                _returnM.msg = "翔晟控件安装异常，请关闭当前应用，重新安装！";
+                call(new XSSealProvideSDKLib.XSSealOperatorClass());
             }
-            catch (System.IO.FileNotFoundException)
+            catch (Exception ex) when (ex is System.Runtime.InteropServices.COMException || ex is System.IO.FileNotFoundException)
             {
+                LogHelper.WriteLog(ex.Message, ex);
                 _returnM.msg = "翔晟控件安装异常，请关闭当前应用，重新安装！";
             }
             catch (Exception ex)
@@ -137,7 +107,6 @@ namespace SyreRen.BrabeNix
                 LogHelper.WriteLog(ex.Message, ex);
                 _returnM.msg = ex.Message;
             }
-            return _returnM;
         }
 
         #endregion
