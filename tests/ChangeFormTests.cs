@@ -99,14 +99,15 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void SealApplicationStopsAtItsPackageWithoutCertificate()
+        public void SealApplicationIssuesTheCertificateThenRefusesItsXsSeal()
         {
             using (new SoftTokenFixture())
             {
                 string result = ChangeJobs.ApplySeal();
                 Assert.Equal("7", ChangeJobs.NewestOrder("32").status);
-                Assert.Contains("stopped: SealApplyForm closed before showSuccess", result);
-                Assert.Equal(Serial, Cert.SerialNumber);
+                Assert.Contains("订单产品包错误", result);
+                Assert.NotEqual(Serial, Cert.SerialNumber);
+                Assert.Empty(XsSeals);
             }
         }
 

@@ -20,17 +20,11 @@ namespace Security.Tests
 
         public static MitaVo.ConfigEntity Config => (MitaVo.ConfigEntity)Program.GetField("configEntity").GetValue(null);
 
-        /// <summary>Logs in with the seed account and the program's settings (on the token of the SoftTokenFixture in force).</summary>
+        /// <summary>Fills Program.configEntity from the settings as Main does and logs in (on the token of the SoftTokenFixture in force).</summary>
         public static void Login()
         {
-            Config.APP_TITLE = "CA助手";
-            Config.APP_NAME = "-业务办理";
-            Config.APP_ID = "1";
-            Config.AppType = "1";
-            Config.OrderSource = "01";
-            Config.CAOU = "entCert";
-            Config.UserName = "13800000001";
-            Config.PassWord = "Test@123456";
+            foreach (PropertyInfo p in typeof(MitaVo.ConfigEntity).GetProperties().Where(p => p.PropertyType == typeof(string) && SyreRen.Common.ConfigHelper.GetConfigValue(p.Name) != ""))
+                p.SetValue(Config, SyreRen.Common.ConfigHelper.GetConfigValue(p.Name));
             if (!(bool)Program.GetMethod("Login").Invoke(null, null)) throw new InvalidOperationException("login failed");
             // Login fills the helper caches in the background; HomeForm's buttons read the plug-in list at once.
             Until(() => ElvaRio.CacheApi.ZhushouNewPlugList()?.data != null);

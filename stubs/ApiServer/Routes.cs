@@ -267,9 +267,11 @@ public static class Routes
         Func<Req, object> packages = r => Arr(Filter(Db["package"], r, "trafficType,packageType,itemId,year,useScope").Where(p =>
         {
             var prods = Db.By("product", "packageId", S(p, "id")).ToList();
-            Func<string, string, bool> has = (key, kind) => E(r.Q[key]) || prods.Any(x => S(x, "producttype") == kind) == (r.Q[key] == "1");
+            // haveCa: whether the package sells a certificate; a seal package carries a free one for the key it is written to.
+            Func<string, Func<JObject, bool>, bool> has = (key, sells) => E(r.Q[key]) || prods.Any(sells) == (r.Q[key] == "1");
             Func<string, bool> named = key => E(r.Q[key]) || prods.Any(x => (S(x, "name") ?? "").Contains(r.Q[key]));
-            return has("haveCa", "CA") && has("havaSeals", "NON_CA") && named("certName") && named("sealName");
+            return has("haveCa", x => S(x, "producttype") == "CA" && decimal.Parse(S(x, "price") ?? "0") > 0) && has("havaSeals", x => S(x, "producttype") == "NON_CA")
+                && named("certName") && named("sealName");
         }).OrderBy(p => int.Parse(S(p, "sort") ?? "0")));
         R("GET", "jshr/package/c/list/item", packages);
         R("GET", "jshr/package/c/list/item/s", packages);

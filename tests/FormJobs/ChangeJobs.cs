@@ -233,8 +233,6 @@ namespace Security.FormJobs
         {
             string result = null;
             produced = null;
-            // The program's Main reads this setting with the others; the harness's login leaves it out.
-            FormHarness.Config.FileUrl = SyreRen.Common.ConfigHelper.GetConfigValue("FileUrl");
             loggedIn = DateTime.Now;
             FormHarness.Login();
             List<string> shown = FormHarness.Run(() =>
@@ -245,7 +243,7 @@ namespace Security.FormJobs
                 }
                 catch (JobStopped e)
                 {
-                    result = (produced == null ? "" : produced + "; ") + "stopped: " + e.Message;
+                    result = (produced == null ? "" : produced + "; ") + "stopped: " + e.Message + "; " + Key();
                 }
             });
             return result + (shown.Count == 0 ? "" : " [messages: " + string.Join(" / ", shown) + "]");
