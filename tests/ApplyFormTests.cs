@@ -55,7 +55,7 @@ namespace Security.Tests
         {
             string result = Run(ApplyJobs.ApproveAndIssue);
             Assert.Equal("10", OrderOf(result).status);
-            CFCAEntity cert = Assert.Single(CFCAApi.QueryCert(new CFCAEntity { SubscriberName = "南京签发测试有限公司" }).data);
+            CFCAEntity cert = Assert.Single(CFCAApi.QueryCert(new CFCAEntity { SubscriberName = "南京表单测试有限公司" }).data);
             Assert.Equal("4", cert.CertStatus);
             Assert.Contains(cert.SerialNo.TrimStart('0') + " SM2", result);
         }

@@ -71,19 +71,14 @@ namespace Security.FormJobs
             });
         }
 
-        /// <summary>订单办理: the operator approves a paid unit order; its certificate is issued into a new key.</summary>
+        /// <summary>订单办理: the operator approves the paid order of 单位新办; its certificate is issued into a new key.</summary>
         public static string ApproveAndIssue()
         {
+            string applied = NewUnitCA();
             return Play(() =>
             {
                 int mark = ScriptLog.Calls.Count;
-                string token = FormHarness.Config.Access_Token;
-                MitaVo.OrderEntity order = ElvaRio.OrderApi.AddOrder(new MitaVo.OrderEntity
-                {
-                    itemid = "1", packageid = "12", year = "1", num = "1", jine = "300", custype = "01", ordertype = "01", status = "4",
-                    cusname = "南京签发测试有限公司", cuszjlx = "38_N", cuszjhm = "91320100MA1QF0001X",
-                    jbrName = "张测试", jbrEmail = "zhang@example.com", jbrTelphone = "13800000001"
-                }, token).data;
+                MitaVo.OrderEntity order = ElvaRio.OrderApi.GetOrderDetail(applied.Split(' ')[1], FormHarness.Config.Access_Token).data;
                 // The CFCA control's installer registers its class under the 32-bit view; the request step checks it.
                 Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"WOW6432Node\CLSID\{71BB5253-EF2B-4C5B-85FF-1FD6A03C29A6}").Close();
                 string key = Environment.GetEnvironmentVariable("SOFTTOKEN_DIR"), newKey = NewKey(key);
