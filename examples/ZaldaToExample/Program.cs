@@ -21,8 +21,10 @@ namespace ZaldaToExample
 
             var activeX = new ZaldaTo.CertActiveX();
             var collection = new ZaldaTo.CertificateCollectionX();
-            ZaldaTo.CertInfoModel info = collection.GetCertInfo();
-            Show("GetCertInfo", info == null ? "null" : info.OrgName + " " + info.OrgCode + " " + info.CertType + " key " + info.DeviceSN + " until " + info.NotAfterSystemTime);
+            // GetCertInfo lets the user pick among the key's certificates in the system's picker
+            // (X509Certificate2UI), which Mono lacks; the signing certificate is asked for by its usage.
+            ZaldaTo.CertInfoModel info = collection.GetSignCertInfo();
+            Show("GetSignCertInfo", info == null ? "null" : info.OrgName + " " + info.OrgCode + " " + info.CertType + " key " + info.DeviceSN + " until " + info.NotAfterSystemTime);
             Show("CertActiveX.PKCS1String", activeX.PKCS1String(Convert.ToBase64String(Encoding.UTF8.GetBytes("投标承诺"))));
             Show("ExtSealFile", collection.ExtSealFile(src, src + ".env"));
             string opened = collection.EnvOpen(Convert.ToBase64String(File.ReadAllBytes(src + ".env")));
