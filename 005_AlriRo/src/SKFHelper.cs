@@ -53,11 +53,14 @@ namespace AlriRo
             }
         }
 
+        /// <summary>
+        /// IV[32] as four 8-byte words: the struct stays blittable, since Mono's marshalling of a
+        /// by-value struct holding an array aborts the runtime now and then.
+        /// </summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
         public struct BLOCKCIPHERPARAM
         {
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
-            public byte[] IV;
+            public ulong IV0, IV1, IV2, IV3;
             public uint IVLen;
             public uint PaddingType;
             public uint FeedBitLen;
@@ -231,8 +234,7 @@ namespace AlriRo
                         IntPtr hKey;
                         if (Fn<SKF_ImportSessionKey>("SKF_ImportSessionKey")(hContainer, SGD_SM4_CBC, wraped, wraped.Length, out hKey) == 0)
                         {
-                            BLOCKCIPHERPARAM param = new BLOCKCIPHERPARAM { IV = new byte[32], IVLen = 16, PaddingType = 1 };
-                            Array.Copy(SMCrypto.ivBytes, param.IV, 16);
+                            BLOCKCIPHERPARAM param = new BLOCKCIPHERPARAM { IV0 = BitConverter.ToUInt64(SMCrypto.ivBytes, 0), IV1 = BitConverter.ToUInt64(SMCrypto.ivBytes, 8), IVLen = 16, PaddingType = 1 };
                             byte[] encData = data.Skip(keyLen).ToArray();
                             byte[] plain = new byte[encData.Length];
                             int plainLen = plain.Length;
