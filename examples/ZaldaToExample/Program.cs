@@ -22,7 +22,8 @@ namespace ZaldaToExample
             var activeX = new ZaldaTo.CertActiveX();
             var collection = new ZaldaTo.CertificateCollectionX();
             // GetCertInfo lets the user pick among the key's certificates in the system's picker
-            // (X509Certificate2UI), which Mono lacks; the signing certificate is asked for by its usage.
+            // (X509Certificate2UI), which Mono lacks, so it answers null here; GetSignCertInfo asks by usage.
+            Show("GetCertInfo", collection.GetCertInfo() == null ? "null" : "picked");
             ZaldaTo.CertInfoModel info = collection.GetSignCertInfo();
             Show("GetSignCertInfo", info == null ? "null" : info.OrgName + " " + info.OrgCode + " " + info.CertType + " key " + info.DeviceSN + " until " + info.NotAfterSystemTime);
             Show("CertActiveX.PKCS1String", activeX.PKCS1String(Convert.ToBase64String(Encoding.UTF8.GetBytes("投标承诺"))));
