@@ -33,7 +33,8 @@ namespace Security.Tests
                 Assert.Equal("江苏更名测试有限公司", Cert.CusName);
                 Assert.NotEqual(Serial, Cert.SerialNumber);
                 Assert.Equal(End, DateTime.Parse(Cert.NotAfterSystemTime));
-                Assert.Equal(DateTime.Now.AddYears(1).Date, DateTime.Parse(Assert.Single(XsSeals).validend).Date);
+                SealItemModel seal = Assert.Single(XsSeals);
+                Assert.Equal(new[] { "1-公章", DateTime.Now.AddYears(1).ToString("yyyy-MM-dd") }, new[] { seal.sealname, DateTime.Parse(seal.validend).ToString("yyyy-MM-dd") });
             }
         }
 

@@ -301,6 +301,9 @@ public static class Routes
             o["freemonth"] = S(o, "freemonth") ?? "0";
             o["itemExt"] = S(o, "itemExt") ?? S(Db.Find("item", "id", S(o, "itemid")), "ext");
             o["rylx"] = S(o, "rylx") ?? (S(o, "custype") == "02" ? "99_53" : "1_22");
+            // A file sent without a name is named by its type: a new seal's picture names the seal written from it.
+            foreach (JObject f in (o["orderFiles"] as JArray ?? new JArray()).Children<JObject>().Where(f => S(f, "fileName") == null))
+                f["fileName"] = S(Db.By("dict", "DictType", "henrytech_orderfile_type").FirstOrDefault(d => S(d, "DictValue") == S(f, "fileType")), "DictLabel");
             return OrderView(Db.Add("order", "orderid", o));
         });
         R("PUT", "jshr/order", r => { Db.Merge("order", "orderid", Body(r, "orderid"), "订单"); return null; });
