@@ -61,6 +61,14 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ApprovedSealOrderPutsTheCompanySealOnTheNewKey()
+        {
+            string result = Run(ApplyJobs.ApproveAndIssueWithSeal);
+            Assert.Equal("10", OrderOf(result).status);
+            Assert.Contains("seals: 1-公章 to " + System.DateTime.Now.AddYears(1).ToString("yyyy-MM-dd"), result);
+        }
+
+        [Fact]
         public void ReturnedOrderIsResubmittedWithTheNewName()
         {
             string result = Run(ApplyJobs.ResubmitReturned);

@@ -75,30 +75,49 @@ namespace Security.FormJobs
         public static string ApproveAndIssue()
         {
             string applied = NewUnitCA();
+            return Play(() => Issue(applied.Split(' ')[1]));
+        }
+
+        /// <summary>订单办理 of a paid certificate and seal order with the company seal's picture: the certificate and the XS seal go into a new key.</summary>
+        public static string ApproveAndIssueWithSeal()
+        {
             return Play(() =>
             {
-                int mark = ScriptLog.Calls.Count;
-                MitaVo.OrderEntity order = ElvaRio.OrderApi.GetOrderDetail(applied.Split(' ')[1], FormHarness.Config.Access_Token).data;
-                // The CFCA control's installer registers its class under the 32-bit view; the request step checks it.
-                Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"WOW6432Node\CLSID\{71BB5253-EF2B-4C5B-85FF-1FD6A03C29A6}").Close();
-                string key = Environment.GetEnvironmentVariable("SOFTTOKEN_DIR"), newKey = NewKey(key);
-                Environment.SetEnvironmentVariable("SOFTTOKEN_DIR", newKey);
-                try
+                string token = FormHarness.Config.Access_Token;
+                MitaVo.FileEntity seal = ElvaRio.FileApi.UpLoad(Image("seal"), token).data;
+                return Issue(ElvaRio.OrderApi.AddOrder(new MitaVo.OrderEntity
                 {
-                    ApplyForm form = FormHarness.Open<ApplyForm>("订单办理", order.orderid);
-                    Wait(() => form.OrderStr != null);
-                    form.BanLi("1", "");
-                    Await("showSuccess", mark);
-                    IEnumerable<string> certs = SyreRen.Cert.OneCertHelper.GeCerttList(FormHarness.Config.lisCsp).data.Select(c => c.SerialNumber + " " + c.CertType + " " + c.Subject);
-                    form.CloseForm();
-                    return Describe(order.orderid) + ", key " + File.ReadAllText(Path.Combine(newKey, "serial.txt")) + " holds " + string.Join("; ", certs);
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("SOFTTOKEN_DIR", key);
-                    Directory.Delete(newKey, true);
-                }
+                    itemid = "1", packageid = "11", year = "1", num = "1", jine = "500", custype = "01", ordertype = "01", status = "4", sendLx = "2",
+                    cusname = "南京签章测试有限公司", cuszjlx = "38_N", cuszjhm = "91320100MA1QZ0001X", jbrName = "张测试", jbrEmail = "zhang@example.com",
+                    jbrTelphone = "13800000001", orderFiles = new List<MitaVo.OrderFileEntity> { new MitaVo.OrderFileEntity { fileType = "11", filePath = seal.FilePath } }
+                }, token).data.orderid);
             });
+        }
+
+        /// <summary>Opens the order in 订单办理 and accepts it with a new key in place; what the order and the key hold after.</summary>
+        static string Issue(string orderid)
+        {
+            int mark = ScriptLog.Calls.Count;
+            // The CFCA control's installer registers its class under the 32-bit view; the request step checks it.
+            Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"WOW6432Node\CLSID\{71BB5253-EF2B-4C5B-85FF-1FD6A03C29A6}").Close();
+            string key = Environment.GetEnvironmentVariable("SOFTTOKEN_DIR"), newKey = NewKey(key);
+            Environment.SetEnvironmentVariable("SOFTTOKEN_DIR", newKey);
+            try
+            {
+                ApplyForm form = FormHarness.Open<ApplyForm>("订单办理", orderid);
+                Wait(() => form.OrderStr != null);
+                form.BanLi("1", "");
+                Await("showSuccess", mark);
+                IEnumerable<string> certs = SyreRen.Cert.OneCertHelper.GeCerttList(FormHarness.Config.lisCsp).data.Select(c => c.SerialNumber + " " + c.CertType + " " + c.Subject);
+                IEnumerable<string> seals = new AlriRo.SealToolHelper("JSZY_SealTool.dll").TORNEZA_ReadSealsData("").seallist.Select(x => x.sealname + " to " + x.validend);
+                form.CloseForm();
+                return Describe(orderid) + ", key " + File.ReadAllText(Path.Combine(newKey, "serial.txt")) + " holds " + string.Join("; ", certs) + "; seals: " + string.Join(", ", seals);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SOFTTOKEN_DIR", key);
+                Directory.Delete(newKey, true);
+            }
         }
 
         /// <summary>退回订单重新提交: the operator returns an order (订单办理), the user resubmits it with new documents and name.</summary>
