@@ -38,11 +38,14 @@ namespace Security.Tests
         public void Sm2SignatureVerifies()
         {
             Assert.True(api.TORNEZA_VerifyPin(Text("pin.txt")));
-            string signature = api.TORNEZA_SignData("投标承诺");
             string cert = api.TORNEZA_GetCert(0);
-
-            Assert.True(api.TORNEZA_VerifySignData(cert, "投标承诺", signature));
-            Assert.False(api.TORNEZA_VerifySignData(cert, "投标承诺.", signature));
+            // About one signature in 128 has an r or s with a leading zero byte; its DER must still be minimal.
+            for (int i = 0; i < 400; i++)
+            {
+                string signature = api.TORNEZA_SignData("投标承诺" + i);
+                Assert.True(api.TORNEZA_VerifySignData(cert, "投标承诺" + i, signature), signature);
+                if (i == 0) Assert.False(api.TORNEZA_VerifySignData(cert, "投标承诺.", signature));
+            }
         }
 
         [Fact]

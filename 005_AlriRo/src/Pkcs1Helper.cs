@@ -354,13 +354,14 @@ namespace AlriRo
 
                                                                                     // ECCSIGNATUREBLOB holds r and s as 64-byte fields
                                                                                     // with 32-byte values right-aligned. So r is read
-                                                                                    // from offset 32 and s from offset 96 (32*3).
+                                                                                    // from offset 32 and s from offset 96 (32*3); leading
+                                                                                    // zero bytes are dropped, as a DER INTEGER is minimal.
                                                                                     byte[] signatureBlob = new byte[128];//STRUCT长度64*2=128
                                                                                     SKFHelper.SKF_ECCSignData _SKF_ECCSignData = dhskf.Invoke("SKF_ECCSignData", typeof(SKFHelper.SKF_ECCSignData)) as SKFHelper.SKF_ECCSignData;
                                                                                     status = _SKF_ECCSignData.Invoke(hContainer5, pbHashData, 32, signatureBlob);
 
-                                                                                    signature_blob.r = signatureBlob.Skip(32).Take(32).ToArray();
-                                                                                    signature_blob.s = signatureBlob.Skip(32 * 3).Take(32).ToArray();
+                                                                                    signature_blob.r = signatureBlob.Skip(32).Take(32).SkipWhile(b => b == 0).ToArray();
+                                                                                    signature_blob.s = signatureBlob.Skip(32 * 3).Take(32).SkipWhile(b => b == 0).ToArray();
 
                                                                                     byte[] tt = new byte[] { 0x80 };
 

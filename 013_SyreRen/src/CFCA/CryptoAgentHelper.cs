@@ -457,10 +457,11 @@ namespace SyreRen.CFCA
                                                 SKFHelper.SKF_ECCSignData ECCSignData = (SKFHelper.SKF_ECCSignData)handler.Invoke("SKF_ECCSignData", typeof(SKFHelper.SKF_ECCSignData));
                                                 // The key signs the 32-byte SM3 digest. r and s are
                                                 // read from the second half of each 64-byte field,
-                                                // at offsets 32 and 96.
+                                                // at offsets 32 and 96, without leading zero bytes
+                                                // (a DER INTEGER is minimal).
                                                 iRetnleng = ECCSignData(containerHandle, btmp, 32, structECC_byte);
-                                                structECCs.r = structECC_byte.Skip(32).Take(32).ToArray();
-                                                structECCs.s = structECC_byte.Skip(96).Take(32).ToArray();
+                                                structECCs.r = structECC_byte.Skip(32).Take(32).SkipWhile(b => b == 0).ToArray();
+                                                structECCs.s = structECC_byte.Skip(96).Take(32).SkipWhile(b => b == 0).ToArray();
 
                                                 AlgorithmIdentifier algorithmIdentifier = new AlgorithmIdentifier(GMObjectIdentifiers.sm2sign_with_sm3);
 
@@ -687,8 +688,8 @@ namespace SyreRen.CFCA
 
                                                 SKFHelper.SKF_ECCSignData ECCSignData = (SKFHelper.SKF_ECCSignData)handler.Invoke("SKF_ECCSignData", typeof(SKFHelper.SKF_ECCSignData));
                                                 iRetnleng = ECCSignData(containerHandle, btmp, 32, structECC_byte);
-                                                structECCs.r = structECC_byte.Skip(32).Take(32).ToArray();
-                                                structECCs.s = structECC_byte.Skip(96).Take(32).ToArray();
+                                                structECCs.r = structECC_byte.Skip(32).Take(32).SkipWhile(b => b == 0).ToArray();
+                                                structECCs.s = structECC_byte.Skip(96).Take(32).SkipWhile(b => b == 0).ToArray();
 
                                                 AlgorithmIdentifier algorithmIdentifier = new AlgorithmIdentifier(GMObjectIdentifiers.sm2sign_with_sm3);
 
