@@ -89,39 +89,10 @@ namespace PelleTia {
                                                                                      null);                      //传递给调用方法的参数。  
                                 }
                             }
-                            else if (arrParam[0].IndexOf("zcd") > -1)
+                            else if (arrParam[0].IndexOf("zcd") > -1 || arrParam[0].IndexOf("torneza") > -1)
                             {
-                                Type myType = typeof(ZcdHelper);//获取此类的类型  
-                                if (reqModel.param != null)
-                                {
-                                    retModel = (ReturnModel)myType.InvokeMember(reqModel.method,                     //调用的方法名称   
-                                                                                           System.Reflection.BindingFlags.Static |         //方法反射时的标识。我这里是调用静态方法（表示无需创建对象）
-
-                                                                                           System.Reflection.BindingFlags.InvokeMethod |   //如果调用的是方法，则加上InvokeMethod标识；如果调用的是字段，则使用SetField 表识。  
-
-                                                                                            System.Reflection.BindingFlags.Public,          //表示我将调用方法的访问修饰符。"Public"说明方法具有public访问修饰符  
-
-                                                                                           null,
-                                                                                         null,
-                                                                                            new Object[] { reqModel.param });                      //传递给调用方法的参数。  
-                                }
-                                else
-                                {
-                                    retModel = (ReturnModel)myType.InvokeMember(reqModel.method,                     //调用的方法名称   
-                                                                                    System.Reflection.BindingFlags.Static |         //方法反射时的标识。我这里是调用静态方法（表示无需创建对象）
-
-                                                                                    System.Reflection.BindingFlags.InvokeMethod |   //如果调用的是方法，则加上InvokeMethod标识；如果调用的是字段，则使用SetField 表识。  
-
-                                                                                     System.Reflection.BindingFlags.Public,          //表示我将调用方法的访问修饰符。"Public"说明方法具有public访问修饰符  
-
-                                                                                    null,
-                                                                                  null,
-                                                                                     null);                      //传递给调用方法的参数。  
-                                }
-                            }
-                            else if (arrParam[0].IndexOf("torneza") > -1)
-                            {
-                                Type myType = typeof(TORNEZAHelper);//获取此类的类型  
+                                // 006的TORNEZAHelper（路径词torneza）与ZcdHelper同样按方法名调用静态方法
+                                Type myType = arrParam[0].IndexOf("zcd") > -1 ? typeof(ZcdHelper) : typeof(TORNEZAHelper);//获取此类的类型  
                                 if (reqModel.param != null)
                                 {
                                     retModel = (ReturnModel)myType.InvokeMember(reqModel.method,                     //调用的方法名称   
