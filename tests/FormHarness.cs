@@ -20,9 +20,14 @@ namespace Security.Tests
 
         public static MitaVo.ConfigEntity Config => (MitaVo.ConfigEntity)Program.GetField("configEntity").GetValue(null);
 
-        /// <summary>Fills Program.configEntity from the settings as Main does and logs in (on the token of the SoftTokenFixture in force).</summary>
+        /// <summary>
+        /// Fills Program.configEntity from the settings as Main does and logs in (on the token of the SoftTokenFixture in force).
+        /// The machine has the CFCA control installed: its installer registers the class under the 32-bit view, which the
+        /// certificate request steps check.
+        /// </summary>
         public static void Login()
         {
+            Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"WOW6432Node\CLSID\{71BB5253-EF2B-4C5B-85FF-1FD6A03C29A6}").Close();
             foreach (PropertyInfo p in typeof(MitaVo.ConfigEntity).GetProperties().Where(p => p.PropertyType == typeof(string) && SyreRen.Common.ConfigHelper.GetConfigValue(p.Name) != ""))
                 p.SetValue(Config, SyreRen.Common.ConfigHelper.GetConfigValue(p.Name));
             if (!(bool)Program.GetMethod("Login").Invoke(null, null)) throw new InvalidOperationException("login failed");

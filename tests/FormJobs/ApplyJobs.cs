@@ -97,8 +97,6 @@ namespace Security.FormJobs
         static string Issue(string orderid)
         {
             int mark = ScriptLog.Calls.Count;
-            // The CFCA control's installer registers its class under the 32-bit view; the request step checks it.
-            Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"WOW6432Node\CLSID\{71BB5253-EF2B-4C5B-85FF-1FD6A03C29A6}").Close();
             string key = Environment.GetEnvironmentVariable("SOFTTOKEN_DIR"), newKey = NewKey(key);
             Environment.SetEnvironmentVariable("SOFTTOKEN_DIR", newKey);
             try
@@ -168,8 +166,6 @@ namespace Security.FormJobs
             return Play(() =>
             {
                 int mark = ScriptLog.Calls.Count;
-                // The CFCA control's installer registers its class under the 32-bit view; the request step checks it.
-                Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"WOW6432Node\CLSID\{71BB5253-EF2B-4C5B-85FF-1FD6A03C29A6}").Close();
                 HSForm form = FormHarness.Open<HSForm>("其他CA换锁");
                 string drivers = form.LisCodes;
                 form.GetKeyInfo();
