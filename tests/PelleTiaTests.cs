@@ -94,6 +94,34 @@ namespace Security.Tests
             Assert.Equal(new[] { "江苏测试科技有限公司", "91320100MA17E570XJ", "SM2" }, new[] { (string)info["OrgName"], (string)info["OrgCode"], (string)info["CertType"] });
         }
 
+        /// <summary>Runs getCertInfo while a timer plays the user at the certificate picker: picks the row of serial and clicks OK, or Cancel when serial is null.</summary>
+        static ZaldaTo.ReturnModel Picking(string serial, Func<ZaldaTo.ReturnModel> getCertInfo)
+        {
+            using (System.Windows.Forms.Timer user = new System.Windows.Forms.Timer { Interval = 150 })
+            {
+                user.Tick += (s, e) =>
+                {
+                    foreach (System.Windows.Forms.Form picker in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Text == "选择证书").ToList())
+                    {
+                        foreach (System.Windows.Forms.ListViewItem row in picker.Controls.OfType<System.Windows.Forms.ListView>().First().Items) row.Selected = row.SubItems[2].Text == serial;
+                        ((System.Windows.Forms.Button)(serial == null ? picker.CancelButton : picker.AcceptButton)).PerformClick();
+                    }
+                };
+                user.Start();
+                return getCertInfo();
+            }
+        }
+
+        [Fact]
+        public void CertInfoIsTheCertificatePickedAmongTheKeys()
+        {
+            ZaldaTo.SOF_CertificateCollectionX control = new ZaldaTo.SOF_CertificateCollectionX();
+            byte[] enc = Pem("enc_cert.pem").GetEncoded();
+            ZaldaTo.ReturnModel picked = Picking(new System.Security.Cryptography.X509Certificates.X509Certificate2(enc).SerialNumber, control.SOF_GetCertInfo);
+            Assert.Equal(Convert.ToBase64String(enc), ((ZaldaTo.CertInfoModel)picked.Result).Content);
+            Assert.Equal("请选择证书！", Picking(null, control.SOF_GetCertInfo).ErrorMsg);
+        }
+
         [Fact]
         public void Pkcs1SignatureVerifiesWithTheSigningCertificate()
         {

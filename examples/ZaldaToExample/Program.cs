@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Text;
+using System.Windows.Forms;
 using Newtonsoft.Json;
 
 namespace ZaldaToExample
@@ -21,11 +22,17 @@ namespace ZaldaToExample
 
             var activeX = new ZaldaTo.CertActiveX();
             var collection = new ZaldaTo.CertificateCollectionX();
-            // GetCertInfo lets the user pick among the key's certificates in the system's picker
-            // (X509Certificate2UI), which Mono lacks, so it answers null here; GetSignCertInfo asks by usage.
-            Show("GetCertInfo", collection.GetCertInfo() == null ? "null" : "picked");
+            // GetSignCertInfo asks by usage; GetCertInfo lets the user pick among the key's certificates
+            // in the certificate picker, where a timer plays the user and picks the signing certificate.
             ZaldaTo.CertInfoModel info = collection.GetSignCertInfo();
             Show("GetSignCertInfo", info == null ? "null" : info.OrgName + " " + info.OrgCode + " " + info.CertType + " key " + info.DeviceSN + " until " + info.NotAfterSystemTime);
+            using (Timer user = new Timer { Interval = 300 })
+            {
+                user.Tick += (s, e) => Pick(info.SerialNumber);
+                user.Start();
+                ZaldaTo.CertInfoModel picked = collection.GetCertInfo();
+                Show("GetCertInfo", picked == null ? "null" : picked.OrgName + " serial " + picked.SerialNumber + " (" + picked.Subject + ")");
+            }
             Show("CertActiveX.PKCS1String", activeX.PKCS1String(Convert.ToBase64String(Encoding.UTF8.GetBytes("投标承诺"))));
             Show("ExtSealFile", collection.ExtSealFile(src, src + ".env"));
             string opened = collection.EnvOpen(Convert.ToBase64String(File.ReadAllBytes(src + ".env")));
@@ -42,6 +49,17 @@ namespace ZaldaToExample
                 Show("127.0.0.1:" + port + "/onecertx SOF_GetSignCertInfo", reply.Substring(0, Math.Min(reply.Length, 160)) + "...");
             }
             server.CloseServer();
+        }
+
+        /// <summary>Selects the row of the certificate with serial in the open picker and clicks OK.</summary>
+        private static void Pick(string serial)
+        {
+            foreach (Form picker in Application.OpenForms.Cast<Form>().Where(f => f.Text == "选择证书").ToList())
+            {
+                ListView list = picker.Controls.OfType<ListView>().First();
+                foreach (ListViewItem row in list.Items) row.Selected = row.SubItems[2].Text == serial;
+                ((Button)picker.AcceptButton).PerformClick();
+            }
         }
 
         private static void Show(string job, object result)
