@@ -34,11 +34,28 @@ namespace Security.Tests
             {
                 FormHarness.Login();
                 string before = Serial(token.Dir);
+                int mark = Mono.WebKit.ScriptLog.Calls.Count;
                 OrderEntity order = Order(ReissueJobs.CertReissue());
                 Assert.Equal(new[] { "21", "10", before.ToUpper() }, new[] { order.ordertype, order.status, order.oldcetno });
                 Assert.Equal("1", Business(order).status);
                 Assert.NotEqual(before, Serial(token.Dir));
-                Assert.Equal("showSuccess", FormHarness.Calls("showSuccess").Last().Function);
+                Assert.Contains(Mono.WebKit.ScriptLog.Calls.Skip(mark), c => c.Function == "showSuccess" && c.Page.EndsWith("jlbl.html"));
+            }
+        }
+
+        [Fact]
+        public void CertificateReissueOfAKeyWithSealsKeepsTheSeals()
+        {
+            using (SoftTokenFixture token = new SoftTokenFixture())
+            {
+                FormHarness.Login();
+                ReissueJobs.XsSealsOnKey();
+                string before = Serial(token.Dir);
+                OrderEntity order = Order(ReissueJobs.CertReissue());
+                // The seals' project holds none of BGWords: the order goes under type 43.
+                Assert.Equal(new[] { "43", "10" }, new[] { order.ordertype, order.status });
+                Assert.NotEqual(before, Serial(token.Dir));
+                Assert.Equal(new[] { "1-公章", "2-法定代表人章" }, new AlriRo.SealToolHelper("JSZY_SealTool.dll").TORNEZA_ReadSealsData("").seallist.Select(s => s.sealname));
             }
         }
 

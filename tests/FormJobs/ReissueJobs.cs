@@ -60,7 +60,7 @@ namespace Security.FormJobs
         const string Project = "江苏省公共资源交易", Holder = "江苏测试科技有限公司";
 
         /// <summary>The key's XS seals (a company seal and the legal representative's), applied for the holder and written to the key.</summary>
-        static void XsSealsOnKey()
+        internal static void XsSealsOnKey()
         {
             string pic;
             using (Bitmap bitmap = new Bitmap(120, 120))
@@ -108,7 +108,8 @@ namespace Security.FormJobs
         {
             string before = File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("SOFTTOKEN_DIR"), "sign_cert.pem"));
             List<string> shown = Apply<BBCertSqForm>("证书补办");
-            OrderEntity order = NewestOrder("21");
+            // A key holding seals of a project outside BGWords gets an order of type 43.
+            OrderEntity order = new[] { "21", "43" }.Select(NewestOrder).Where(o => o != null).OrderByDescending(o => o.orderid).FirstOrDefault();
             if (order == null) return "no order; messages: " + string.Join(" | ", shown);
             shown.AddRange(FormHarness.Run(() =>
             {
