@@ -36,10 +36,11 @@ namespace Security.Tests
         [Fact]
         public void NewUnitCAIsOrderedWithItsDocumentsAndPaidThroughTheQrCode()
         {
+            int mark = Mono.WebKit.ScriptLog.Calls.Count;
             OrderEntity order = OrderOf(Run(ApplyJobs.NewUnitCA));
             Assert.Equal(new[] { "南京表单测试有限公司", "01", "12", "300", "4" }, new[] { order.cusname, order.custype, order.packageid, order.jine, order.status });
             Assert.Equal(new[] { "01", "02", "05", "06" }, Files(order));
-            Assert.Contains(FormHarness.Calls("payBack"), c => c.Page.EndsWith("h5/applydw.html"));
+            Assert.Contains(FormHarness.Calls("payBack", mark), c => c.Page.EndsWith("h5/applydw.html"));
         }
 
         [Fact]

@@ -43,12 +43,13 @@ namespace Security.Tests
         {
             using (new SoftTokenFixture())
             {
+                int mark = Mono.WebKit.ScriptLog.Calls.Count;
                 ChangeJobs.ChangeSeal();
                 OrderEntity order = ChangeJobs.NewestOrder("42");
                 Assert.Equal(new[] { "10", "100" }, new[] { order.status, order.jine });
                 Assert.NotEqual(Serial, Cert.SerialNumber);
                 Assert.Single(XsSeals);
-                Assert.Contains(Mono.WebKit.ScriptLog.Calls, c => c.Function == "showSuccess" && c.Page.EndsWith("jlbl.html"));
+                Assert.Contains(FormHarness.Calls("showSuccess", mark), c => c.Page.EndsWith("jlbl.html"));
             }
         }
 

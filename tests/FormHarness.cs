@@ -118,7 +118,7 @@ namespace Security.Tests
             }
         }
 
-        /// <summary>The script calls the form made to its page (function and argument text).</summary>
-        public static List<Mono.WebKit.ScriptCall> Calls(string function) => Mono.WebKit.ScriptLog.Calls.Where(c => c.Function == function).ToList();
+        /// <summary>The script calls of function the forms made to their pages since mark (a count of ScriptLog.Calls).</summary>
+        public static List<Mono.WebKit.ScriptCall> Calls(string function, int mark) => Mono.WebKit.ScriptLog.Calls.Skip(mark).Where(c => c.Function == function).ToList();
     }
 }

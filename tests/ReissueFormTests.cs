@@ -39,7 +39,7 @@ namespace Security.Tests
                 Assert.Equal(new[] { "21", "10", before.ToUpper() }, new[] { order.ordertype, order.status, order.oldcetno });
                 Assert.Equal("1", Business(order).status);
                 Assert.NotEqual(before, Serial(token.Dir));
-                Assert.Contains(Mono.WebKit.ScriptLog.Calls.Skip(mark), c => c.Function == "showSuccess" && c.Page.EndsWith("jlbl.html"));
+                Assert.Contains(FormHarness.Calls("showSuccess", mark), c => c.Page.EndsWith("jlbl.html"));
             }
         }
 

@@ -27,6 +27,8 @@ namespace LibraryExample
         [STAThread]
         private static void Main()
         {
+            // A run's output from before would make the export's save dialog ask to overwrite it.
+            if (Directory.Exists(dir)) Directory.Delete(dir, true);
             Directory.CreateDirectory(dir);
             Timer user = new Timer { Interval = 300 };
             user.Tick += (s, e) => Answer();

@@ -121,7 +121,7 @@ namespace Security.FormJobs
             });
         }
 
-        /// <summary>MelraTia.exe &lt;plug-in id&gt;: InstallForm downloads the plug-in of the cached list and starts its installer.</summary>
+        /// <summary>MelraTia.exe &lt;setup name&gt;: InstallForm downloads the plug-in of the cached list and starts its installer.</summary>
         public static string Reinstall()
         {
             return Play(() =>
