@@ -186,6 +186,33 @@ namespace Security.Tests
     public class PelleTiaQrTests
     {
         [Fact]
+        public void MessageIsEncryptedToTheCertificateOfThePhoneThatScanned()
+        {
+            using (SoftTokenFixture token = new SoftTokenFixture())
+            {
+                JObject client = JArray.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed", "shareclient.json")))[0].Value<JObject>();
+                client["callbackRequestUrl"] = SyreRen.Common.ConfigHelper.GetConfigValue("ApiUrl") + "/dev-api/share/messageEncrypt";
+                Assert.True((bool)LocalService.Call("torneza", "SOF_Share_Setting", client)["Result"]);
+                JObject qr = JObject.Parse((string)LocalService.Call("torneza", "SOF_Share_MessageEncryptQRCode")["Result"]);
+                object tid = new { tid = (string)qr["tid"] };
+                JObject unscanned = LocalService.Call("torneza", "SOF_Share_MessageEncryptQrCodeScanStatus", tid);
+                Assert.Equal(new object[] { 0, "" }, new object[] { (int)unscanned["Status"], (string)unscanned["ErrorMsg"] });
+
+                // The phone scans the QR code and hands over its user's encryption certificate.
+                X509Certificate enc = (X509Certificate)new PemReader(File.OpenText(Path.Combine(token.Dir, "enc_cert.pem"))).ReadObject();
+                using (System.Net.WebClient phone = new System.Net.WebClient { Encoding = Encoding.UTF8 })
+                    phone.UploadString((string)qr["qrCodeJumpUrl"], JsonConvert.SerializeObject(new { encryptionCert = Convert.ToBase64String(enc.GetEncoded()), personalName = "张测试" }));
+                Assert.True((bool)LocalService.Call("torneza", "SOF_Share_MessageEncryptQrCodeScanStatus", tid)["Result"]);
+
+                string cert = (string)JObject.Parse((string)LocalService.Call("torneza", "SOF_Share_GetUserEncryptionCert")["Result"])["encryptionCert"];
+                string envelope = (string)LocalService.Call("torneza", "SOF_Share_EncryptData", new { sCert = cert, sData = Convert.ToBase64String(Encoding.UTF8.GetBytes("投标文件口令")) })["Result"];
+                var recipient = new Org.BouncyCastle.Cms.CmsEnvelopedData(Convert.FromBase64String(envelope)).GetRecipientInfos().GetRecipients().Cast<Org.BouncyCastle.Cms.RecipientInformation>().Single();
+                // The envelope names its recipient by the certificate's subject key identifier.
+                Assert.Equal(enc.GetExtensionValue(Org.BouncyCastle.Asn1.X509.X509Extensions.SubjectKeyIdentifier).GetOctets(), recipient.RecipientID.SubjectKeyIdentifier);
+            }
+        }
+
+        [Fact]
         public void SessionKeyIsDecryptedByThePhone()
         {
             JObject init = LocalService.Call("zcd", "SOF_DecryptSessionKeyInit", new { bs64encsessionkey = "MHcCAQEEIB0=", bstrphonenum = "13800000000" });

@@ -36,20 +36,25 @@ public static class CloudSeal
     /// <summary>The reply to one call of the service, as JSON bytes.</summary>
     public static byte[] Answer(Req r, string path)
     {
-        JObject ret = new JObject { ["code"] = "200", ["success"] = true, ["msg"] = "操作成功" };
         string feature = path.TrimEnd('/') == "/cloudseal/scan" ? "scan" : r.Headers["FeatureCode"];
+        JObject ret = Reply(() =>
+        {
+            if (feature == "scan") return Scan(Tx(r.Q["tid"]));
+            string businessData = HttpUtility.ParseQueryString(Encoding.UTF8.GetString(r.Raw), Encoding.UTF8)["businessData"];
+            Check(r, businessData);
+            return Job(feature, JObject.Parse(businessData ?? "{}"), r.BaseUrl);
+        });
+        Log("cloudseal " + feature + " -> " + ret["code"]);
+        return Encoding.UTF8.GetBytes(ret.ToString(Newtonsoft.Json.Formatting.None));
+    }
+
+    /// <summary>A reply in the CA-share platform's shape {code, success, msg, data}: the data of job, or its refusal.</summary>
+    public static JObject Reply(Func<JToken> job)
+    {
+        JObject ret = new JObject { ["code"] = "200", ["success"] = true, ["msg"] = "操作成功" };
         try
         {
-            lock (Db)
-            {
-                if (feature == "scan") ret["data"] = Scan(Tx(r.Q["tid"]));
-                else
-                {
-                    string businessData = HttpUtility.ParseQueryString(Encoding.UTF8.GetString(r.Raw), Encoding.UTF8)["businessData"];
-                    Check(r, businessData);
-                    ret["data"] = Job(feature, JObject.Parse(businessData ?? "{}"), r.BaseUrl);
-                }
-            }
+            lock (Db) ret["data"] = job();
         }
         catch (Exception e)
         {
@@ -58,8 +63,7 @@ public static class CloudSeal
             ret["success"] = false;
             ret["msg"] = e.Message;
         }
-        Log("cloudseal " + feature + " -> " + ret["code"]);
-        return Encoding.UTF8.GetBytes(ret.ToString(Newtonsoft.Json.Formatting.None));
+        return ret;
     }
 
     static void Check(Req r, string businessData)

@@ -13,7 +13,8 @@
 //   the signatureSecret of the client, store shareclient), dispatched by FeatureCode:
 //   generateMessageEncryptQRCode, queryQRCodeScannedStatus, getUserEncryptionCert (store sharemsg).
 //   The phone that scans the QR posts the user's encryption certificate to qrCodeJumpUrl
-//   (share/messageEncrypt/scan/{tid}).
+//   (share/messageEncrypt/scan/{tid}). Its replies are the platform's {code, success, msg, data}, as
+//   its client (NordaLio's ShareResModel) reads them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,16 +60,17 @@ public static class QrApp
             return Qr(Db.Get("qrdata", "uuid", S(r.Body, "uuid"), "二维码"));
         }, true);
 
-        R("POST", "share/messageEncrypt", MessageEncrypt, true);
-        R("POST", "share/messageEncrypt/scan/{tid}", r =>
+        Services["/dev-api/share/messageEncrypt"] = (r, path) => CloudSeal.Reply(() =>
         {
-            JObject m = Db.Get("sharemsg", "tid", r.P["tid"], "二维码");
-            if (E(S(r.Body, "encryptionCert"))) throw new ApiError("500", "encryptionCert不能为空");
-            foreach (JProperty p in r.Body.Properties()) m[p.Name] = p.Value;
+            if (!path.Contains("/scan/")) return MessageEncrypt(r);
+            JObject m = Db.Get("sharemsg", "tid", path.Substring(path.LastIndexOf('/') + 1), "二维码");
+            JObject body = JObject.Parse(Encoding.UTF8.GetString(r.Raw));
+            if (E(S(body, "encryptionCert"))) throw new ApiError("500", "encryptionCert不能为空");
+            foreach (JProperty p in body.Properties()) m[p.Name] = p.Value;
             m["scannedStatus"] = "01";
             Db.Save("sharemsg");
             return null;
-        }, true);
+        }).ToString(Newtonsoft.Json.Formatting.None);
     }
 
     static JObject Qr(JObject q) => new JObject { ["uuid"] = S(q, "uuid"), ["type"] = S(q, "type"), ["data"] = S(q, "data"), ["result"] = S(q, "result") };
@@ -84,7 +86,7 @@ public static class QrApp
         return app;
     }
 
-    static object MessageEncrypt(Req r)
+    static JObject MessageEncrypt(Req r)
     {
         string businessData = HttpUtility.ParseQueryString(Encoding.UTF8.GetString(r.Raw))["businessData"] ?? "";
         JObject client = Db.Find("shareclient", "tradingSystemCode", r.Headers["TradingSystemCode"]);
