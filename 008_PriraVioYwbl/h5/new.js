@@ -12,12 +12,7 @@ function newSteps(n) {
         '</div>\n' +
         '\n' +
         '<div id="step' + (n + 1) + '" class="step" style="display:none"><h3>' + (n + 1) + '. 发票与领取</h3>\n' +
-        '<label>开具发票</label><select id="needfp"><option value="1">是</option><option value="2">否</option></select><br>\n' +
-        '<label>发票抬头</label><input id="gmfMc"><br>\n' +
-        '<label>纳税人识别号</label><input id="gmfNssbh"><br>\n' +
-        '<label>地址</label><input id="gmfDz"> <label>电话</label><input id="gmfDh"><br>\n' +
-        '<label>开户行</label><input id="gmfYh"> <label>账号</label><input id="gmfZh"><br>\n' +
-        '<label>接收邮箱</label><input id="gmfDzyx"><br>\n' +
+        invoiceFields +
         '<label>领取方式</label><select id="sendLx"><option value="2">现场领取</option><option value="1">邮寄</option></select><br>\n' +
         '<label>收件地址</label><input id="sendAddres"><br>\n' +
         '<div id="divTj"><button onclick="show(\'divTj\', 0); window.external.SaveFp(fields([\'needfp\', \'gmfMc\', \'gmfNssbh\', \'gmfDz\', \'gmfDh\', \'gmfYh\', \'gmfZh\', \'gmfDzyx\', \'sendLx\', \'sendAddres\']))">下一步</button></div>\n' +

@@ -74,3 +74,12 @@ function showkf(url) { kf = url; show('kfbox', 1); }
 function payBack(url) { clearDingshi(); showkf(url); activeStep(1); }
 function showKfInfo(url) { closeLayer(); showkf(url); showStep(10); }
 function showSuccess() { closeLayer(); show('step' + cur, 0); show('success', 1); }
+
+// The invoice fields of the invoice step that pay.js and new.js write.
+var invoiceFields =
+    '<label>开具发票</label><select id="needfp"><option value="1">是</option><option value="2">否</option></select><br>\n' +
+    '<label>发票抬头</label><input id="gmfMc"><br>\n' +
+    '<label>纳税人识别号</label><input id="gmfNssbh"><br>\n' +
+    '<label>地址</label><input id="gmfDz"> <label>电话</label><input id="gmfDh"><br>\n' +
+    '<label>开户行</label><input id="gmfYh"> <label>账号</label><input id="gmfZh"><br>\n' +
+    '<label>接收邮箱</label><input id="gmfDzyx"><br>\n';

@@ -2,12 +2,7 @@
 // payment (5, 6), the job itself (7), the end (10), transfer (11), success and the service link.
 document.write(
     '<div id="step4" class="step" style="display:none"><h3>4. 发票</h3>\n' +
-    '<label>开具发票</label><select id="needfp"><option value="1">是</option><option value="2">否</option></select><br>\n' +
-    '<label>发票抬头</label><input id="gmfMc"><br>\n' +
-    '<label>纳税人识别号</label><input id="gmfNssbh"><br>\n' +
-    '<label>地址</label><input id="gmfDz"> <label>电话</label><input id="gmfDh"><br>\n' +
-    '<label>开户行</label><input id="gmfYh"> <label>账号</label><input id="gmfZh"><br>\n' +
-    '<label>接收邮箱</label><input id="gmfDzyx"><br>\n' +
+    invoiceFields +
     '<div id="divTj"><button onclick="show(\'divTj\', 0); window.external.SaveFp(fields([\'needfp\', \'gmfMc\', \'gmfNssbh\', \'gmfDz\', \'gmfDh\', \'gmfYh\', \'gmfZh\', \'gmfDzyx\', \'sendLx\', \'sendName\', \'sendTel\', \'sendAddres\']))">下一步</button></div>\n' +
     '</div>\n' +
     '\n' +

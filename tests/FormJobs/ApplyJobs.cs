@@ -251,14 +251,9 @@ namespace Security.FormJobs
         /// <summary>Pumps the window messages until done, or throws when the job's forms are closed or after a minute.</summary>
         static void Wait(Func<bool> done)
         {
-            DateTime end = DateTime.Now.AddSeconds(60);
-            while (!done())
-            {
-                if (DateTime.Now > end || !Application.OpenForms.Cast<Form>().Any(f => f.Name != "HomeForm"))
-                    throw new InvalidOperationException("the form stopped; its page calls: " + string.Join(" ", ScriptLog.Calls.Select(c => c.Function)));
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(20);
-            }
+            bool open = true;
+            if (!FormHarness.Until(() => done() || !(open = Application.OpenForms.Cast<Form>().Any(f => f.Name != "HomeForm"))) || !open)
+                throw new InvalidOperationException("the form stopped; its page calls: " + string.Join(" ", ScriptLog.Calls.Select(c => c.Function)));
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using ElvaRio;
 using MitaVo;
@@ -265,13 +264,7 @@ namespace Security.FormJobs
 
         static void Wait(Func<bool> done, string what)
         {
-            DateTime end = DateTime.Now.AddSeconds(120);
-            while (!done())
-            {
-                if (DateTime.Now > end) throw new JobStopped("no " + what);
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
+            if (!FormHarness.Until(done)) throw new JobStopped("no " + what);
         }
 
         /// <summary>A small picture of the given kind in the temp folder.</summary>
