@@ -129,7 +129,7 @@ namespace SyreRen.Xml
             try
             {
                 stream = new MemoryStream();
-                writer = new XmlTextWriter(stream, Encoding.Default);
+                writer = new XmlTextWriter(stream, new UTF8Encoding(false));
                 xmlDS.WriteXml(writer);
                 int count = (int)stream.Length;
                 byte[] arr = new byte[count];
