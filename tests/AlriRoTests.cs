@@ -130,6 +130,22 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void CAShareZipKeepsFilesOfTheSameNameFromTwoFolders()
+        {
+            string dir = NewDir(), zip = Path.Combine(dir, "bid.zip");
+            List<string> files = new[] { "a", "b" }.Select(d => Path.Combine(Directory.CreateDirectory(Path.Combine(dir, d)).FullName, "bid.pdf")).ToList();
+            files.ForEach(f => File.WriteAllText(f, f));
+            string cert = api.TORNEZA_GetCert(1);
+
+            Assert.True(api.CAShare_EncryptFileCEB(cert, Code, api.TORNEZA_GetCertInfo(cert, 2), files, "JSCA", new string('a', 64), "1", "T001", zip, "BD-1"));
+            new FastZip().ExtractZip(zip, dir, null);
+            string[] encrypted = XDocument.Load(Path.Combine(dir, "Envelope.xml")).Descendants("ENCRYPTED_FILE").Select(e => e.Value).ToArray();
+            Assert.Equal(new[] { "bid(1).pdf.enc", "bid.pdf.enc" }, encrypted.OrderBy(n => n, StringComparer.Ordinal));
+            Assert.All(encrypted, n => Assert.True(File.Exists(Path.Combine(dir, n))));
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
         public void CertInfoCodesReadTheTokenCertificate()
         {
             string sign = api.TORNEZA_GetCert(0), enc = api.TORNEZA_GetCert(1);

@@ -1244,7 +1244,7 @@ namespace AlriRo
                 foreach (var strString in lisFiles)
                 {
                     FileInfo fileInfo = new FileInfo(strString);
-                    string outFile1 = dir+fileInfo.Name + ".enc";
+                    string outFile1 = GetEncFile(dir, fileInfo, lisItem);
 
                     if (File.Exists(outFile1))
                     {
@@ -1430,7 +1430,7 @@ namespace AlriRo
                 foreach (var strString in lisFiles)
                 {
                     FileInfo fileInfo = new FileInfo(strString);
-                    string outFile1 = dir + fileInfo.Name + ".enc";
+                    string outFile1 = GetEncFile(dir, fileInfo, lisItem);
 
                     if (File.Exists(outFile1))
                     {
@@ -1615,7 +1615,7 @@ namespace AlriRo
                 foreach (var strString in lisFiles)
                 {
                     FileInfo fileInfo = new FileInfo(strString);
-                    string outFile1 = dir + fileInfo.Name + ".enc";
+                    string outFile1 = GetEncFile(dir, fileInfo, lisItem);
 
                     if (File.Exists(outFile1))
                     {
@@ -1794,7 +1794,7 @@ namespace AlriRo
                 foreach (var strString in lisFiles)
                 {
                     FileInfo fileInfo = new FileInfo(strString);
-                    string outFile1 = dir + fileInfo.Name + ".enc";
+                    string outFile1 = GetEncFile(dir, fileInfo, lisItem);
 
                     if (File.Exists(outFile1))
                     {
@@ -1934,7 +1934,7 @@ namespace AlriRo
                 foreach (var strString in lisFiles)
                 {
                     FileInfo fileInfo = new FileInfo(strString);
-                    string outFile1 = dir + fileInfo.Name + ".enc";
+                    string outFile1 = GetEncFile(dir, fileInfo, lisItem);
 
                     if (File.Exists(outFile1))
                     {
@@ -2005,8 +2005,23 @@ namespace AlriRo
             {
                 errMsg = exp.Message;
                 LogHelper.ShowMsg("CAShare_EncryptFile:" + exp.StackTrace);
+                result = false;
             }
             return result;
+        }
+
+        /// <summary>
+        /// 加密文件路径：包内已有同名加密文件时依次加(1)、(2)…
+        /// </summary>
+        private static string GetEncFile(string dir, FileInfo fileInfo, List<ENCRYPTED_KEY_DATA_ENVELOPE> lisItem)
+        {
+            string outFile = dir + fileInfo.Name + ".enc";
+            int iSeq = 1;
+            while (lisItem.Any(u => string.Equals(u.ENCRYPTED_FILE, Path.GetFileName(outFile), StringComparison.OrdinalIgnoreCase)))
+            {
+                outFile = dir + Path.GetFileNameWithoutExtension(fileInfo.Name) + "(" + iSeq++ + ")" + fileInfo.Extension + ".enc";
+            }
+            return outFile;
         }
 
         /// <summary>
