@@ -164,8 +164,8 @@ namespace Security.Tests
             Assert.True(api.TORNEZA_VerifyPin(Text("pin.txt")));
         }
 
-        [Fact]
-        public void Sm4FileEncryptedWithBase64KeyDecryptsWithHexKey()
+        [Theory, InlineData(false), InlineData(true)]
+        public void Sm4FileEncryptedWithBase64KeyDecryptsWithHexKey(bool overALongerFile)
         {
             string dir = NewDir();
             try
@@ -174,6 +174,7 @@ namespace Security.Tests
                 string src = Path.Combine(dir, "bid.pdf"), enc = src + ".enc", dst = Path.Combine(dir, "out.pdf");
                 File.WriteAllBytes(src, data);
                 byte[] keyBytes = Encoding.UTF8.GetBytes("a1b2c3d4e5f60718");
+                if (overALongerFile) File.WriteAllBytes(enc, new byte[30000]);
 
                 Assert.True(new SM4EncryptFile().EncryptLargeFile(src, enc, Convert.ToBase64String(keyBytes)));
                 Assert.True(SM4EncryptFile.DecryptFile(enc, dst, Hex.ToHexString(keyBytes)));

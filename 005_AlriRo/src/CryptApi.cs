@@ -2265,7 +2265,7 @@ namespace AlriRo
                 int num2 = 0;
 
 
-                using (FileStream fs1 = new FileStream(sDstFileName, FileMode.OpenOrCreate, FileAccess.Write))
+                using (FileStream fs1 = new FileStream(sDstFileName, FileMode.Create, FileAccess.Write))
                 {
                     while (num1 < bigInt)//当读取字符串的长度小于剩余文件长度时，循环。
                     {

@@ -35,7 +35,7 @@ namespace AlriRo
             try
             {
                 byte[] bytePassword = Convert.FromBase64String(password);
-                using (FileStream fsEnc = new FileStream(encPath, FileMode.OpenOrCreate, FileAccess.Write))
+                using (FileStream fsEnc = new FileStream(encPath, FileMode.Create, FileAccess.Write))
                 {
                     using (FileStream fs = new FileStream(inputFilePath, FileMode.Open, FileAccess.Read))
                     {
@@ -134,7 +134,7 @@ namespace AlriRo
             try
             {
                 byte[] bytePassword = Hex.Decode(password);
-                using (FileStream fsDec = new FileStream(sDstFileName, FileMode.OpenOrCreate, FileAccess.Write))
+                using (FileStream fsDec = new FileStream(sDstFileName, FileMode.Create, FileAccess.Write))
                 {
                     using (FileStream fs = new FileStream(sSrcFileName, FileMode.Open, FileAccess.Read))
                     {
