@@ -118,7 +118,7 @@ namespace AlriRo
             try
             {
                 stream = new MemoryStream();
-                writer = new XmlTextWriter(stream, System.Text.Encoding.Default);
+                writer = new XmlTextWriter(stream, new System.Text.UTF8Encoding(false));
                 xmlDS.WriteXml(writer);
                 int count = (int)stream.Length;
                 byte[] arr = new byte[count];
