@@ -180,6 +180,15 @@ namespace Security.Tests
             Assert.Equal(1, (int)ret["Status"]);
             Assert.Equal(Convert.ToBase64String(Pem("sign_cert.pem").GetEncoded()), ((string)ret["Result"]).Replace("\r", "").Replace("\n", ""));
         }
+
+        [Fact]
+        public void TornezaRouteKeepsTheSpacesInTheData()
+        {
+            string cert = (string)LocalService.Call("torneza", "SOF_TORNEZA_GetCert", new { type = 1 })["Result"];
+            string cipher = (string)LocalService.Call("torneza", "SOF_TORNEZA_EncryptData", new { sCert = cert, sData = "开标 一览表" })["Result"];
+            Assert.Equal(1, (int)LocalService.Call("torneza", "SOF_TORNEZA_VerifyPin", new { sPin = File.ReadAllText(Path.Combine(dir, "pin.txt")).Trim() })["Status"]);
+            Assert.Equal("开标 一览表", (string)LocalService.Call("torneza", "SOF_TORNEZA_DecryptData", new { sData = cipher })["Result"]);
+        }
     }
 
     [Collection("ApiServer")]

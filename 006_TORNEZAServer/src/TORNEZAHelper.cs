@@ -65,7 +65,7 @@ namespace TORNEZAServer
 		}
 		private static string GetStr(object objparam)
 		{
-			return objparam.ToString().Replace("\n", "").Replace(" ", "").Replace("\t", "").Replace("\r", "");
+			return objparam.ToString();
 		}
 		#endregion
 

@@ -12,7 +12,6 @@ namespace PelleTia {
             try
             {
                 string parambstr = objparam.ToString();
-                parambstr = parambstr.Replace("\n", "").Replace(" ", "").Replace("\t", "").Replace("\r", "");
                 var param = Newtonsoft.Json.JsonConvert.DeserializeObject<DecryptSessionKeyInitParam>(parambstr);
                 retModel = SOF.SOF_DecryptSessionKeyInit(param);
             }
@@ -29,7 +28,6 @@ namespace PelleTia {
             try
             {
                 string parambstr = objparam.ToString();
-                parambstr = parambstr.Replace("\n", "").Replace(" ", "").Replace("\t", "").Replace("\r", "");
                 Hashtable hash = Newtonsoft.Json.JsonConvert.DeserializeObject<Hashtable>(parambstr);
                 retModel = SOF.SOF_DecryptSessionKeyFinal(hash["bstrparams"].ToString());
             }
