@@ -44,12 +44,13 @@ namespace ElvaRio
                 if (usbRet.code == "200")
                 {
                     var cAEntity = new CAEntity();
+                    var countedKeys = new HashSet<string>();
                     LogHelper.WriteLog(JsonConvert.SerializeObject(lis));
                     foreach (var item_key in lis)
                     {
                        LogHelper.WriteLog(JsonConvert.SerializeObject(item_key));
                        var n = usbRet.data.Where(t => t.vid == item_key.vid && t.pid == item_key.pid).Count();
-                       if (n > 0)
+                       if (n > 0 && countedKeys.Add(item_key.vid + "|" + item_key.pid))
                        {
                            // Each matching device adds n / jsnum, so a key that shows up as jsnum
                            // USB entries counts as one key. For example, with jsnum 2 and two
