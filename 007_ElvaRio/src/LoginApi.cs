@@ -58,9 +58,9 @@ namespace ElvaRio
                 ht.Add("telphone", telphone);
                 ht.Add("code", code);
                 string jdondata = JsonConvert.SerializeObject(ht);
-                // Here a '/' is added after type, so the default "c/" produces
-                // "/dev-api/auth/c//telcodelogin" with a double slash.
-                string url = "/dev-api/auth/" +type+"/telcodelogin";
+                // type must end in '/', so the default "c/" produces
+                // "/dev-api/auth/c/telcodelogin".
+                string url = "/dev-api/auth/" +type+"telcodelogin";
                 string retJson = HttpWebHelper.GetReqData(url, jdondata, "post", "");
                 ret = JsonConvert.DeserializeObject<RetEntity<TokenEntity>>(retJson);
             }
