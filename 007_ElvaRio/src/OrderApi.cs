@@ -494,18 +494,26 @@ namespace ElvaRio
                             }
                         }
 
-                        // These lookups run on thread-pool tasks and write grid cells directly,
-                        // and column 5 is overwritten after the grid is filled. Rows are queued
-                        // only for status "4" orders that have a glxmName.
+                        // These lookups run on thread-pool tasks and post their cell writes back
+                        // to the grid's thread, and column 5 is overwritten after the grid is
+                        // filled. Rows are queued only for status "4" orders that have a glxmName.
                         if (orderParam.statusCode == "21")
                         {
                             foreach (int index in nameRow)
                             {
                                 int i = index;
+                                DataGridViewRow dgvRow = dgv.Rows[i];
+                                string rowName = dgvRow.Cells[1].Value.ToString();
                                 new Task(() =>
                                 {
-                                    string szCx = OrderApi.GetSZcxk(dgv.Rows[i].Cells[1].Value.ToString());
-                                    dgv.Rows[i].Cells[5].Value = szCx;
+                                    string szCx = OrderApi.GetSZcxk(rowName);
+                                    dgv.BeginInvoke(new Action(() =>
+                                    {
+                                        if (dgvRow.DataGridView == dgv)
+                                        {
+                                            dgvRow.Cells[5].Value = szCx;
+                                        }
+                                    }));
                                 }).Start();
                             }
                         }
