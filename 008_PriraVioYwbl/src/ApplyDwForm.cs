@@ -275,6 +275,12 @@ namespace PriraVio.Ywbl
         public void CreateOrder(string paytype)
         {
             orderEntity.payType = paytype;
+            if (!retPaymentAccountListEntity.data.Any(u => (u.accountType == "09") == (paytype == "09")))
+            {
+                webBrowser1.Document.InvokeScript("closeLayer");
+                FormHelper.ShowWarning("支付配置错误！", "支付配置");
+                return;
+            }
             // Transfer payment ("09") needs the voucher under code "31" before any background work
             // starts. closeLayer runs first so the warning is not hidden behind the loading layer.
             if (paytype=="09")

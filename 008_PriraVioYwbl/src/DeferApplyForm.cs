@@ -615,6 +615,12 @@ namespace PriraVio.Ywbl
         public void CreateOrder(String paytype)
         {
             orderEntity.payType = paytype;
+            if (!retPaymentAccountListEntity.data.Any(u => (u.accountType == "09") == (paytype == "09")))
+            {
+                webBrowser1.Document.InvokeScript("closeLayer");
+                FormHelper.ShowWarning("支付配置错误！", "支付配置");
+                return;
+            }
             // Transfer payment "09" needs the voucher chosen under code "31". The page's loading
             // layer is closed before the modal warning.
             if (paytype == "09" && !htFile.ContainsKey("31"))

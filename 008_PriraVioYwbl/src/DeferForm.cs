@@ -547,6 +547,12 @@ namespace PriraVio.Ywbl
         public void CreateOrder(string paytype)
         {
             orderEntity.payType = paytype;
+            if (!retPaymentAccountListEntity.data.Any(u => (u.accountType == "09") == (paytype == "09")))
+            {
+                webBrowser1.Document.InvokeScript("closeLayer");
+                FormHelper.ShowWarning("支付配置错误！", "支付配置");
+                return;
+            }
             // Pay type "09" requires an uploaded transfer voucher under file code "31".
             if (paytype == "09" && !htFile.ContainsKey("31"))
             {

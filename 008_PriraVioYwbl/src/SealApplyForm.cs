@@ -716,6 +716,12 @@ namespace PriraVio.Ywbl
         public void CreateOrder(string paytype)
         {
             orderEntity.payType = paytype;
+            if (!retPaymentAccountListEntity.data.Any(u => (u.accountType == "09") == (paytype == "09")))
+            {
+                webBrowser1.Document.InvokeScript("closeLayer");
+                FormHelper.ShowWarning("支付配置错误！", "支付配置");
+                return;
+            }
             // A transfer ("09") needs the voucher uploaded under code "31" before any order is
             // created.
             if (paytype == "09" && !htFile.ContainsKey("31"))
