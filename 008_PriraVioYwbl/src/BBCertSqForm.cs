@@ -360,7 +360,7 @@ namespace PriraVio.Ywbl
             string trustType = "";
             string projectname = orderEntity.oldprojectname;
             // For traffic type "42" the certificate is not read. Other types read
-            // retCertEntity.data, which is null on the manual-entry path.
+            // retCertEntity.data when present; it is null on the manual-entry path.
             if (Equals(stepEntity.trafficType, "42"))
             {
                 imgSearch = "02";
@@ -368,7 +368,7 @@ namespace PriraVio.Ywbl
             else
             {
                 imgSearch = "01";
-                trustType = retCertEntity.data.CertType;
+                trustType = retCertEntity.data?.CertType ?? "";
                 if (!string.IsNullOrEmpty(projectname))
                 {
                     imgSearch = "01,02";
