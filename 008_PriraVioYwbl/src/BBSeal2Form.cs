@@ -836,6 +836,7 @@ namespace PriraVio.Ywbl
             if (retOrderEntity.code != "200")
             {
                 retObjEntity.msg = "生成订单失败！";
+                msg_errorName = retObjEntity.msg;
                 return;
             }
             else
@@ -856,6 +857,8 @@ namespace PriraVio.Ywbl
                     // A failed reissue is logged and reported through msg_errorName, and the
                     // created order is kept.
                     msg_errorName = "自动扣章失败，请联系客服！";
+                    retObjEntity.code = "500";
+                    retObjEntity.msg = msg_errorName;
                     SyreRen.Log.LogHelper.WriteLog("自动扣章", ex);
                 }
             }
@@ -871,6 +874,7 @@ namespace PriraVio.Ywbl
             {
                 // Each seal is decoded from base64 and saved as a PNG named by its type. It is
                 // then uploaded with isrh=1, and the returned base64 image is kept.
+                lisSeals.Clear();
                 DataTable sealinfo = retSealEntity.data.sealinfo;
                 foreach (DataRow dr in sealinfo.Rows)
                 {
@@ -1033,6 +1037,7 @@ namespace PriraVio.Ywbl
 
             fin.Close();
             fout.Flush();
+            fout.Seek(0, SeekOrigin.Begin);
 
             // GDI+ reads from the stream for the whole life of the bitmap, so fout must stay open
             // while the returned bitmap is in use.
