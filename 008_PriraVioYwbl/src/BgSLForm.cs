@@ -135,6 +135,11 @@ namespace PriraVio.Ywbl
                             Close();
                         }
                     }
+                    else if (retQueryCertEntity.code != "200")
+                    {
+                        FormHelper.ShowWarning(retQueryCertEntity.msg, "证书查询");
+                        Close();
+                    }
                     else
                     {
                         FormHelper.ShowWarning("当前证书已吊销！", "检测");
