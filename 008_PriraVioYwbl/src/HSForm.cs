@@ -164,6 +164,12 @@ namespace PriraVio.Ywbl
             }
             retCertEntity.code = "200";
             retCertEntity.data = retEntity.data.Where(u => u.UserAge == "签名").FirstOrDefault();
+            if (retCertEntity.data == null)
+            {
+                FormHelper.ShowWarning("未读取到签名证书！", "证书获取");
+                this.Close();//不能继续办理
+                return;
+            }
 
             BackWorkHelper.Run(() =>
             {
