@@ -874,16 +874,23 @@ namespace PriraVio
             bool flag = false;
             try
             {
-                // The first server that answers with ErrorCode 0 wins. An exception on any server
-                // ends the whole check with false, even if later servers would answer.
+                // The first server that answers with ErrorCode 0 wins. A server that throws is
+                // logged and skipped, and the next one is tried.
                 foreach (var item in lis)
                 {
-                    string url = SyreRen.Http.HttpWebHelper.GetReqData(item, "", "get", "");
-                    ReturnModel returnObj = JsonConvert.DeserializeObject<ReturnModel>(url);
-                    if (returnObj.ErrorCode == 0)
+                    try
                     {
-                        flag = true;
-                        break;
+                        string url = SyreRen.Http.HttpWebHelper.GetReqData(item, "", "get", "");
+                        ReturnModel returnObj = JsonConvert.DeserializeObject<ReturnModel>(url);
+                        if (returnObj.ErrorCode == 0)
+                        {
+                            flag = true;
+                            break;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        SyreRen.Log.LogHelper.WriteLog(ex.Message, ex);
                     }
                 }
             }
