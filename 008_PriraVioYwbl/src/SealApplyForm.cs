@@ -299,7 +299,7 @@ namespace PriraVio.Ywbl
         private void SetKGSeal(OrderEntity entity)
         {
             lisOrderFiles.Clear();
-            if (sealList != null)
+            if (sealList != null && sealList.seallist.Count > 0)
             {
                 // Project and validity are taken from the first seal and its first project code.
                 entity.oldprojectname = sealList.seallist[0].projectcode[0];
