@@ -56,6 +56,11 @@ namespace MelraTia
                 };
                 client.DownloadFileCompleted += (sender, e) =>
                 {
+                    if (e.Error != null || e.Cancelled)
+                    {
+                        FormHelper.ShowWarning("下载签章工具失败！", "重新安装");
+                        return;
+                    }
                     File.Copy(tmpfile, savefile, true);
                     File.Delete(tmpfile);
                     InstallFile(id);
@@ -87,6 +92,10 @@ namespace MelraTia
                     InstallHelper.Uninstall4MicrosoftWindowsInstaller("", this.plugId, out uninstallError);
                     Thread.Sleep(1000);
                     InstallHelper.Install4MicrosoftWindowsInstaller(savefile, "", out uninstallError);
+                    if (!string.IsNullOrEmpty(uninstallError))
+                    {
+                        throw new Exception(uninstallError);
+                    }
 
                 }
             };
@@ -100,6 +109,11 @@ namespace MelraTia
 
         private void BackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                FormHelper.ShowWarning("安装失败！", "重新安装");
+                return;
+            }
             FormHelper.ShowSuccess("安装成功！-重新安装");
             ProcessHelper.StartProcess("GarvedexSeal", Application.StartupPath + "\\GarvedexSeal.exe", System.Diagnostics.ProcessWindowStyle.Normal);
             Thread.Sleep(1000);
