@@ -192,9 +192,9 @@ namespace NordaLio
                     }
 
                     result.data = list;
-                    // success is never set on this path, so a successful result has code "200" and
-                    // success false. Callers of this method should test code only.
+                    // A successful result has code "200" and success true.
                     result.code = "200";
+                    result.success = true;
                 }
                 else {
                     result.msg=apiRes.msg;//返回失败信息
