@@ -111,7 +111,7 @@ namespace NordaLio
                 // Each strip is image.Width / num wide. The last one gets a destination one pixel
                 // wider, and its source rectangle is scaled to fit it.
                 int width = image.Width / num;
-                int difValue = image.Height % num;
+                int difValue = image.Width % num;
                 Bitmap dBitm = null;
                 for (int i = 0; i < num; i++)
                 {
@@ -121,7 +121,7 @@ namespace NordaLio
                         using (Graphics gc = Graphics.FromImage(dBitm))
                         {
                             gc.Clear(Color.White);
-                            Rectangle SRect = new Rectangle(i * (width + 1), 0, width + difValue, image.Height);
+                            Rectangle SRect = new Rectangle(i * width, 0, width + difValue, image.Height);
                             gc.DrawImage(image, new Rectangle(0, 0, dBitm.Width, dBitm.Height), SRect, GraphicsUnit.Pixel);
                         }
                     }
@@ -131,7 +131,7 @@ namespace NordaLio
                         using (Graphics gc = Graphics.FromImage(dBitm))
                         {
                             gc.Clear(Color.White);
-                            Rectangle SRect = new Rectangle((i * width) + difValue, 0, width, image.Height);
+                            Rectangle SRect = new Rectangle(i * width, 0, width, image.Height);
                             gc.DrawImage(image, new Rectangle(0, 0, dBitm.Width, dBitm.Height), SRect, GraphicsUnit.Pixel);
                         }
                     }
@@ -215,8 +215,8 @@ namespace NordaLio
 
         /// <summary>
         /// Copies columns xw to xw + w - 1 of every row into a new bitmap of the same pixel format.
-        /// It copies one byte per pixel, so the strip matches the source only for
-        /// one-byte-per-pixel formats such as 8bpp indexed.
+        /// It copies all bytes of each strip row, using the bits per pixel of the pixel format,
+        /// so the strip matches the source for any format whose strip starts on a byte boundary.
         /// </summary>
         private static unsafe Bitmap ImgCut(Bitmap bitmap, int w, int xw)
         {
@@ -249,10 +249,10 @@ namespace NordaLio
                         var destScan0 = destData.Scan0;
                         var destination = (byte*)(void*)destScan0;
                         // Skips the padding at the end of each destination row. Stride is rounded
-                        // up to a multiple of 4, so a width of 10 gives a stride of 12 and 2
+                        // up to a multiple of 4, so a row of 10 bytes gives a stride of 12 and 2
                         // skipped bytes.
-                        var nOffset = destData.Stride - dest.Width;
-                        var nWidth = dest.Width;
+                        var nOffset = destData.Stride - (Image.GetPixelFormatSize(dest.PixelFormat) * dest.Width + 7) / 8;
+                        var nWidth = (Image.GetPixelFormatSize(dest.PixelFormat) * dest.Width + 7) / 8;
                         for (int y = 0; y < dest.Height; ++y)
                         {
                             for (int x = 0; x < nWidth; ++x)
