@@ -37,6 +37,7 @@ namespace NordaLio
                 {
                     if (this.LocationResult[i].Text == lsChars[0].ToString())
                     {
+                        KeywordTextInfoCopy = new XTextInfo();
                         if (iLength > 1)
                         {
                             for (int i2 = 0; i2 < lsChars.Count; i2++)
@@ -263,7 +264,8 @@ namespace NordaLio
         public void appendText(XTextChunk additionalXTextChunk)
         {
             this.BottomRight = additionalXTextChunk.DecentLine.GetEndPoint();
-            this.TopLeft = additionalXTextChunk.AscentLine.GetStartPoint();
+            if (this.TopLeft == null)
+                this.TopLeft = additionalXTextChunk.AscentLine.GetStartPoint();
             this.Text += additionalXTextChunk.Text;
         }
 
