@@ -188,7 +188,7 @@ namespace NordaLio
                     model.remark = "请插入CA锁";
                     return model;
                 }
-                using (FileStream fs = new FileStream(destFile, FileMode.Create))
+                using (MemoryStream fs = new MemoryStream())
                 {
                     using (PdfReader reader = new PdfReader(sourceFile))
                     {
@@ -214,8 +214,9 @@ namespace NordaLio
                         {
 
                         }
-                        model.isvalid = true;
                     }
+                    File.WriteAllBytes(destFile, fs.ToArray());
+                    model.isvalid = true;
                 }
             }
             catch (Exception ex)
