@@ -203,10 +203,14 @@ namespace NordaLio
             try
             {
                 byte[] arr = Convert.FromBase64String(inputStr);
-                // The stream is closed after the Bitmap is built. GDI+ expects that stream to stay
-                // open for the bitmap's lifetime, so later use of bmp may fail.
+                // The stream is closed after the Bitmap is built. bmp is a copy that does not
+                // depend on the stream, so it stays usable after the stream is closed.
                 MemoryStream ms = new MemoryStream(arr);
-                Bitmap bmp = new Bitmap(ms);
+                Bitmap bmp;
+                using (Bitmap src = new Bitmap(ms))
+                {
+                    bmp = new Bitmap(src);
+                }
                 ms.Close();
                 return bmp;
             }
