@@ -91,18 +91,21 @@ public class NordaLioTests : IDisposable
         Assert.True(PdfUtility.GetSignatureSealInfo(dest, name).lis[0].isvalid);
     }
 
-    [Fact]
-    public void RsaSealVerifiesAsCms()
+    [Theory, InlineData(1), InlineData(4)]
+    public void RsaSealVerifiesAsCms(int type)
     {
         var own = new SoftTokenFixture();
         try
         {
             foreach (string file in Directory.GetFiles(own.Dir, "sign_*").Concat(Directory.GetFiles(own.Dir, "enc_*"))) File.Delete(file);
-            string dest = Seal(1), name = PdfUtility.GetPdfSealInfo(dest).Single().name;
+            // An older, longer output is replaced, not overwritten in place.
+            File.WriteAllBytes(Path.Combine(dir, "out.pdf"), new byte[100000]);
+            string dest = Seal(type), name = PdfUtility.GetPdfSealInfo(dest).Single().name;
             using (PdfReader reader = new PdfReader(dest))
             {
                 PdfPKCS7 pkcs7 = reader.AcroFields.VerifySignature(name);
                 Assert.True(pkcs7.Verify());
+                Assert.True(reader.AcroFields.SignatureCoversWholeDocument(name));
                 Assert.Equal(new X509CertificateParser().ReadCertificate(File.ReadAllBytes(Path.Combine(own.Dir, "rsa_cert.pem"))), pkcs7.Certificates[0]);
             }
             Assert.Equal("sha1WithRSA", PdfUtility.GetSignatureSealInfo(dest, name).alg);

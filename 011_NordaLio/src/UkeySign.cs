@@ -115,6 +115,10 @@ namespace NordaLio
                 {
                     bytesToSign = CAShareSign.GetBytesToSignMerge(sourceFile, tempPdf, signImage, pageList, lx, ly, ref hashAlgorithm, ref msg, ref pageCount);
                 }
+                else
+                {
+                    msg = "盖章失败！";
+                }
                 // The seal, the to-be-signed structure and its original text have to be built in
                 // this order. The signature field name is the Base64 of the encoded seal, and the
                 // TBS structure depends on that name.
@@ -510,9 +514,9 @@ namespace NordaLio
                                     appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
                                     appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                                     appearance.SignDate = signingDateTime;
-                                    // The seal is always placed on page 1, whichever page the
-                                    // keyword was found on.
-                                    appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(left - singWidth / 2, top + singHeight / 2, lx + singWidth / 2, ly - singHeight / 2), 1, appearance.GetNewSigName());
+                                    // The seal is centred on the keyword, on the page where the
+                                    // keyword was found.
+                                    appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(lx - singWidth / 2, ly + singHeight / 2, lx + singWidth / 2, ly - singHeight / 2), j, appearance.GetNewSigName());
                                     MakeSignature.SignExternalContainer(appearance, external, 90000);
                                     curve++;
                                 }
@@ -533,6 +537,7 @@ namespace NordaLio
                 {
                     reader.Close();
                 }
+                if (curve == 0) File.Copy(sourceFile, destFile, true);
                 if (File.Exists(tempPDF)) File.Delete(tempPDF);
                 return true;
             }
@@ -895,10 +900,9 @@ namespace NordaLio
                 using (PdfReader revisionReader = new PdfReader(tempPDF))
                 {
                     LogHelper.ShowMsg("RSABatchSignPdf:{0}", "13");
-                    // OpenWrite does not truncate. destFile is overwritten from offset 0 with
-                    // output at least as long as any earlier content only when the revision is
-                    // that long.
-                    using (FileStream signature = System.IO.File.OpenWrite(destFile))
+                    // FileMode.Create truncates destFile, so no earlier content is left after
+                    // the revision.
+                    using (FileStream signature = new FileStream(destFile, FileMode.Create))
                     {
                         LogHelper.ShowMsg("RSABatchSignPdf:{0}", "14");
                         IExternalSignatureContainer external = new MyExternalSignatureContainer(paddedSigData);
@@ -1091,7 +1095,7 @@ namespace NordaLio
                 DateTime signingDateTime = DateTime.Now;
                 int curve = 0;
                 // The page loop and seal placement work the same way as in the SM2 keyword path:
-                // each match is signed on page 1 and appended as a new revision.
+                // each match is signed on its own page and appended as a new revision.
                 for (int i = 1, j = 1; j <= n; j++)
                 {
                     //每次读取按页，按页搜索关键字
@@ -1112,18 +1116,18 @@ namespace NordaLio
                             float right = float.Parse(bottomRight[0]);
                             float bottom = float.Parse(bottomRight[1]);
 
-                            // This is the centre of the keyword's box, used for the seal's right
-                            // and bottom edges.
+                            // This is the centre of the keyword's box, used for all of the seal's
+                            // edges.
                             float lx = ((right - left) / 2) + left;
                             float ly = ((top - bottom) / 2) + bottom;
 
                             float singWidth = gif.Width * 3 / 4;
                             float singHeight = gif.Height * 3 / 4;
 
-                            // The left and top edges come from the keyword's left and top, while
-                            // the right and bottom edges come from its centre.
-                            float topLeftWidth = left - singWidth / 2;
-                            float topLeftHeight = top + singHeight / 2;
+                            // The left and top edges come from the keyword's centre, as do
+                            // the right and bottom edges.
+                            float topLeftWidth = lx - singWidth / 2;
+                            float topLeftHeight = ly + singHeight / 2;
 
                             float bottomRightWidth = lx + singWidth / 2;
                             float bottomRightHeight = ly - singHeight / 2;
@@ -1139,7 +1143,7 @@ namespace NordaLio
                                     appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
                                     appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                                     appearance.SignDate = signingDateTime;
-                                    appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(topLeftWidth, topLeftHeight, bottomRightWidth, bottomRightHeight), 1, appearance.GetNewSigName());
+                                    appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(topLeftWidth, topLeftHeight, bottomRightWidth, bottomRightHeight), j, appearance.GetNewSigName());
                                     MakeSignature.SignDetached(appearance, external, chain, null, null, null, 0, CryptoStandard.CMS);
                                     curve++;
                                 }
@@ -1267,7 +1271,7 @@ namespace NordaLio
                     using (PdfReader revisionReader = new PdfReader(tempPDF))
                     {
                         LogHelper.ShowMsg("RSAKeySignPdf:{0}", "13");
-                        using (FileStream signature = System.IO.File.OpenWrite(destFile))
+                        using (FileStream signature = new FileStream(destFile, FileMode.Create))
                         {
                             LogHelper.ShowMsg("RSAKeySignPdf:{0}", "14");
                             IExternalSignatureContainer external = new MyExternalSignatureContainer(paddedSigData);
@@ -1356,9 +1360,9 @@ namespace NordaLio
                                 singWidth = 10;
                             }
                             float singHeight = gif.Height * 3 / 4;
-                            // Every slice is placed on page 1, against the right edge at half the
+                            // Each slice is placed on its own page i, against the right edge at half the
                             // page height.
-                            appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(width, height, width - singWidth, height + singHeight), 1, appearance.GetNewSigName());
+                            appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(width, height, width - singWidth, height + singHeight), i, appearance.GetNewSigName());
                             MakeSignature.SignDetached(appearance, external, chain, null, null, null, 0, CryptoStandard.CMS);
                         }
                     }
@@ -1454,7 +1458,7 @@ namespace NordaLio
                 using (PdfReader revisionReader = new PdfReader(tempPDF))
                 {
                     LogHelper.ShowMsg("RSAQFSignPdf:{0}", "13");
-                    using (FileStream signature = System.IO.File.OpenWrite(destFile))
+                    using (FileStream signature = new FileStream(destFile, FileMode.Create))
                     {
                         LogHelper.ShowMsg("RSAQFSignPdf:{0}", "14");
                         IExternalSignatureContainer external = new MyExternalSignatureContainer(paddedSigData);
@@ -1536,7 +1540,7 @@ namespace NordaLio
             byte[] paddedSigData = Convert.FromBase64String(signature);
             using (PdfReader reader = new PdfReader(tempPdf))
             {
-                using (FileStream signatureFile = File.OpenWrite(signedPdf))
+                using (FileStream signatureFile = new FileStream(signedPdf, FileMode.Create))
                 {
                     IExternalSignatureContainer external = new MyExternalSignatureContainer(paddedSigData);
                     // The field name must be the same one passed to GetBytesToSign for this temp
