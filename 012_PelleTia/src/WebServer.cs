@@ -140,6 +140,33 @@ namespace PelleTia {
                 Console.WriteLine("发生错误 : {0} ", e);
             }
         }
+        private byte[] ReceiveRest(Socket mySocket, byte[] bReceive, int iRetVal)
+        {
+            var ms = new System.IO.MemoryStream();
+            ms.Write(bReceive, 0, iRetVal);
+            byte[] chunk = new byte[10240];
+            while (iRetVal > 0)
+            {
+                byte[] data = ms.ToArray();
+                string sHead = Encoding.ASCII.GetString(data);
+                int iHeadEnd = sHead.IndexOf("\r\n\r\n");
+                if (iHeadEnd >= 0)
+                {
+                    int iLength = 0;
+                    foreach (string line in sHead.Substring(0, iHeadEnd).Split(new[] { "\r\n" }, StringSplitOptions.None))
+                    {
+                        if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
+                            int.TryParse(line.Substring(15).Trim(), out iLength);
+                    }
+                    if (data.Length - iHeadEnd - 4 >= iLength) break;
+                }
+                try { iRetVal = mySocket.Receive(chunk, chunk.Length, SocketFlags.None); }
+                catch (SocketException) { break; }
+                ms.Write(chunk, 0, iRetVal);
+            }
+            return ms.ToArray();
+        }
+
         private void SendError(string msg)
         {
 
@@ -210,7 +237,8 @@ namespace PelleTia {
                                 mySocket.Close();
                                 continue;
                             }
-                            strReceived = Encoding.ASCII.GetString(bReceive).TrimEnd('\0');
+                            bReceive = ReceiveRest(mySocket, bReceive, iRetVal);
+                            strReceived = Encoding.UTF8.GetString(bReceive).TrimEnd('\0');
                             RoutesHelper.WriteLog(strReceived, "strReceived");
                             iStartPos = strReceived.IndexOf("HTTP", 1);
                             if (iStartPos > 0)
