@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Xml.Linq;
 using MitaVo;
 using SyreRen.CFCA;
 using SyreRen.Common;
@@ -74,7 +75,7 @@ namespace Security.Tests
         [Fact]
         public void ApplyParamsAreSigned()
         {
-            var entity = new CFCAEntity { ApplyName = "ApplyAndDownload", Email = "not-an-email", KeyLength = 256 };
+            var entity = new CFCAEntity { ApplyName = "ApplyAndDownload", Email = "not-an-email", KeyLength = 256, SubscriberName = "A&B科技有限公司" };
             var ret = CFCAHelper.GetParam(entity);
 
             Assert.Equal("200", ret.code);
@@ -83,6 +84,7 @@ namespace Security.Tests
             string request = Encoding.UTF8.GetString(Convert.FromBase64String(dic["requestdata"]));
             Assert.Contains("<Email>1@qq.com</Email>", request);
             Assert.Contains("<KeyLength>256</KeyLength>", request);
+            Assert.Equal("A&B科技有限公司", XDocument.Parse(request).Root.Element("SubscriberName").Value);
 
             string input = entity.datasign + "appkeyid" + dic["appkeyid"] + "requestdata" + dic["requestdata"]
                 + "requesttype" + dic["requesttype"] + "timestamp" + dic["timestamp"];

@@ -3,6 +3,7 @@ using SyreRen.EncDec;
 using MitaVo;
 using System;
 using System.Collections.Generic;
+using System.Security;
 using System.Text;
 
 namespace SyreRen.CFCA
@@ -13,6 +14,10 @@ namespace SyreRen.CFCA
     /// </summary>
     public class CFCAHelper
     {
+        private static string XmlText(object value)
+        {
+            return value == null ? "" : SecurityElement.Escape(value.ToString());
+        }
         /// <summary>
         /// 获取公共参数
         /// </summary>
@@ -103,20 +108,20 @@ namespace SyreRen.CFCA
                 }
                 //此参数表示证书和密钥的有效时间，
                 //格式:yyyy-mm-dd（2016-1-1）。
-                request.Append("<NotAfter>" + entity.NotAfter + "</NotAfter>");
+                request.Append("<NotAfter>" + XmlText(entity.NotAfter) + "</NotAfter>");
                 //此参数表示用户的编号
-                request.Append("<Person>" + entity.Person + "</Person>");
-                request.Append("<KeyNo>"+ entity.KeyNo +"</KeyNo>");   
+                request.Append("<Person>" + XmlText(entity.Person) + "</Person>");
+                request.Append("<KeyNo>"+ XmlText(entity.KeyNo) +"</KeyNo>");   
                 //此参数表示证书细分类型。由服务商提供。
-                request.Append("<TemplateId>"+ entity.TemplateId +"</TemplateId>");   
+                request.Append("<TemplateId>"+ XmlText(entity.TemplateId) +"</TemplateId>");   
                 //此参数表示需要申请的公钥长度。
                 request.Append("<KeyLength>" + entity.KeyLength.ToString() + "</KeyLength>");   
                 //此参数表示证书绑定的用户名。若申请个人证书，SubscriberName填写个人的名称；申请企业/机构证书，SubscriberName填写企业/机构的名称
-                request.Append("<SubscriberName>" + entity.SubscriberName + "</SubscriberName>");   
+                request.Append("<SubscriberName>" + XmlText(entity.SubscriberName) + "</SubscriberName>");   
                 //此参数表示证书绑定的用户证件类型。
-                request.Append("<IdentificationType>" + entity.IdentificationType + "</IdentificationType>");   
+                request.Append("<IdentificationType>" + XmlText(entity.IdentificationType) + "</IdentificationType>");   
                 //此参数表示证书绑定的用户证件号码。
-                request.Append("<IdentificationNo>" + entity.IdentificationNo + "</IdentificationNo>");
+                request.Append("<IdentificationNo>" + XmlText(entity.IdentificationNo) + "</IdentificationNo>");
                 //此参数表示用户邮箱，为空或格式不正确时使用默认邮箱
                 if (string.IsNullOrEmpty(entity.Email))
                 {
@@ -131,21 +136,21 @@ namespace SyreRen.CFCA
                         entity.Email = "1@qq.com";
                     }
                 }
-                request.Append("<Email>" + entity.Email + "</Email>");
+                request.Append("<Email>" + XmlText(entity.Email) + "</Email>");
                 //证书是否需要包含邮件公钥加密密钥对
-                request.Append("<IsSecurityEmailCert>" + entity.IsSecurityEmailCert + "</IsSecurityEmailCert>");
+                request.Append("<IsSecurityEmailCert>" + XmlText(entity.IsSecurityEmailCert) + "</IsSecurityEmailCert>");
                 //此参数表示证书绑定的用户手机号
-                request.Append("<PhoneNo>" + entity.PhoneNo + "</PhoneNo>");
+                request.Append("<PhoneNo>" + XmlText(entity.PhoneNo) + "</PhoneNo>");
                 //此参数表示证书绑定的用户地址。
-                request.Append("<Address>" + entity.Address + "</Address>");
-                request.Append("<SubscriberNameInDn>" + entity.SubscriberNameInDn + "</SubscriberNameInDn>");
+                request.Append("<Address>" + XmlText(entity.Address) + "</Address>");
+                request.Append("<SubscriberNameInDn>" + XmlText(entity.SubscriberNameInDn) + "</SubscriberNameInDn>");
                 //此参数表示个人/企业的系统标示。由服务商提供
-                request.Append("<SysIdentification>" + entity.SysIdentification + "</SysIdentification>");
+                request.Append("<SysIdentification>" + XmlText(entity.SysIdentification) + "</SysIdentification>");
                 //此参数表示用户的身份编号，唯一标识用户身份，便于其它应用系统据此查询用户证书信息。
-                request.Append("<SubscriberIdentification>" + entity.SubscriberIdentification + "</SubscriberIdentification>");
+                request.Append("<SubscriberIdentification>" + XmlText(entity.SubscriberIdentification) + "</SubscriberIdentification>");
                 request.Append("<ExtensionInfo>" + entity.ExtensionInfo + "</ExtensionInfo>");
-                request.Append("<Csr>" + entity.Csr + "</Csr>");
-                request.Append("<CsrSub>" + entity.CsrSub + "</CsrSub>");
+                request.Append("<Csr>" + XmlText(entity.Csr) + "</Csr>");
+                request.Append("<CsrSub>" + XmlText(entity.CsrSub) + "</CsrSub>");
                 request.Append("</Request>");
                 // The body is encoded as UTF-8 and then Base64. Each builder passes its own
                 // request type alongside it.
