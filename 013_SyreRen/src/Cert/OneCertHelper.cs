@@ -606,7 +606,7 @@ namespace SyreRen.Cert
     public static RetEntity<CertificateModel> GetCertInfo(string caou)
         {
 
-            // With exactly one matching certificate it is returned without the CaName check; with
+            // With exactly one matching certificate it is returned without a dialog; with
             // more, the user picks one in a dialog.
             RetEntity<CertificateModel> ret = new RetEntity<CertificateModel>();
             try
@@ -632,6 +632,11 @@ namespace SyreRen.Cert
                 if (certSize == 1)
                 {
                     certModel = GetCertificateModel(cc.GetAt(0));
+                    if (certModel == null || string.IsNullOrEmpty(certModel.CaName))
+                    {
+                        ret.msg = "无法解析该证书！";
+                        return ret;
+                    }
                     ret.data = certModel;
                     ret.code = "200";
                     return ret;
