@@ -151,6 +151,8 @@ namespace SyreRen.Common
             // Builds a weighted sum of the positions in str of the first 17 characters; str has 31
             // symbols. For example, with a sum of 100: 100 % 31 = 7, 31 - 7 = 24, and str[24] =
             // 'Q' must be the last character.
+            if (code.Take(17).Any(ch => str.IndexOf(ch) < 0))
+                return false;
             var sum = wi.Select((p, i) => p * str.IndexOf(code[i])).Sum();
             var c18 = (sum % 31 == 0) ? 0 : (31 - sum % 31);
             return str[c18] == code.Last();
