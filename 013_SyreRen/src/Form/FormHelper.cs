@@ -35,7 +35,7 @@ namespace SyreRen.Form
             {
                 // The callback runs before the throw, so the prompt and focus happen first. The
                 // caller still gets InvalidCastException and must catch it to stop processing.
-                failed(textBox);
+                if (failed != null) failed(textBox);
                 throw new InvalidCastException("输入值格式不正确，请检查输入值。");
             }
             return (TResult)parameters[1];
@@ -503,6 +503,7 @@ namespace SyreRen.Form
                             LogHelper.WriteLog(ex.Message, ex);
                         }
                         pic.LoadAsync(path);
+                        pic.LoadCompleted -= new AsyncCompletedEventHandler(PicLab_LoadCompleted);
                         pic.LoadCompleted += new AsyncCompletedEventHandler(PicLab_LoadCompleted);
                     }
                     else
