@@ -265,6 +265,12 @@ namespace SyreRen.KingGrid
                 int iRet = KG_RunFunction(g_iWebAssist_progId, utf8funcName, inParam, ref outBuffer[0], ref length);
                 string outJson = ConvertFormUTF8(outBuffer);
                 ShowResult(funcName, iRet.ToString() + " " + outJson);
+                if (iRet != 0)
+                {
+                    ret.code = "500";
+                    ret.msg = "KG_RunFunction异常: " + funcName;
+                    return ret;
+                }
                 ret.code = "200";
                 // The whole reply, including its "value" wrapper, is mapped onto KGParamModel. The
                 // KingGridWebApi wrapper then unwraps .value.
@@ -402,6 +408,7 @@ namespace SyreRen.KingGrid
                     {
                         ret.code = "500";
                         ret.msg = "KG_RunFunction异常: " + funcName;
+                        break;
                     }
                 }
             }
