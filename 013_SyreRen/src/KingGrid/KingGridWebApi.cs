@@ -466,6 +466,7 @@ namespace SyreRen.KingGrid
                         {
                             ret.msg = "金格写入签章失败！";
                         }
+                        break;
                     }
                 }
             }
