@@ -37,9 +37,8 @@ namespace SyreRen.SytaVan
                 string jsonParam = JsonConvert.SerializeObject(htParam);
                 string strOrderUrl = $"/dev-api/3td/garvedex/seals/createSealOrder";
                 string respJson = HttpWebHelper.GetReqData(strOrderUrl, jsonParam, "post", token);
-                // If respJson is empty, Json.NET returns null, and the caller then gets null
-                // instead of an error entity.
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(respJson);
+                // If respJson is empty, Json.NET returns null, and the caller gets code "500".
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(respJson) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -65,7 +64,7 @@ namespace SyreRen.SytaVan
                 string jsonParam = JsonConvert.SerializeObject(htParam);
                 string url = $"/dev-api/3td/garvedex/seals/addSeal";
                 string respJson = HttpWebHelper.GetReqData(url, jsonParam, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(respJson);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(respJson) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -90,7 +89,7 @@ namespace SyreRen.SytaVan
                 // '?' characters.
                 string url = $"/dev-api/jshr/henryseals/keyno/info/{keySn}";
                 string respJson = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(respJson);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(respJson) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -116,7 +115,7 @@ namespace SyreRen.SytaVan
                 string jsonParam = JsonConvert.SerializeObject(htParam);
                 string url = $"/dev-api/3td/garvedex/seals/renew";
                 string respJson = HttpWebHelper.GetReqData(url, jsonParam, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(respJson);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(respJson) ?? new RetEntity<object> { code = "500" };
                 // The key is written only after the backend accepts the renewal; data is expected
                 // to hold the seal token that goes to the key.
                 if(retEntity.code == "200")
@@ -179,7 +178,7 @@ namespace SyreRen.SytaVan
                 string jsonParam = JsonConvert.SerializeObject(htUpdateParam);
                 string url = $"/dev-api/3td/garvedex/seals/update";
                 string respJson = HttpWebHelper.GetReqData(url, jsonParam, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(respJson);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(respJson) ?? new RetEntity<object> { code = "500" };
                 // The token returned by the update call, not the one passed in, is the one used to
                 // add the seals and write the key.
                 if (retEntity.code == "200")
@@ -250,7 +249,7 @@ namespace SyreRen.SytaVan
                 string jsonParam = JsonConvert.SerializeObject(htParam);
                 string url = $"/dev-api/3td/garvedex/seals/rmSeal";
                 string respJson = HttpWebHelper.GetReqData(url, jsonParam, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(respJson);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(respJson) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
