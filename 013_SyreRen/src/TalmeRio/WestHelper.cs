@@ -103,7 +103,7 @@ namespace SyreRen.TalmeRio
                 string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
                 // The client's reply replaces ret, so code and data come straight from the client,
                 // and "0" means success.
-                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet);
+                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet) ?? new RetEntity<string>();
                 // A failure message is prefixed with the function name, e.g. "ES_GetVersion=...",
                 // so the log shows which call failed.
                 if (ret.code != "0")
@@ -141,7 +141,7 @@ namespace SyreRen.TalmeRio
                 m_ESParam.libname = "scsk_EsecuKey_KGM_API_sheca.dll";
 
                 string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
-                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet);
+                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet) ?? new RetEntity<string>();
                 if (ret.code != "0")
                 {
                     ret.msg = m_ESParam.function + "=" + ret.msg.ToString();
@@ -170,7 +170,7 @@ namespace SyreRen.TalmeRio
 
 
                 string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
-                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet);
+                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet) ?? new RetEntity<string>();
                 if (ret.code != "0")
                 {
                     ret.msg = m_ESParam.function + "=" + ret.msg.ToString();
@@ -197,7 +197,7 @@ namespace SyreRen.TalmeRio
 
 
                 string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
-                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet);
+                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet) ?? new RetEntity<string>();
                 if (ret.code != "0")
                 {
                     ret.msg = m_ESParam.function + "=" + ret.msg.ToString();
@@ -226,7 +226,7 @@ namespace SyreRen.TalmeRio
 
 
                 string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
-                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet);
+                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet) ?? new RetEntity<string>();
                 if (ret.code != "0")
                 {
                     ret.msg = m_ESParam.function + "=" + ret.msg.ToString();
@@ -255,7 +255,7 @@ namespace SyreRen.TalmeRio
 
 
                 string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
-                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet);
+                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet) ?? new RetEntity<string>();
                 if (ret.code != "0")
                 {
                     ret.msg = m_ESParam.function + "=" + ret.msg.ToString();
@@ -284,7 +284,7 @@ namespace SyreRen.TalmeRio
 
 
                 string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
-                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet);
+                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet) ?? new RetEntity<string>();
                 if (ret.code != "0")
                 {
                     ret.msg = m_ESParam.function + "=" + ret.msg.ToString();
@@ -315,7 +315,7 @@ namespace SyreRen.TalmeRio
 
 
                 string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
-                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet);
+                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet) ?? new RetEntity<string>();
                 if (ret.code != "0")
                 {
                     ret.msg = m_ESParam.function + "=" + ret.msg.ToString();
