@@ -206,6 +206,7 @@ namespace SyreRen.USB
         public static bool ClearFilesByPath(string dllPath)
         {
             bool flag = false;
+            bool connected = false;
             try
             {
                 // {sys} becomes the 32-bit system folder, and the literal Program Files (x86) path
@@ -237,6 +238,7 @@ namespace SyreRen.USB
                     {
                         //通过上面的操作连接成功后，会带出hDev这个句柄参数
 
+                        connected = true;
                         SkfApi.SKF_EnumApplication CApplication = (SkfApi.SKF_EnumApplication)dlles.Invoke("SKF_EnumApplication", typeof(SkfApi.SKF_EnumApplication));
                         IntPtr sappname = IntPtr.Zero;
                         // Size query first, as with SKF_EnumDev; the second call then fills a
@@ -293,10 +295,13 @@ namespace SyreRen.USB
 
                     }
                 }
-                // Disconnect is called on every path after the file check; if connect failed,
-                // readLen still holds the list length, not a handle.
-                SkfApi.SKF_DisConnectDev DCDev = (SkfApi.SKF_DisConnectDev)dlles.Invoke("SKF_DisConnectDev", typeof(SkfApi.SKF_DisConnectDev));
-                nKeyResult = DCDev.Invoke(readLen);
+                // Disconnect is called only after a successful connect, when readLen holds the
+                // device handle.
+                if (connected)
+                {
+                    SkfApi.SKF_DisConnectDev DCDev = (SkfApi.SKF_DisConnectDev)dlles.Invoke("SKF_DisConnectDev", typeof(SkfApi.SKF_DisConnectDev));
+                    nKeyResult = DCDev.Invoke(readLen);
+                }
             }
             catch (Exception ex)
             {
