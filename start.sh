@@ -5,9 +5,9 @@
 # (or: bash start.sh <exe> [args], e.g. the form driver, run the same way from the program's folder)
 set -e
 root=$(cd "$(dirname "$0")" && pwd)
-dotnet build -v q -nologo -clp:ErrorsOnly "$root/008_PriraVioYwbl/PriraVio.csproj"
+dotnet build -v q -nologo -clp:ErrorsOnly "$root/PriraVio/PriraVio.csproj"
 dotnet build -v q -nologo -clp:ErrorsOnly "$root/stubs/ApiServer/ApiServer.csproj"
-bin=$root/008_PriraVioYwbl/bin/Debug
+bin=$root/PriraVio/bin/Debug
 port=$(sed -n 's|.*key="ApiUrl" value="http://127.0.0.1:\([0-9]*\)".*|\1|p' "$bin/GarvedexSeal.exe.config")
 run=$(mktemp -d)
 cp -r "$root/stubs/SoftToken" "$run/token"

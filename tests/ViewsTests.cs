@@ -18,9 +18,9 @@ namespace Security.Tests
         static string Src()
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "008_PriraVioYwbl", "src")))
+            while (!Directory.Exists(Path.Combine(dir, "PriraVio", "src")))
                 dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            return Path.Combine(dir, "008_PriraVioYwbl", "src");
+            return Path.Combine(dir, "PriraVio", "src");
         }
 
         static IEnumerable<string> All(string text, string pattern) =>
