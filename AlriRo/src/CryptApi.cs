@@ -1005,31 +1005,31 @@ namespace AlriRo
             }
         }
 
-        private string GetCache(string path)
+        private string ReadFileText(string path)
         {
             errMsg = "";
-            string pinCache = "";
+            string fileText = "";
             try
             {
                 if (!File.Exists(path))
                 {
-                    return pinCache;
+                    return fileText;
                 }
                 using (StreamReader sr = new StreamReader(path))
                 {
                     string line;
                     while ((line = sr.ReadLine()) != null)
                     {
-                        pinCache += line;
+                        fileText += line;
                     }
                 }
             }
             catch (Exception exp)
             {
                 errMsg = exp.Message;
-                pinCache = "";
+                fileText = "";
             }
-            return pinCache;
+            return fileText;
         }
 
         public bool TORNEZA_QREncryptFile(string AppId, string sCert, string sSrcFileName, string sDstFileName, string ext1, string ext2)
@@ -1067,8 +1067,8 @@ namespace AlriRo
                 }
 
                 string appPath = basePath + "\\tornezaApp.json";
-                string pinCache = GetCache(appPath);
-                if (string.IsNullOrEmpty(pinCache))
+                string appListJson = ReadFileText(appPath);
+                if (string.IsNullOrEmpty(appListJson))
                 {
                     errMsg = "tornezaApp数据不对";
                     LogHelper.ShowMsg("tornezaApp数据不对");
@@ -1076,7 +1076,7 @@ namespace AlriRo
                 }
 
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
-                var appList = serializer.Deserialize<List<AppModel>>(pinCache);
+                var appList = serializer.Deserialize<List<AppModel>>(appListJson);
 
                 AppModel app = appList.Where(u => u.appkey == AppId).FirstOrDefault();
                 if (app == null)
@@ -1105,7 +1105,7 @@ namespace AlriRo
                 CertificateX certificateX = X509Helper.GetCertInfo(sCert);
                 if (certificateX != null)
                 {
-                    string keyName = "";
+                    string encKey = "";
 
                     AppHelper appHelper = new AppHelper();
                     if (app.dllPath.IndexOf("TORNEZAApp.dll") > -1)
@@ -1118,21 +1118,21 @@ namespace AlriRo
                                 return result;
                             }
                         }
-                        keyName = appHelper.HRECCEncrypt(path, pKey64, sCert);
+                        encKey = appHelper.HRECCEncrypt(path, pKey64, sCert);
                     }
                     else
                     {
                         LogHelper.ShowMsg("ECCEncrypt");
-                        keyName = appHelper.ECCEncrypt(path, pKey64, sCert, ext1, ext2);
+                        encKey = appHelper.ECCEncrypt(path, pKey64, sCert, ext1, ext2);
                     }
-                    LogHelper.ShowMsg("encKey=" + keyName);
-                    if (string.IsNullOrEmpty(keyName))
+                    LogHelper.ShowMsg("encKey=" + encKey);
+                    if (string.IsNullOrEmpty(encKey))
                     {
                         return result;
                     }
                     FileEncEntity encEntity = new FileEncEntity();
                     encEntity.PublicKey = X509Helper.GetPublicKey(sCert);
-                    encEntity.EncKey = keyName;
+                    encEntity.EncKey = encKey;
                     if (!string.IsNullOrEmpty(encEntity.PublicKey) && !string.IsNullOrEmpty(encEntity.EncKey))
                     {
                         result = CryptoHelper.CreateXmlFile(sSrcFileName, sDstFileName, encEntity, pKey);
@@ -1241,14 +1241,14 @@ namespace AlriRo
                 }
 
 
-                foreach (var strString in lisFiles)
+                foreach (var sourceFile in lisFiles)
                 {
-                    FileInfo fileInfo = new FileInfo(strString);
-                    string outFile1 = GetEncFile(dir, fileInfo, lisItem);
+                    FileInfo fileInfo = new FileInfo(sourceFile);
+                    string encFile = GetEncFile(dir, fileInfo, lisItem);
 
-                    if (File.Exists(outFile1))
+                    if (File.Exists(encFile))
                     {
-                        File.Delete(outFile1);
+                        File.Delete(encFile);
                     }
 
                     //加密密钥自动生成
@@ -1263,7 +1263,7 @@ namespace AlriRo
                     encEntity.EncKey = pwd;
                     if (!string.IsNullOrEmpty(encEntity.PublicKey) && !string.IsNullOrEmpty(encEntity.EncKey))
                     {
-                        result = CryptoHelper.CreateXmlFile(strString, outFile1, encEntity, key);
+                        result = CryptoHelper.CreateXmlFile(sourceFile, encFile, encEntity, key);
                     }
 
                     if (!result)
@@ -1275,7 +1275,7 @@ namespace AlriRo
                     encryptBean.Password = key;
                     encryptBean.EncryptionAlgorithm = "01"; //sm4
 
-                    FileInfo fileInfoTemp = new FileInfo(outFile1);
+                    FileInfo fileInfoTemp = new FileInfo(encFile);
                     encryptBean.encryptFilePath = fileInfoTemp.FullName;
 
                     lisOutFiles.Add(encryptBean.encryptFilePath);
@@ -1290,7 +1290,7 @@ namespace AlriRo
                     string password = SM2Utils.EnvelopData(sCert, key);
                     data.PUBLIC_KEY_ALGORITHM = "00";
                     data.ENCRYPTION_KEY = password;
-                    data.AWAITING_ENCRYPTION_FILE_HASH = SM3Utils.ComputeSM3(strString);
+                    data.AWAITING_ENCRYPTION_FILE_HASH = SM3Utils.ComputeSM3(sourceFile);
 
                     lisItem.Add(data);
                 }
@@ -1400,11 +1400,11 @@ namespace AlriRo
                 }
 
 
-                //新需求改变sIdCardHash 
+                //以SZT开头的sIdCardHash带标段编号的SM3，校验后取SZT之后的64位
                 if (sIdCardHash.Substring(0, 3).ToUpper() == "SZT")
                 {
-                    string sIdCardHashTemp = SM3Utils.ComputeStringSM3(sBdbh).ToUpper();
-                    if (!sIdCardHash.ToUpper().Contains(sIdCardHashTemp))
+                    string bdbhHash = SM3Utils.ComputeStringSM3(sBdbh).ToUpper();
+                    if (!sIdCardHash.ToUpper().Contains(bdbhHash))
                     {
                         errMsg = "标段编号不对";
                         LogHelper.ShowMsg("sIdCardHash=" + sIdCardHash);
@@ -1427,14 +1427,14 @@ namespace AlriRo
                 }
 
 
-                foreach (var strString in lisFiles)
+                foreach (var sourceFile in lisFiles)
                 {
-                    FileInfo fileInfo = new FileInfo(strString);
-                    string outFile1 = GetEncFile(dir, fileInfo, lisItem);
+                    FileInfo fileInfo = new FileInfo(sourceFile);
+                    string encFile = GetEncFile(dir, fileInfo, lisItem);
 
-                    if (File.Exists(outFile1))
+                    if (File.Exists(encFile))
                     {
-                        File.Delete(outFile1);
+                        File.Delete(encFile);
                     }
 
                     //加密密钥自动生成
@@ -1449,7 +1449,7 @@ namespace AlriRo
                     encEntity.EncKey = pwd;
                     if (!string.IsNullOrEmpty(encEntity.PublicKey) && !string.IsNullOrEmpty(encEntity.EncKey))
                     {
-                        result = CryptoHelper.CreateXmlFile(strString, outFile1, encEntity, key);
+                        result = CryptoHelper.CreateXmlFile(sourceFile, encFile, encEntity, key);
                     }
 
                     if (!result)
@@ -1461,7 +1461,7 @@ namespace AlriRo
                     encryptBean.Password = key;
                     encryptBean.EncryptionAlgorithm = "01"; //sm4
 
-                    FileInfo fileInfoTemp = new FileInfo(outFile1);
+                    FileInfo fileInfoTemp = new FileInfo(encFile);
                     encryptBean.encryptFilePath = fileInfoTemp.FullName;
 
                     lisOutFiles.Add(encryptBean.encryptFilePath);
@@ -1476,7 +1476,7 @@ namespace AlriRo
                     string password = SM2Utils.EnvelopData(sCert, key);
                     data.PUBLIC_KEY_ALGORITHM = "00";
                     data.ENCRYPTION_KEY = password;
-                    data.AWAITING_ENCRYPTION_FILE_HASH = SM3Utils.ComputeSM3(strString);
+                    data.AWAITING_ENCRYPTION_FILE_HASH = SM3Utils.ComputeSM3(sourceFile);
 
                     lisItem.Add(data);
                 }
@@ -1585,11 +1585,11 @@ namespace AlriRo
                 }
 
 
-                //新需求改变sIdCardHash 
+                //以SZT开头的sIdCardHash带标段编号的SM3，校验后取SZT之后的64位
                 if (sIdCardHash.Substring(0, 3).ToUpper() == "SZT")
                 {
-                    string sIdCardHashTemp = SM3Utils.ComputeStringSM3(sBdbh).ToUpper();
-                    if (!sIdCardHash.ToUpper().Contains(sIdCardHashTemp))
+                    string bdbhHash = SM3Utils.ComputeStringSM3(sBdbh).ToUpper();
+                    if (!sIdCardHash.ToUpper().Contains(bdbhHash))
                     {
                         errMsg = "标段编号不对";
                         LogHelper.ShowMsg("sIdCardHash=" + sIdCardHash);
@@ -1612,19 +1612,19 @@ namespace AlriRo
                 }
 
 
-                foreach (var strString in lisFiles)
+                foreach (var sourceFile in lisFiles)
                 {
-                    FileInfo fileInfo = new FileInfo(strString);
-                    string outFile1 = GetEncFile(dir, fileInfo, lisItem);
+                    FileInfo fileInfo = new FileInfo(sourceFile);
+                    string encFile = GetEncFile(dir, fileInfo, lisItem);
 
-                    if (File.Exists(outFile1))
+                    if (File.Exists(encFile))
                     {
-                        File.Delete(outFile1);
+                        File.Delete(encFile);
                     }
 
                     //加密密钥自动生成
                     string key = SM4KeyUtils.SM4KeyGenerator();
-                    result = sM4EncryptFile.EncryptFile(strString, outFile1, key);
+                    result = sM4EncryptFile.EncryptFile(sourceFile, encFile, key);
 
                     if (!result)
                     {
@@ -1635,7 +1635,7 @@ namespace AlriRo
                     encryptBean.Password = key;
                     encryptBean.EncryptionAlgorithm = "01"; //sm4
 
-                    FileInfo fileInfoTemp = new FileInfo(outFile1);
+                    FileInfo fileInfoTemp = new FileInfo(encFile);
                     encryptBean.encryptFilePath = fileInfoTemp.FullName;
 
                     lisOutFiles.Add(encryptBean.encryptFilePath);
@@ -1650,7 +1650,7 @@ namespace AlriRo
                     string password = SM2Utils.EnvelopDataHex(sCert, key);
                     data.PUBLIC_KEY_ALGORITHM = "00";
                     data.ENCRYPTION_KEY = password;
-                    data.AWAITING_ENCRYPTION_FILE_HASH = SM3Utils.ComputeSM3(strString);
+                    data.AWAITING_ENCRYPTION_FILE_HASH = SM3Utils.ComputeSM3(sourceFile);
 
                     lisItem.Add(data);
                 }
@@ -1759,11 +1759,11 @@ namespace AlriRo
                 }
 
 
-                //新需求改变sIdCardHash 
+                //以SZT开头的sIdCardHash带标段编号的SM3，校验后取SZT之后的64位
                 if (sIdCardHash.Substring(0, 3).ToUpper() == "SZT")
                 {
-                    string sIdCardHashTemp = SM3Utils.ComputeStringSM3(sBdbh).ToUpper();
-                    if (!sIdCardHash.ToUpper().Contains(sIdCardHashTemp))
+                    string bdbhHash = SM3Utils.ComputeStringSM3(sBdbh).ToUpper();
+                    if (!sIdCardHash.ToUpper().Contains(bdbhHash))
                     {
                         errMsg = "标段编号不对";
                         LogHelper.ShowMsg("sIdCardHash=" + sIdCardHash);
@@ -1791,19 +1791,19 @@ namespace AlriRo
                 }
 
 
-                foreach (var strString in lisFiles)
+                foreach (var sourceFile in lisFiles)
                 {
-                    FileInfo fileInfo = new FileInfo(strString);
-                    string outFile1 = GetEncFile(dir, fileInfo, lisItem);
+                    FileInfo fileInfo = new FileInfo(sourceFile);
+                    string encFile = GetEncFile(dir, fileInfo, lisItem);
 
-                    if (File.Exists(outFile1))
+                    if (File.Exists(encFile))
                     {
-                        File.Delete(outFile1);
+                        File.Delete(encFile);
                     }
 
                     //加密密钥自动生成
                     string key = SM4KeyUtils.SM4KeyGenerator();
-                    result = sM4EncryptFile.EncryptFile(strString, outFile1, key);
+                    result = sM4EncryptFile.EncryptFile(sourceFile, encFile, key);
 
                     if (!result)
                     {
@@ -1814,7 +1814,7 @@ namespace AlriRo
                     encryptBean.Password = key;
                     encryptBean.EncryptionAlgorithm = "01"; //sm4
 
-                    FileInfo fileInfoTemp = new FileInfo(outFile1);
+                    FileInfo fileInfoTemp = new FileInfo(encFile);
                     encryptBean.encryptFilePath = fileInfoTemp.FullName;
 
                     lisOutFiles.Add(encryptBean.encryptFilePath);
@@ -1829,9 +1829,9 @@ namespace AlriRo
                     //SOURCE_FILE（原文件名）  SOURCE_FILE_HASH（原文件hash）  ENCRYPTED_FILE（加密文件名）  ENCRYPTED_FILE_HASH（加密文件hash）
                     data.SOURCE_FILE = fileInfo.Name;
                     data.AWAITING_ENCRYPTION_FILE_HASH = null;
-                    data.SOURCE_FILE_HASH =SM3Utils.ComputeSM3(strString);
+                    data.SOURCE_FILE_HASH =SM3Utils.ComputeSM3(sourceFile);
                     data.ENCRYPTED_FILE = fileInfoTemp.Name;
-                    data.ENCRYPTED_FILE_HASH = SM3Utils.ComputeSM3(outFile1);                  
+                    data.ENCRYPTED_FILE_HASH = SM3Utils.ComputeSM3(encFile);                  
 
                     data.CA_ORG_CODE = CA_ORG_CODE;
                     data.ENCRYPTION_CERT_SN = ENCRYPTION_CERT_SN;
@@ -1931,19 +1931,19 @@ namespace AlriRo
                 }
 
 
-                foreach (var strString in lisFiles)
+                foreach (var sourceFile in lisFiles)
                 {
-                    FileInfo fileInfo = new FileInfo(strString);
-                    string outFile1 = GetEncFile(dir, fileInfo, lisItem);
+                    FileInfo fileInfo = new FileInfo(sourceFile);
+                    string encFile = GetEncFile(dir, fileInfo, lisItem);
 
-                    if (File.Exists(outFile1))
+                    if (File.Exists(encFile))
                     {
-                        File.Delete(outFile1);
+                        File.Delete(encFile);
                     }
 
                     //加密密钥自动生成
                     string key = SM4KeyUtils.SM4KeyGenerator();
-                    result = sM4EncryptFile.EncryptFile(strString, outFile1, key);
+                    result = sM4EncryptFile.EncryptFile(sourceFile, encFile, key);
 
                     if (!result)
                     {
@@ -1954,7 +1954,7 @@ namespace AlriRo
                     encryptBean.Password = key;
                     encryptBean.EncryptionAlgorithm = "01"; //sm4
 
-                    FileInfo fileInfoTemp = new FileInfo(outFile1);
+                    FileInfo fileInfoTemp = new FileInfo(encFile);
                     encryptBean.encryptFilePath = fileInfoTemp.FullName;
 
                     lisOutFiles.Add(encryptBean.encryptFilePath);
@@ -1969,7 +1969,7 @@ namespace AlriRo
                     string password = SM2Utils.EnvelopData(sCert, key);
                     data.PUBLIC_KEY_ALGORITHM = "00";
                     data.ENCRYPTION_KEY = password;
-                    data.AWAITING_ENCRYPTION_FILE_HASH = SM3Utils.ComputeSM3(strString);
+                    data.AWAITING_ENCRYPTION_FILE_HASH = SM3Utils.ComputeSM3(sourceFile);
 
                     lisItem.Add(data);
                 }
@@ -2112,8 +2112,8 @@ namespace AlriRo
                 byte[] pKeyBytes = System.Text.Encoding.Default.GetBytes(pKey);
 
                 pKey = Base64Utility.EncodeBase64("utf-8", pKey);
-                string keyName = CryptoHelper.EncStr(pKey, cert);
-                byte[] keyBytes = Convert.FromBase64String(keyName);
+                string encKey = CryptoHelper.EncStr(pKey, cert);
+                byte[] keyBytes = Convert.FromBase64String(encKey);
                 byte[] keyBytes1 = BitConverter.GetBytes(keyBytes.Length);
 
                 int block = 80 * 1024;
@@ -2141,13 +2141,13 @@ namespace AlriRo
                             byte[] buffer = new byte[buffLen];
                             fs.Read(buffer, 0, buffer.Length);
 
-                            byte[] sDecrypt = SMCrypto.Sm4Encrypt(buffer, pKeyBytes, SMCrypto.ivBytes);
+                            byte[] encryptedChunk = SMCrypto.Sm4Encrypt(buffer, pKeyBytes, SMCrypto.ivBytes);
 
-                            byte[] sDecryptLen = BitConverter.GetBytes(sDecrypt.Length);
+                            byte[] encryptedChunkLen = BitConverter.GetBytes(encryptedChunk.Length);
 
-                            writer.Write(sDecryptLen, 0, sDecryptLen.Length);
+                            writer.Write(encryptedChunkLen, 0, encryptedChunkLen.Length);
 
-                            writer.Write(sDecrypt, 0, sDecrypt.Length);
+                            writer.Write(encryptedChunk, 0, encryptedChunk.Length);
 
                             num += block;
                         }
@@ -2281,9 +2281,9 @@ namespace AlriRo
                         byte[] buffer = new byte[num2];
                         br.Read(buffer, 0, num2);
 
-                        byte[] sEncrypt = SMCrypto.Sm4Decrypt(buffer, pKeyBytes);
+                        byte[] decryptedChunk = SMCrypto.Sm4Decrypt(buffer, pKeyBytes);
 
-                        fs1.Write(sEncrypt, 0, sEncrypt.Length);
+                        fs1.Write(decryptedChunk, 0, decryptedChunk.Length);
                         num1 = num1 + intlen + num2;
                     }
                 }
