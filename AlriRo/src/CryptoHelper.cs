@@ -53,8 +53,7 @@ namespace AlriRo
             try
             {
 
-                string skfPath = keyPath;
-                InfoKeyModel keyEntity = USBHelper.GetKeyEntity(skfPath);
+                InfoKeyModel keyEntity = USBHelper.GetKeyEntity(keyPath);
                 if (keyEntity == null)
                 {
                     LogHelper.WriteMsg("未检测到CA锁");
@@ -79,20 +78,20 @@ namespace AlriRo
                 byte[] bytes = bienv_str.Concat(bmd_str).ToArray();
                 string iresult = Convert.ToBase64String(bytes);
                 byte[] bdata = Convert.FromBase64String(iresult);
-                if (bienv_str.Length >= (int)256)
+                if (bienv_str.Length >= 256)
                 {
-                    byte[] bHandle = new byte[256];
-                    Array.Copy(bdata, bHandle, bHandle.Length);
-                    if (Convert.ToBase64String(bHandle) == ienv_str)
+                    byte[] keyPart = new byte[256];
+                    Array.Copy(bdata, keyPart, keyPart.Length);
+                    if (Convert.ToBase64String(keyPart) == ienv_str)
                     {
                         return iresult;
                     }
                 }
                 else
                 {
-                    byte[] bHandle = new byte[113];
-                    Array.Copy(bdata, bHandle, bHandle.Length);
-                    if (Convert.ToBase64String(bHandle) == ienv_str)
+                    byte[] keyPart = new byte[113];
+                    Array.Copy(bdata, keyPart, keyPart.Length);
+                    if (Convert.ToBase64String(keyPart) == ienv_str)
                     {
                         return iresult;
                     }

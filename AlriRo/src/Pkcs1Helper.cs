@@ -34,9 +34,8 @@ namespace AlriRo
             try
             {
                 IntPtr hProv = IntPtr.Zero;
-                // Provider type 1 is PROV_RSA_FULL, and flags 0 open the named existing container
-                // without creating one.
-                if (!CryptoAPIHelper.CryptAcquireContext(ref hProv, container, provider, (uint)1, (uint)0))
+                // Flags 0 open the named existing container without creating one.
+                if (!CryptoAPIHelper.CryptAcquireContext(ref hProv, container, provider, CryptoAPIHelper.PROV_RSA_FULL, 0))
                 {
                     // The numeric messages in this method mark which step was reached, so a log
                     // ending at 13 means hash creation failed.
@@ -48,9 +47,8 @@ namespace AlriRo
                 //PROV_RSA_KEYX 加密密钥
 
                 IntPtr hKey = IntPtr.Zero;
-                // Key spec 2 is AT_SIGNATURE, so the container's signature key pair is used rather
-                // than the exchange key.
-                if (!CryptoAPIHelper.CryptGetUserKey(hProv, Convert.ToUInt32(2), ref hKey))
+                // The container's signature key pair is used rather than the exchange key.
+                if (!CryptoAPIHelper.CryptGetUserKey(hProv, CryptoAPIHelper.AT_SIGNATURE, ref hKey))
                 {
                     LogHelper.WriteMsg("12");
                     CryptoAPIHelper.showWin32Error(Marshal.GetLastWin32Error(), "CryptGetUserKey");
@@ -74,7 +72,7 @@ namespace AlriRo
                 }
                 uint pcbSignature = 0;
                 //取得签名需要多少个字节
-                if (!CryptoAPIHelper.CryptSignHashA(pIntHash, 0x00000002, null, 0, null, ref pcbSignature))
+                if (!CryptoAPIHelper.CryptSignHashA(pIntHash, CryptoAPIHelper.AT_SIGNATURE, null, 0, null, ref pcbSignature))
                 {
                     LogHelper.WriteMsg("15");
                     CryptoAPIHelper.showWin32Error(Marshal.GetLastWin32Error(), "CryptSignHashA");
@@ -84,7 +82,7 @@ namespace AlriRo
                 byte[] pbSignature = new byte[pcbSignature];
                 // The second call fills the buffer. pcbSignature is updated to the bytes actually
                 // written.
-                if (!CryptoAPIHelper.CryptSignHashA(pIntHash, 0x00000002, null, 0, pbSignature, ref pcbSignature))
+                if (!CryptoAPIHelper.CryptSignHashA(pIntHash, CryptoAPIHelper.AT_SIGNATURE, null, 0, pbSignature, ref pcbSignature))
                 {
                     LogHelper.WriteMsg("16");
                     CryptoAPIHelper.showWin32Error(Marshal.GetLastWin32Error(), "CryptSignHashA");

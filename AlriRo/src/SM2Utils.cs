@@ -187,34 +187,34 @@ namespace AlriRo
                 // This walks the EnvelopedData by position: version, then recipientInfos. Any
                 // change to the envelope layout breaks the casts and lands in the catch.
                 BerSequence asn1Sequence = (BerSequence)contentEnumerator.Current;
-                IEnumerator asn1Curve = asn1Sequence.GetEnumerator();
+                IEnumerator envelopeFields = asn1Sequence.GetEnumerator();
                 //skip version
-                asn1Curve.MoveNext();
+                envelopeFields.MoveNext();
                 // recipientInfos 第二个字段
-                asn1Curve.MoveNext();
-                DerSet recipientInfos = (DerSet)asn1Curve.Current;
+                envelopeFields.MoveNext();
+                DerSet recipientInfos = (DerSet)envelopeFields.Current;
                 //第二个字段 ，解析 recipientInfos
-                IEnumerator asn1Curve_1 = recipientInfos.GetEnumerator();
+                IEnumerator recipients = recipientInfos.GetEnumerator();
                 // Only the first recipient is read. With several recipients, the others are
                 // ignored.
-                asn1Curve_1.MoveNext();
+                recipients.MoveNext();
 
                 // 没有额外的字段，RecipInfo 实现了最上级 ；
-                DerSequence doctetstring = (DerSequence)asn1Curve_1.Current;
+                DerSequence recipientInfo = (DerSequence)recipients.Current;
                 //第三个字段，解析 DerSequence;
-                IEnumerator asn1Curve_2 = doctetstring.GetEnumerator();
-                asn1Curve_2.MoveNext();
-                DerInteger version = (DerInteger)asn1Curve_2.Current;
+                IEnumerator recipientFields = recipientInfo.GetEnumerator();
+                recipientFields.MoveNext();
+                DerInteger version = (DerInteger)recipientFields.Current;
                 //skip version
 
-                asn1Curve_2.MoveNext();
+                recipientFields.MoveNext();
                 //skip rid
-                asn1Curve_2.MoveNext();
+                recipientFields.MoveNext();
                 //skip keyEncryptionAlgorithm
-                asn1Curve_2.MoveNext();
+                recipientFields.MoveNext();
 
                 // SM2/SM3 Encrypt data;
-                DerOctetString sm2CPki = (DerOctetString)asn1Curve_2.Current;
+                DerOctetString sm2CPki = (DerOctetString)recipientFields.Current;
 
                 //解析sm2CPki 的数据
                 //Sequence(R,S,C1,C3)
@@ -276,34 +276,34 @@ namespace AlriRo
                 IEnumerator contentEnumerator = contentEncodable.GetEnumerator();
                 contentEnumerator.MoveNext();
                 BerSequence asn1Sequence = (BerSequence)contentEnumerator.Current;
-                IEnumerator asn1Curve = asn1Sequence.GetEnumerator();
+                IEnumerator envelopeFields = asn1Sequence.GetEnumerator();
                 //skip version
-                asn1Curve.MoveNext();
+                envelopeFields.MoveNext();
                 //skip recipientInfos
-                asn1Curve.MoveNext();
+                envelopeFields.MoveNext();
                 //encryptedContentInfo
-                asn1Curve.MoveNext();
+                envelopeFields.MoveNext();
 
                 // The third field of EnvelopedData is EncryptedContentInfo, which holds
                 // contentType, the algorithm with its IV, and the [0] tagged content.
-                DerSequence algAIV = (DerSequence)asn1Curve.Current;
+                DerSequence algAIV = (DerSequence)envelopeFields.Current;
 
-                IEnumerator asn1Curve3 = algAIV.GetEnumerator();
+                IEnumerator contentInfoFields = algAIV.GetEnumerator();
                 //contentType
-                asn1Curve3.MoveNext();
+                contentInfoFields.MoveNext();
                 //DerObjectIdentifier
-                asn1Curve3.MoveNext();
-                DerSequence encryptOID = (DerSequence)asn1Curve3.Current;
-                IEnumerator asn1Curve_2 = encryptOID.GetEnumerator();
-                asn1Curve_2.MoveNext();
+                contentInfoFields.MoveNext();
+                DerSequence encryptOID = (DerSequence)contentInfoFields.Current;
+                IEnumerator algorithmFields = encryptOID.GetEnumerator();
+                algorithmFields.MoveNext();
                 //DerObjectIdentifier
-                asn1Curve_2.MoveNext();
-                DerOctetString derIV = (DerOctetString)asn1Curve_2.Current;
+                algorithmFields.MoveNext();
+                DerOctetString derIV = (DerOctetString)algorithmFields.Current;
                 iv  = Hex.ToHexString(derIV.GetOctets());
               
                 //encryptedContent
-                asn1Curve3.MoveNext();
-                DerTaggedObject derTag = (DerTaggedObject)asn1Curve3.Current;
+                contentInfoFields.MoveNext();
+                DerTaggedObject derTag = (DerTaggedObject)contentInfoFields.Current;
                 // The encrypted content is [0] implicitly tagged, and the returned object is cast
                 // straight to a DerOctetString.
                 DerOctetString derContent = (DerOctetString)derTag.GetObject();

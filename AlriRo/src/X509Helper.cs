@@ -29,11 +29,11 @@ namespace AlriRo
             {
                 byte[] RawData = Convert.FromBase64String(sCert);
                 X509Certificate2 cert = new X509Certificate2(RawData);
-                string publicKey = cert.GetKeyAlgorithm();
-                if (publicKey == "1.2.840.113549.1.1.1") {
+                string keyAlgorithmOid = cert.GetKeyAlgorithm();
+                if (keyAlgorithmOid == "1.2.840.113549.1.1.1") {
                     return false;
                 }
-                else if (publicKey == "1.2.840.10045.2.1")
+                else if (keyAlgorithmOid == "1.2.840.10045.2.1")
                 {
                     return true;
                 }
