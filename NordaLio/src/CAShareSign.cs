@@ -164,8 +164,8 @@ namespace NordaLio
                     File.Delete(tempPdf);
                 // The source bytes are read before the stamper runs, and it is these bytes that
                 // get hashed below.
-                byte[] aa = File.ReadAllBytes(sourceFile) ;
-                pdfbufferlen = aa.Length;
+                byte[] sourceBytes = File.ReadAllBytes(sourceFile) ;
+                pdfbufferlen = sourceBytes.Length;
                   using (PdfReader reader = new PdfReader(sourceFile))
                 {
                     using (FileStream fs = File.OpenWrite(tempPdf))
@@ -191,7 +191,7 @@ namespace NordaLio
                             IExternalSignatureContainer external = new BatchSignatureContainer(appearance, new PdfName("GM.PKILite"), new PdfName("GM.sm2seal"), pageList);
                             MakeSignature.SignExternalContainer(appearance, external, 80002);
                         }
-                        Stream data = new MemoryStream(aa);
+                        Stream data = new MemoryStream(sourceBytes);
                         byte[] hashdata = GetHash(data);
                         return hashdata;
                     }
@@ -233,8 +233,8 @@ namespace NordaLio
                     Image image = Image.GetInstance(stampList[0], System.Drawing.Imaging.ImageFormat.Gif);
                     // iTextSharp Image sizes are floats, so this is pixel to point scaling with no
                     // integer truncation.
-                    float x1 = image.Width * 3 / 4;
-                    float x2 = image.Height * 3 / 4;
+                    float sealWidth = image.Width * 3 / 4;
+                    float sealHeight = image.Height * 3 / 4;
                     using (FileStream fs = File.OpenWrite(tempPdf))
                     {
                         PdfStamper stamper = PdfStamper.CreateSignature(reader, fs, '\0', null, true);
@@ -248,7 +248,7 @@ namespace NordaLio
                         // 1's height and extending left by its width. All pages are assumed to
                         // share page 1's size.
                         appearance.SetVisibleSignature(
-                        new iTextSharp.text.Rectangle(x, y, x - x1, y + x2), 1, signatureFieldName);
+                        new iTextSharp.text.Rectangle(x, y, x - sealWidth, y + sealHeight), 1, signatureFieldName);
 
                         IExternalSignatureContainer external = new PagingSignatureContainer(appearance, new PdfName("GM.PKILite"),
                         new PdfName("GM.sm2seal"), stampList);
@@ -316,10 +316,10 @@ namespace NordaLio
                                 // there.
                                 float Middlex = (point2x - point1x) / 2 + point1x;
                                 float Middley = (point1y - point2y) / 2 + point2y;
-                                float x1 = image.Width * 3 / 4;
-                                float x2 = image.Height * 3 / 4;
-                                KeyWordsRects.Add(new KeyWordsInfoModel(i, new iTextSharp.text.Rectangle(Middlex - x1 / 2, Middley - x2 / 2, Middlex + x1 / 2, 
-                                    Middley + x2 / 2)));
+                                float sealWidth = image.Width * 3 / 4;
+                                float sealHeight = image.Height * 3 / 4;
+                                KeyWordsRects.Add(new KeyWordsInfoModel(i, new iTextSharp.text.Rectangle(Middlex - sealWidth / 2, Middley - sealHeight / 2, Middlex + sealWidth / 2, 
+                                    Middley + sealHeight / 2)));
                  
                             }
                         }
@@ -372,12 +372,12 @@ namespace NordaLio
                 // as an SM2-with-SM3 SES_Signature. This encoding is what fills the reserved
                 // contents.
                 SES_Signature ses_signature = new SES_Signature(toSign, derOcString, GMObjectIdentifiers.sm2sign_with_sm3, derBitString, null);
-                byte[] p1cmsSignBytes = ses_signature.ToAsn1Object().GetEncoded();
+                byte[] sesSignatureBytes = ses_signature.ToAsn1Object().GetEncoded();
                 using (var reader = new PdfReader(tempPdf))
                 {
                     using (FileStream fs = File.Create(signedPdf))
                     {
-                        IExternalSignatureContainer external = new MyExternalSignatureContainer(p1cmsSignBytes);
+                        IExternalSignatureContainer external = new MyExternalSignatureContainer(sesSignatureBytes);
                         // The field name must be the one returned when the digest was prepared, or
                         // the deferred fill cannot find the placeholder.
                         UkeySign.SignDeferred(reader, signatureFieldName, fs, external);

@@ -103,22 +103,22 @@ namespace NordaLio
         {
             // A plain Dictionary does not keep keys in any set order. The keys are sorted later in
             // treeMapToString.
-            Dictionary<string, string> TreeMap = new Dictionary<string, string>();
-            TreeMap.Add("ServiceCode", reqModel.serviceCode);
-            TreeMap.Add("FeatureCode", reqModel.featureCode);
-            TreeMap.Add("Version", reqModel.Version);
-            TreeMap.Add("Timestamp", reqModel.Timestamp);
-            TreeMap.Add("Nonce", reqModel.Nonce);
-            TreeMap.Add("Authorization", reqModel.Authorization);
-            //如果参与验签的参数中有业务数据，需要将业务数据也加入到TreeMap，否则无需添加业务参数。
+            Dictionary<string, string> signParams = new Dictionary<string, string>();
+            signParams.Add("ServiceCode", reqModel.serviceCode);
+            signParams.Add("FeatureCode", reqModel.featureCode);
+            signParams.Add("Version", reqModel.Version);
+            signParams.Add("Timestamp", reqModel.Timestamp);
+            signParams.Add("Nonce", reqModel.Nonce);
+            signParams.Add("Authorization", reqModel.Authorization);
+            //如果参与验签的参数中有业务数据，需要将业务数据也加入到signParams，否则无需添加业务参数。
             if (!string.IsNullOrEmpty(businessData)) {
                 // businessData is hashed only when it is non-empty, matching HttpWebHelper, which
                 // sends no body for an empty one.
-                TreeMap.Add("businessData", businessData);
+                signParams.Add("businessData", businessData);
             }
             
-            //对接方先对非业务请求参数进行验签（非业务请求参数按照参数名字典序升序），对TreeMap中的参数按照字典顺序升序排序拼成key1=value1,key2=value2...,keyn=valuen形式的字符串
-            string signatureMsg = treeMapToString(TreeMap);
+            //对接方先对非业务请求参数进行验签（非业务请求参数按照参数名字典序升序），对signParams中的参数按照字典顺序升序排序拼成key1=value1,key2=value2...,keyn=valuen形式的字符串
+            string signatureMsg = treeMapToString(signParams);
 
             //非业务请求参数+Timestamp前3位+Nonce前3位进行加签等式：message = k1=v1,k2=v2...kn=vn + Timestamp前3位 + Nonce前3位;
             string salt = reqModel.Timestamp.Substring(0, 3) + reqModel.Nonce.Substring(0, 3);

@@ -85,7 +85,7 @@ namespace NordaLio
             else
             {
                 byte[] bytesToSign = null;
-                string hashAlgorithm = "";
+                string signatureFieldName = "";
                 TBS_Sign tbsSign = null;
                 string tbsSignOriginalText = "";
                 SESeal seSeal = null;
@@ -97,36 +97,35 @@ namespace NordaLio
                 int pageCount = 0;
                 if (type == 1)//单页章
                 {
-                    bytesToSign = CAShareSign.GetBytesToSign(sourceFile, tempPdf, signImage, pageList, lx, ly, ref hashAlgorithm, ref msg);
+                    bytesToSign = CAShareSign.GetBytesToSign(sourceFile, tempPdf, signImage, pageList, lx, ly, ref signatureFieldName, ref msg);
                 }
                 else if (type == 2)//批量章
                 {
-                    bytesToSign = CAShareSign.GetBytesToSign(sourceFile, tempPdf, signImage, pageList, lx, ly, ref hashAlgorithm, ref msg);
+                    bytesToSign = CAShareSign.GetBytesToSign(sourceFile, tempPdf, signImage, pageList, lx, ly, ref signatureFieldName, ref msg);
                 }
                 else if (type == 3)//骑缝章
                 {
-                    bytesToSign = CAShareSign.GetQFBytesToSign(sourceFile, tempPdf, signImage, ref hashAlgorithm, ref msg);
+                    bytesToSign = CAShareSign.GetQFBytesToSign(sourceFile, tempPdf, signImage, ref signatureFieldName, ref msg);
                 }
                 else if (type == 4)//关键字签章
                 {
-                    bytesToSign = CAShareSign.GetKeyBytesToSign(sourceFile, tempPdf, signImage, keyWords, ref hashAlgorithm, ref msg);
+                    bytesToSign = CAShareSign.GetKeyBytesToSign(sourceFile, tempPdf, signImage, keyWords, ref signatureFieldName, ref msg);
                 }
                 else if (type == 5)//分页批量签字
                 {
-                    bytesToSign = CAShareSign.GetBytesToSignMerge(sourceFile, tempPdf, signImage, pageList, lx, ly, ref hashAlgorithm, ref msg, ref pageCount);
+                    bytesToSign = CAShareSign.GetBytesToSignMerge(sourceFile, tempPdf, signImage, pageList, lx, ly, ref signatureFieldName, ref msg, ref pageCount);
                 }
                 else
                 {
                     msg = "盖章失败！";
                 }
                 // The seal, the to-be-signed structure and its original text have to be built in
-                // this order. The signature field name is the Base64 of the encoded seal, and the
-                // TBS structure depends on that name.
+                // this order: the TBS structure holds the Base64 of the encoded seal.
                 if (string.IsNullOrEmpty(msg))
                 {
                     seSeal = UkeySM2Sign.BuildSESeal(cert.Content, sealItemModel);
-                    string signatureFieldName = Convert.ToBase64String(seSeal.GetEncoded());
-                    tbsSign = CAShareSign.BuildTBS_Sign(signatureFieldName, bytesToSign);
+                    string sealBase64 = Convert.ToBase64String(seSeal.GetEncoded());
+                    tbsSign = CAShareSign.BuildTBS_Sign(sealBase64, bytesToSign);
                     tbsSignOriginalText = CAShareSign.BuildSignatureOriginalText(tbsSign);
                     //获取电子签名
                     string Random = "";
@@ -135,12 +134,12 @@ namespace NordaLio
                     string signature = SKFHelper.GetPk1(cert.SKFPath, ref Random, tbsSignOriginalText);
                     // msg is passed on so a failure during embedding replaces the empty success
                     // state.
-                    bool signResult = CAShareSign.EmbedSignature(tbsSign, tempPdf, destFile, hashAlgorithm, signature, cert.Content, ref msg);
+                    bool signResult = CAShareSign.EmbedSignature(tbsSign, tempPdf, destFile, signatureFieldName, signature, cert.Content, ref msg);
                     // 分页批量签字的摘要是未盖章原文的，签章范围同RSA改为原文长度
                     if (signResult && type == 5)
                     {
                         using (PdfReader tempReader = new PdfReader(tempPdf))
-                            UpdateRange(pageCount, destFile, destFile, tempReader.AcroFields.GetSignatureDictionary(hashAlgorithm).GetAsArray(PdfName.BYTERANGE));
+                            UpdateRange(pageCount, destFile, destFile, tempReader.AcroFields.GetSignatureDictionary(signatureFieldName).GetAsArray(PdfName.BYTERANGE));
                     }
                     return signResult;
                 }
@@ -301,7 +300,7 @@ namespace NordaLio
                 string tempPDF = AppDomain.CurrentDomain.BaseDirectory + "uploads/temp.pdf";
                 //记录系统时间
                 DateTime signingDateTime = DateTime.Now;
-                int curve = 0;
+                int sealCount = 0;
                 foreach (int page in pageList)
                 {
                     IExternalSignatureContainer external = new UkeyGMExternalSignatureContainer(certificate.SKFPath);
@@ -319,7 +318,7 @@ namespace NordaLio
                             appearance.SignDate = signingDateTime;
                             appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(lx, ly, lx + (gif.Width * 3 / 4), ly + (gif.Height * 3 / 4)), page, appearance.GetNewSigName());
                             MakeSignature.SignExternalContainer(appearance, external, 90000);
-                            curve++;
+                            sealCount++;
                         }
                     }
                     if (reader != null)
@@ -397,17 +396,17 @@ namespace NordaLio
                             appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
                             appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                             appearance.SignDate = signingDateTime;
-                            float singWidth = gif.Width;
+                            float sealWidth = gif.Width;
                             // A minimum width of 10 keeps very thin slices, which appear when
                             // there are many pages, from giving a near-zero-width rectangle.
-                            if (singWidth < 10)
+                            if (sealWidth < 10)
                             {
-                                singWidth = 10;
+                                sealWidth = 10;
                             }
                             // The rectangle's x runs from the page's right edge back by the scaled
                             // slice width, so each slice sits against the right margin for the
                             // cross-page effect.
-                            appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(width, height, width - (singWidth * 3 / 4), height + (gif.Height * 3 / 4)), i, appearance.GetNewSigName());
+                            appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(width, height, width - (sealWidth * 3 / 4), height + (gif.Height * 3 / 4)), i, appearance.GetNewSigName());
                             MakeSignature.SignExternalContainer(appearance, external, 90000);
                         }
                     }
@@ -467,22 +466,22 @@ namespace NordaLio
                 string tempPDF = AppDomain.CurrentDomain.BaseDirectory + "uploads/temp.pdf";
                 //记录系统时间
                 DateTime signingDateTime = DateTime.Now;
-                int curve = 0;
+                int sealCount = 0;
                 // i is declared but only j is used, and it walks pages 1..n.
                 for (int i = 1, j = 1; j <= n; j++)
                 {
                     //每次读取按页，按页搜索关键字
-                    PdfLocation pdfStrategyPDF420 = new PdfLocation();
-                    PdfReaderContentParser reader1 = new PdfReaderContentParser(reader);
-                    reader1.ProcessContent(j, pdfStrategyPDF420);
+                    PdfLocation locationStrategy = new PdfLocation();
+                    PdfReaderContentParser contentParser = new PdfReaderContentParser(reader);
+                    contentParser.ProcessContent(j, locationStrategy);
                     // SearchKeywords fills TextLocationInfo with the matches on page j, replacing
                     // any results from a previous call.
-                    SearchKeywords(pdfStrategyPDF420, SignKeyWord);
-                    if (pdfStrategyPDF420.TextLocationInfo.Count > 0)
+                    SearchKeywords(locationStrategy, SignKeyWord);
+                    if (locationStrategy.TextLocationInfo.Count > 0)
                     {
-                        for (int k = 0, loopTo = pdfStrategyPDF420.TextLocationInfo.Count - 1; k <= loopTo; k++)
+                        for (int k = 0, loopTo = locationStrategy.TextLocationInfo.Count - 1; k <= loopTo; k++)
                         {
-                            XTextInfo info = pdfStrategyPDF420.TextLocationInfo[k];
+                            XTextInfo info = locationStrategy.TextLocationInfo[k];
                             // TopLeft and BottomRight are read as text of the form "x,y".
                             // float.Parse uses the current culture, so the coordinates must print
                             // with '.' as the decimal separator.
@@ -499,8 +498,8 @@ namespace NordaLio
                             float lx = ((right - left) / 2) + left;
                             float ly = ((top - bottom) / 2) + bottom;
 
-                            float singWidth = gif.Width * 3 / 4;
-                            float singHeight = gif.Height * 3 / 4;
+                            float sealWidth = gif.Width * 3 / 4;
+                            float sealHeight = gif.Height * 3 / 4;
 
                             IExternalSignatureContainer external = new UkeyGMExternalSignatureContainer(certificate.SKFPath);
 
@@ -516,9 +515,9 @@ namespace NordaLio
                                     appearance.SignDate = signingDateTime;
                                     // The seal is centred on the keyword, on the page where the
                                     // keyword was found.
-                                    appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(lx - singWidth / 2, ly + singHeight / 2, lx + singWidth / 2, ly - singHeight / 2), j, appearance.GetNewSigName());
+                                    appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(lx - sealWidth / 2, ly + sealHeight / 2, lx + sealWidth / 2, ly - sealHeight / 2), j, appearance.GetNewSigName());
                                     MakeSignature.SignExternalContainer(appearance, external, 90000);
-                                    curve++;
+                                    sealCount++;
                                 }
                             }
                             if (reader != null)
@@ -537,7 +536,7 @@ namespace NordaLio
                 {
                     reader.Close();
                 }
-                if (curve == 0) File.Copy(sourceFile, destFile, true);
+                if (sealCount == 0) File.Copy(sourceFile, destFile, true);
                 if (File.Exists(tempPDF)) File.Delete(tempPDF);
                 return true;
             }
@@ -719,22 +718,22 @@ namespace NordaLio
         //重新计算盖章字节范围
         private static void UpdateRange(int unsignedPdfLen, string tempPdf, string signedPdf, PdfArray pdfByteArray)
         {
-            byte[] thumbprintPdfContenByteArray = File.ReadAllBytes(tempPdf);
+            byte[] tempPdfBytes = File.ReadAllBytes(tempPdf);
             int startPos = pdfByteArray.GetAsNumber(0).IntValue;
             int endPos = pdfByteArray.GetAsNumber(1).IntValue;
             // The ByteRange array is looked for only in the 200 bytes just before the contents
             // gap. The array must start inside this window, or arrayPos stays empty and the later
             // arrayPos[0] throws.
             int rangeMoveLen = 200;
-            byte[] movePdfContenByteArray = new byte[rangeMoveLen];
+            byte[] byteRangeWindow = new byte[rangeMoveLen];
 
-            Array.Copy(thumbprintPdfContenByteArray, (endPos - rangeMoveLen), movePdfContenByteArray, 0, rangeMoveLen);
+            Array.Copy(tempPdfBytes, (endPos - rangeMoveLen), byteRangeWindow, 0, rangeMoveLen);
             List<int> arrayPos = new List<int>();
-            for (int i = 0; i < movePdfContenByteArray.Length; i++)
+            for (int i = 0; i < byteRangeWindow.Length; i++)
             {
                 // 91 is the ASCII code for '['. Only the first '[' in the window is taken as the
                 // start of the ByteRange array.
-                if (movePdfContenByteArray[i] == 91)
+                if (byteRangeWindow[i] == 91)
                 {
                     arrayPos.Add(i);
                     break;
@@ -759,13 +758,13 @@ namespace NordaLio
             // The output is built as: the file up to the window, the window up to '[', the new
             // array, the rest of the window after as many bytes as the new array holds, and the
             // file from endPos on.
-            ms.Write(thumbprintPdfContenByteArray, startPos, (endPos - rangeMoveLen));
-            ms.Write(movePdfContenByteArray, 0, arrayPos[0]);
+            ms.Write(tempPdfBytes, startPos, (endPos - rangeMoveLen));
+            ms.Write(byteRangeWindow, 0, arrayPos[0]);
             ms.Write(byteRange, 0, byteRange.Length);
             // The same number of window bytes as the new array is skipped, so the total length
             // stays equal to the temp file.
-            ms.Write(movePdfContenByteArray, (arrayPos[0] + byteRange.Length), (movePdfContenByteArray.Length - arrayPos[0] - byteRange.Length));
-            ms.Write(thumbprintPdfContenByteArray, endPos, (thumbprintPdfContenByteArray.Length - endPos));
+            ms.Write(byteRangeWindow, (arrayPos[0] + byteRange.Length), (byteRangeWindow.Length - arrayPos[0] - byteRange.Length));
+            ms.Write(tempPdfBytes, endPos, (tempPdfBytes.Length - endPos));
 
             ms.Position = 0;
 
@@ -792,7 +791,7 @@ namespace NordaLio
                 string tempPDF = AppDomain.CurrentDomain.BaseDirectory + "uploads/temp.pdf";
                 //记录系统时间
                 DateTime signingDateTime = DateTime.Now;
-                int curve = 0;
+                int sealCount = 0;
                 // Every page in pageList gets its own signature field and its own signing call to
                 // the key, appended one revision at a time.
                 foreach (int page in pageList)
@@ -810,7 +809,7 @@ namespace NordaLio
                             appearance.SignDate = signingDateTime;
                             appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(lx, ly, lx + (gif.Width * 3 / 4), ly + (gif.Height * 3 / 4)), page, appearance.GetNewSigName());
                             MakeSignature.SignDetached(appearance, external, chain, null, null, null, 0, CryptoStandard.CMS);
-                            curve++;
+                            sealCount++;
                         }
                     }
                     if (reader != null)
@@ -1093,21 +1092,21 @@ namespace NordaLio
                 string tempPDF = AppDomain.CurrentDomain.BaseDirectory + "uploads/temp.pdf";
                 //记录系统时间
                 DateTime signingDateTime = DateTime.Now;
-                int curve = 0;
+                int sealCount = 0;
                 // The page loop and seal placement work the same way as in the SM2 keyword path:
                 // each match is signed on its own page and appended as a new revision.
                 for (int i = 1, j = 1; j <= n; j++)
                 {
                     //每次读取按页，按页搜索关键字
-                    PdfLocation pdfStrategyPDF420 = new PdfLocation();
-                    PdfReaderContentParser reader1 = new PdfReaderContentParser(reader);
-                    reader1.ProcessContent(j, pdfStrategyPDF420);
-                    SearchKeywords(pdfStrategyPDF420, SignKeyWord);
-                    if (pdfStrategyPDF420.TextLocationInfo.Count > 0)
+                    PdfLocation locationStrategy = new PdfLocation();
+                    PdfReaderContentParser contentParser = new PdfReaderContentParser(reader);
+                    contentParser.ProcessContent(j, locationStrategy);
+                    SearchKeywords(locationStrategy, SignKeyWord);
+                    if (locationStrategy.TextLocationInfo.Count > 0)
                     {
-                        for(int k=0;k< pdfStrategyPDF420.TextLocationInfo.Count; k++)
+                        for(int k=0;k< locationStrategy.TextLocationInfo.Count; k++)
                         {
-                            XTextInfo info = pdfStrategyPDF420.TextLocationInfo[k];
+                            XTextInfo info = locationStrategy.TextLocationInfo[k];
                             string[] topLeft = info.TopLeft.ToString().Split(char.Parse(","));
                             float left = float.Parse(topLeft[0]);
                             float top = float.Parse(topLeft[1]);
@@ -1121,16 +1120,16 @@ namespace NordaLio
                             float lx = ((right - left) / 2) + left;
                             float ly = ((top - bottom) / 2) + bottom;
 
-                            float singWidth = gif.Width * 3 / 4;
-                            float singHeight = gif.Height * 3 / 4;
+                            float sealWidth = gif.Width * 3 / 4;
+                            float sealHeight = gif.Height * 3 / 4;
 
                             // The left and top edges come from the keyword's centre, as do
                             // the right and bottom edges.
-                            float topLeftWidth = lx - singWidth / 2;
-                            float topLeftHeight = ly + singHeight / 2;
+                            float sealLeft = lx - sealWidth / 2;
+                            float sealTop = ly + sealHeight / 2;
 
-                            float bottomRightWidth = lx + singWidth / 2;
-                            float bottomRightHeight = ly - singHeight / 2;
+                            float sealRight = lx + sealWidth / 2;
+                            float sealBottom = ly - sealHeight / 2;
 
                             IExternalSignature external = new UkeyRSASignature(certificate);
                             using (FileStream signature = new FileStream(destFile, FileMode.Create))
@@ -1143,9 +1142,9 @@ namespace NordaLio
                                     appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
                                     appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                                     appearance.SignDate = signingDateTime;
-                                    appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(topLeftWidth, topLeftHeight, bottomRightWidth, bottomRightHeight), j, appearance.GetNewSigName());
+                                    appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(sealLeft, sealTop, sealRight, sealBottom), j, appearance.GetNewSigName());
                                     MakeSignature.SignDetached(appearance, external, chain, null, null, null, 0, CryptoStandard.CMS);
-                                    curve++;
+                                    sealCount++;
                                 }
                             }
                             if (reader != null)
@@ -1203,15 +1202,15 @@ namespace NordaLio
                 {
                     
                     //每次读取按页，按页搜索关键字
-                    PdfLocation pdfStrategyPDF420 = new PdfLocation();
-                    PdfReaderContentParser reader1 = new PdfReaderContentParser(reader);
-                    reader1.ProcessContent(i, pdfStrategyPDF420);
-                    SearchKeywords(pdfStrategyPDF420, SignKeyWord);
-                    if (pdfStrategyPDF420.TextLocationInfo.Count > 0)
+                    PdfLocation locationStrategy = new PdfLocation();
+                    PdfReaderContentParser contentParser = new PdfReaderContentParser(reader);
+                    contentParser.ProcessContent(i, locationStrategy);
+                    SearchKeywords(locationStrategy, SignKeyWord);
+                    if (locationStrategy.TextLocationInfo.Count > 0)
                     {
-                        for (int k = 0; k < pdfStrategyPDF420.TextLocationInfo.Count; k++)
+                        for (int k = 0; k < locationStrategy.TextLocationInfo.Count; k++)
                         {
-                            XTextInfo info = pdfStrategyPDF420.TextLocationInfo[k];
+                            XTextInfo info = locationStrategy.TextLocationInfo[k];
                             string[] topLeft = info.TopLeft.ToString().Split(char.Parse(","));
                             float left = float.Parse(topLeft[0]);
                             float top = float.Parse(topLeft[1]);
@@ -1222,11 +1221,11 @@ namespace NordaLio
                             float lx = ((right - left) / 2) + left;
                             float ly = ((top - bottom) / 2) + bottom;
 
-                            float singWidth = gif.Width * 3 / 4;
-                            float singHeight = gif.Height * 3 / 4;
+                            float sealWidth = gif.Width * 3 / 4;
+                            float sealHeight = gif.Height * 3 / 4;
                             // Each rectangle is centred on its keyword. For example, centre (120,
                             // 506) with a 150×120 point seal gives (45, 446)–(195, 566).
-                            keyWordsList.Add(new KeyWordsInfoModel(i, new iTextSharp.text.Rectangle(lx - singWidth / 2, ly - singHeight / 2, lx + singWidth / 2, ly + singHeight / 2)));
+                            keyWordsList.Add(new KeyWordsInfoModel(i, new iTextSharp.text.Rectangle(lx - sealWidth / 2, ly - sealHeight / 2, lx + sealWidth / 2, ly + sealHeight / 2)));
                         }
                     }
                 }
@@ -1354,15 +1353,15 @@ namespace NordaLio
                             appearance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
                             appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                             appearance.SignDate = signingDateTime;
-                            float singWidth = gif.Width * 3 / 4;
-                            if (singWidth < 10)
+                            float sealWidth = gif.Width * 3 / 4;
+                            if (sealWidth < 10)
                             {
-                                singWidth = 10;
+                                sealWidth = 10;
                             }
-                            float singHeight = gif.Height * 3 / 4;
+                            float sealHeight = gif.Height * 3 / 4;
                             // Each slice is placed on its own page i, against the right edge at half the
                             // page height.
-                            appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(width, height, width - singWidth, height + singHeight), i, appearance.GetNewSigName());
+                            appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(width, height, width - sealWidth, height + sealHeight), i, appearance.GetNewSigName());
                             MakeSignature.SignDetached(appearance, external, chain, null, null, null, 0, CryptoStandard.CMS);
                         }
                     }
@@ -1420,8 +1419,8 @@ namespace NordaLio
                     // created here, and PagingSignatureContainer receives all of them.
                     List<Bitmap> image = ImageManager.GetImgAllList(signImage, n, 4);
                     Image gif = Image.GetInstance(image[0], ImageFormat.Gif);
-                    float singWidth = gif.Width * 3 / 4;
-                    float singHeight = gif.Height * 3 / 4;
+                    float sealWidth = gif.Width * 3 / 4;
+                    float sealHeight = gif.Height * 3 / 4;
                     Stream data = null;
                     PdfStamper stamper = PdfStamper.CreateSignature(reader, signature, '\0', null, true);
                     PdfSignatureAppearance appearance = stamper.SignatureAppearance;
@@ -1432,7 +1431,7 @@ namespace NordaLio
                     newSigName = Guid.NewGuid().ToString().Replace("-", "");
                     // A single signature field on page 1 covers the whole cross-page seal, so the
                     // key is asked to sign only once.
-                    appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(width, height, width - singWidth, height + singHeight), 1, newSigName);
+                    appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(width, height, width - sealWidth, height + sealHeight), 1, newSigName);
                     
                     LogHelper.ShowMsg("RSAQFSignPdf:{0}", "1");
                     IExternalSignatureContainer external = new PagingSignatureContainer(appearance, PdfName.ADOBE_PPKLITE, PdfName.ADBE_PKCS7_DETACHED, image);
