@@ -47,14 +47,14 @@ namespace PelleTia {
 
                     if (paramdic.ContainsKey("part") == true && paramdic.ContainsKey("total") == true && paramdic.ContainsKey("sort") == true)
                     {
-                        var totl = int.Parse(paramdic["total"].ToString());
+                        var total = int.Parse(paramdic["total"].ToString());
                         var sort = int.Parse(paramdic["sort"].ToString());
                         if (paramdic.ContainsKey("callback"))
                         {
                             sresult = paramdic["callback"].ToString();
                         }
 
-                        if (totl - 1 == sort)
+                        if (total - 1 == sort)
                         {
                             sbReceive.Append(paramdic["part"].ToString());
                             var msgstr = Base64Helper.DecodeBase64("utf-8", sbReceive.ToString());
@@ -91,7 +91,7 @@ namespace PelleTia {
                             }
                             else if (arrParam[0].IndexOf("zcd") > -1 || arrParam[0].IndexOf("torneza") > -1)
                             {
-                                // 006的TORNEZAHelper（路径词torneza）与ZcdHelper同样按方法名调用静态方法
+                                // TORNEZAServer的TORNEZAHelper（路径词torneza）与ZcdHelper同样按方法名调用静态方法
                                 Type myType = arrParam[0].IndexOf("zcd") > -1 ? typeof(ZcdHelper) : typeof(TORNEZAHelper);//获取此类的类型  
                                 if (reqModel.param != null)
                                 {
