@@ -116,8 +116,8 @@ namespace SyreRen.CFCA
                 // The control is only used when its CLSID is registered under the 32-bit view of
                 // the registry. If it is missing there, the install-error message is returned
                 // without trying to create the object.
-                bool iS64 = RegistryHelper.ClassesRootIsExsit(@"WOW6432Node\CLSID\{71BB5253-EF2B-4C5B-85FF-1FD6A03C29A6}");
-                if (iS64)
+                bool isControlRegistered = RegistryHelper.ClassesRootIsExsit(@"WOW6432Node\CLSID\{71BB5253-EF2B-4C5B-85FF-1FD6A03C29A6}");
+                if (isControlRegistered)
                 {
                     Type tpObj = Type.GetTypeFromCLSID(new Guid("71BB5253-EF2B-4C5B-85FF-1FD6A03C29A6"));
                     var obj = (CryptoKitLib.CryptoAgent)new CryptoKitLib.CryptoAgent();
@@ -158,33 +158,33 @@ namespace SyreRen.CFCA
                     info.Add("subjectDN", sSubjectDN);
 
                     LogHelper.WriteLog("PKCS10Requisition=" + Newtonsoft.Json.JsonConvert.SerializeObject(info));
-                    string p10licentia = "";
+                    string p10Request = "";
                     if (sKeyAlg == "RSA")
                     {
                         // For RSA, any digest other than "SHA1" goes to the MD5 request call. No
                         // other digest names are told apart.
                         if (digestAlg != "SHA1")
                         {
-                            p10licentia = obj.CFCA_PKCS10CertRequisitionwithMD5(sSubjectDN, certType, 0);
+                            p10Request = obj.CFCA_PKCS10CertRequisitionwithMD5(sSubjectDN, certType, 0);
                         }
                         else
                         {
-                            p10licentia = obj.CFCA_PKCS10CertRequisition(sSubjectDN, certType, 0);
+                            p10Request = obj.CFCA_PKCS10CertRequisition(sSubjectDN, certType, 0);
                         }
                     }
                     else
                     {
-                        p10licentia = obj.CFCA_PKCS10CertRequisition(sSubjectDN, certType, 0);
+                        p10Request = obj.CFCA_PKCS10CertRequisition(sSubjectDN, certType, 0);
                     }
 
-                    if (p10licentia == "")
+                    if (p10Request == "")
                     {
                         string err = obj.GetLastErrorDesc();
                         re.msg = err;
                         return re;
                     }
 
-                    string p10 = p10licentia;
+                    string p10 = p10Request;
                     // The control reports the container it used only after the request succeeds.
                     // InstallCert must import into exactly this container, where the private key
                     // lives.

@@ -453,11 +453,11 @@ namespace SyreRen.Cert
                 bool flag = false;
                 //判断是否有空容器
 
-                foreach (string arr in allContainerName.Split(new char[] { '&' }))
+                foreach (string containerName in allContainerName.Split(new char[] { '&' }))
                 {
                     // An empty split entry always matches, because IndexOf of an empty string
                     // returns 0.
-                    if (nowContainerName.IndexOf(arr) > -1)
+                    if (nowContainerName.IndexOf(containerName) > -1)
                     {
                         continue;
                     }
@@ -510,17 +510,17 @@ namespace SyreRen.Cert
                 //获取证书索引列表
                 string allContainerName = GetAllContainerName(sDeviceSN);
                 LogHelper.WriteLog(string.Format("GetAllContainerName=sDeviceSN:{0},allContainerName:{1}", sDeviceSN, allContainerName));
-                foreach (string arr in allContainerName.Split(new char[] { '&' }))
+                foreach (string containerName in allContainerName.Split(new char[] { '&' }))
                 {
-                    if (nowContainerName.IndexOf(arr) > -1)
+                    if (nowContainerName.IndexOf(containerName) > -1)
                     {
                         continue;
                     }
                     // The delete result is ignored, so "200" is returned even when individual
                     // deletes fail.
                     ISOFClient m_SOFClient = (SOFClient)new SOFClient();
-                    LogHelper.WriteLog(string.Format("DeleteContainer=sDeviceSN:{0},sContainerName:{1}", sDeviceSN, arr));
-                    int nRet = m_SOFClient.DeleteContainer(sDeviceSN, arr);
+                    LogHelper.WriteLog(string.Format("DeleteContainer=sDeviceSN:{0},sContainerName:{1}", sDeviceSN, containerName));
+                    int nRet = m_SOFClient.DeleteContainer(sDeviceSN, containerName);
                 }
 
                 ret.code = "200";
@@ -758,8 +758,8 @@ namespace SyreRen.Cert
                 }
 
                 certModel.Zjlx = zjlxStr;
-                string datajson = cer.GetExtensionString("1.2.86.1",1);
-                if (string.IsNullOrEmpty(datajson))
+                string extensionBase64 = cer.GetExtensionString("1.2.86.1",1);
+                if (string.IsNullOrEmpty(extensionBase64))
                 {
                     certModel.ExtensionString = "";
                 }
@@ -767,7 +767,7 @@ namespace SyreRen.Cert
                 {
                     // The extension value is Base64-decoded as GBK text; GetCertListHtml later
                     // tests this text for the ext filter.
-                    string Info = EncDec.Base64Helper.DecodeBase64("gbk", datajson);
+                    string Info = EncDec.Base64Helper.DecodeBase64("gbk", extensionBase64);
                     certModel.ExtensionString = Info;
                 }
                 return certModel;
@@ -778,9 +778,9 @@ namespace SyreRen.Cert
                 // Spaces are removed first, so "CN = x" and "CN=x" split the same way. If no CN is
                 // present, [1] throws.
                 string[] subjectsTemp = System.Text.RegularExpressions.Regex.Split(subjectTemp, "CN=", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                string subjectArrTemp = subjectsTemp[1];
+                string cnValue = subjectsTemp[1];
 
-                string[] subjectArr = subjectArrTemp.Split(new char[] { '@' });
+                string[] subjectArr = cnValue.Split(new char[] { '@' });
 
                 certModel.CusName = subjectArr[0];
                 certModel.Zjhm = "";
@@ -809,7 +809,7 @@ namespace SyreRen.Cert
             {
                 string subjectTemp = cer.Subject.Replace(" ", "");
                 string[] subjectsTemp = System.Text.RegularExpressions.Regex.Split(subjectTemp, "CN=", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                string subjectArrTemp = subjectsTemp[1];
+                string cnValue = subjectsTemp[1];
                 string Zjtemp = "";
                 if (subjectTemp.IndexOf("2.5.4.1=") >= 0)
                 {
@@ -821,7 +821,7 @@ namespace SyreRen.Cert
                 }
                 // This CusName is the whole remainder after "CN=", including any later RDNs,
                 // because it is not cut at a comma.
-                certModel.CusName =subjectArrTemp;
+                certModel.CusName =cnValue;
                 certModel.Zjhm = Zjtemp;
                 //个人证书EOU==userCert，单位证书EOU=entCert
                 if (cer.Subject.IndexOf("entCert") >= 0)

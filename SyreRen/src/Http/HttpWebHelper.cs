@@ -174,7 +174,7 @@ namespace SyreRen.Http
                     }
                     LogHelper.WriteLog("Response: " + responseStr);
                     // If the body does not fit T, the catch sets msg and data keeps its default.
-                    ret.data = (T)JsonConvert.DeserializeObject<T>(responseStr);
+                    ret.data = JsonConvert.DeserializeObject<T>(responseStr);
                     ret.code = "200";
                 }
                 else
@@ -217,7 +217,7 @@ namespace SyreRen.Http
                     LogHelper.WriteLog("param: " + param);
                     
                     LogHelper.WriteLog("Response: " + responseStr);
-                    ret.data = (T)JsonConvert.DeserializeObject<T>(responseStr);
+                    ret.data = JsonConvert.DeserializeObject<T>(responseStr);
                     ret.code = "200";
                 }
                 else
@@ -257,7 +257,7 @@ namespace SyreRen.Http
                     }
                     LogHelper.WriteLog("param: " + param);
                     LogHelper.WriteLog("Response: " + responseStr);
-                    ret.data = (T)JsonConvert.DeserializeObject<T>(responseStr);
+                    ret.data = JsonConvert.DeserializeObject<T>(responseStr);
                     ret.code = "200";
                 }
                 else

@@ -150,10 +150,10 @@ namespace SyreRen.KingGrid
             try
             {
                 //需要用到keySn
-                long g_iDesKeyExt = WebOpenKeyExt();
+                long keyHandle = WebOpenKeyExt();
                 // -1 is the failure sentinel of WebOpenKeyExt, so no delete is attempted without a
                 // valid handle.
-                if (-1 == g_iDesKeyExt)
+                if (-1 == keyHandle)
                 {
                     ret.msg = "打开UKey失败";
                     return ret;
@@ -164,7 +164,7 @@ namespace SyreRen.KingGrid
                 JArray array = JsonConvert.DeserializeObject<JArray>("[]");
                 // Parameters are the key handle as a decimal string and the fixed flag "1", both
                 // sent as BSTR.
-                string[] pts = { g_iDesKeyExt.ToString(), "1" };
+                string[] pts = { keyHandle.ToString(), "1" };
                 for (int i = 0; i < pts.Length; i++)
                 {
                     var jo = new JObject();
@@ -291,8 +291,8 @@ namespace SyreRen.KingGrid
             try
             {
                 //需要用到keySn
-                long g_iDesKeyExt = WebOpenKeyExt();
-                if (-1 == g_iDesKeyExt)
+                long keyHandle = WebOpenKeyExt();
+                if (-1 == keyHandle)
                 {
                     throw new Exception("打开UKey失败");
                 }
@@ -301,7 +301,7 @@ namespace SyreRen.KingGrid
                 byte[] utf8funcName = Encoding.UTF8.GetBytes(funcName);
 
                 JArray array = JsonConvert.DeserializeObject<JArray>("[]");
-                string[] pts = { g_iDesKeyExt.ToString(), "1" };
+                string[] pts = { keyHandle.ToString(), "1" };
                 for (int i = 0; i < pts.Length; i++)
                 {
                     var jo = new JObject();
@@ -389,16 +389,16 @@ namespace SyreRen.KingGrid
                     if (iRet == 0)
                     {
                         outJson = GetFuncResultValue(outJson);
-                        JObject onlyVerifyObj = JsonConvert.DeserializeObject<JObject>(outJson);
+                        JObject addSealResult = JsonConvert.DeserializeObject<JObject>(outJson);
 
-                        if (onlyVerifyObj.Value<bool>("result"))
+                        if (addSealResult.Value<bool>("result"))
                         {
                             ret.code = "200";
                             ret.data = true;
                         }
                         else
                         {
-                            ret.msg = funcName + "失败: errcode: " + onlyVerifyObj.Value<string>("errcode") + " errmsg: " + onlyVerifyObj.Value<string>("errmsg");
+                            ret.msg = funcName + "失败: errcode: " + addSealResult.Value<string>("errcode") + " errmsg: " + addSealResult.Value<string>("errmsg");
                             // Items already written stay on the key when a later one fails. The
                             // loop stops at the first item the library rejects.
                             break;

@@ -30,10 +30,10 @@ namespace SyreRen.TalmeRio
 
                 // The Authorization value goes with every seal-server call; the local client calls
                 // below pass an empty string instead.
-                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestSealUrl") + "/api/open/seals/generatePicture", JsonConvert.SerializeObject(param), "post", Authorization);
+                string responseJson = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestSealUrl") + "/api/open/seals/generatePicture", JsonConvert.SerializeObject(param), "post", Authorization);
                 // A null or non-JSON reply makes this line or the next throw, and the catch turns
                 // that into ret.msg.
-                RetEntity<string> ret_t = JsonConvert.DeserializeObject<RetEntity<string>>(picRet);
+                RetEntity<string> ret_t = JsonConvert.DeserializeObject<RetEntity<string>>(responseJson);
                 if (ret_t.code == "200")
                 {
                     ret.code = "0";
@@ -62,9 +62,9 @@ namespace SyreRen.TalmeRio
                 //通用标识
                 string Authorization = "YOUR_BASE64_APPID_APPSECRET";
 
-                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestSealUrl") + "/api/open/seals/generateSingleSeal", JsonConvert.SerializeObject(param), "post", Authorization);
+                string responseJson = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestSealUrl") + "/api/open/seals/generateSingleSeal", JsonConvert.SerializeObject(param), "post", Authorization);
                 // The server returns a list; only its first element is passed on.
-                RetEntity<List<West_GenerateSingleSealRes>> ret_t = JsonConvert.DeserializeObject<RetEntity<List<West_GenerateSingleSealRes>>>(picRet);
+                RetEntity<List<West_GenerateSingleSealRes>> ret_t = JsonConvert.DeserializeObject<RetEntity<List<West_GenerateSingleSealRes>>>(responseJson);
                 if (ret_t.code == "200")
                 {
                     ret.code = "0";
@@ -96,21 +96,21 @@ namespace SyreRen.TalmeRio
             RetEntity<string> ret = new RetEntity<string>();
             try
             {
-                West_ESParam m_ESParam = new West_ESParam();
-                m_ESParam.function = "ES_GetVersion";
+                West_ESParam esParam = new West_ESParam();
+                esParam.function = "ES_GetVersion";
 
 
-                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
+                string responseJson = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(esParam), "post", "");
                 // The client's reply replaces ret, so code and data come straight from the client,
                 // and "0" means success.
-                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet) ?? new RetEntity<string>();
+                ret = JsonConvert.DeserializeObject<RetEntity<string>>(responseJson) ?? new RetEntity<string>();
                 // A failure message is prefixed with the function name, e.g. "ES_GetVersion=...",
                 // so the log shows which call failed.
                 if (ret.code != "0")
                 {
                     // A failing reply without msg throws here, and the exception message replaces
                     // the prefixed text.
-                    ret.msg = m_ESParam.function + "=" + ret.msg.ToString();
+                    ret.msg = esParam.function + "=" + ret.msg.ToString();
                 }
             }
             catch (Exception ex)
@@ -134,17 +134,17 @@ namespace SyreRen.TalmeRio
             RetEntity<string> ret = new RetEntity<string>();
             try
             {
-                West_ESParam m_ESParam = new West_ESParam();
-                m_ESParam.function = "ES_SetKeyInfo";
+                West_ESParam esParam = new West_ESParam();
+                esParam.function = "ES_SetKeyInfo";
                 // Fixes the key library to the SHECA build from the list above; to use another key
                 // vendor, change this name.
-                m_ESParam.libname = "scsk_EsecuKey_KGM_API_sheca.dll";
+                esParam.libname = "scsk_EsecuKey_KGM_API_sheca.dll";
 
-                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
-                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet) ?? new RetEntity<string>();
+                string responseJson = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(esParam), "post", "");
+                ret = JsonConvert.DeserializeObject<RetEntity<string>>(responseJson) ?? new RetEntity<string>();
                 if (ret.code != "0")
                 {
-                    ret.msg = m_ESParam.function + "=" + ret.msg.ToString();
+                    ret.msg = esParam.function + "=" + ret.msg.ToString();
                 }
             }
             catch (Exception ex)
@@ -165,15 +165,15 @@ namespace SyreRen.TalmeRio
             RetEntity<string> ret = new RetEntity<string>();
             try
             {
-                West_ESParam m_ESParam = new West_ESParam();
-                m_ESParam.function = "ES_GetDevSerial";
+                West_ESParam esParam = new West_ESParam();
+                esParam.function = "ES_GetDevSerial";
 
 
-                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
-                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet) ?? new RetEntity<string>();
+                string responseJson = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(esParam), "post", "");
+                ret = JsonConvert.DeserializeObject<RetEntity<string>>(responseJson) ?? new RetEntity<string>();
                 if (ret.code != "0")
                 {
-                    ret.msg = m_ESParam.function + "=" + ret.msg.ToString();
+                    ret.msg = esParam.function + "=" + ret.msg.ToString();
                 }
             }
             catch (Exception ex)
@@ -192,15 +192,15 @@ namespace SyreRen.TalmeRio
             RetEntity<string> ret = new RetEntity<string>();
             try
             {
-                West_ESParam m_ESParam = new West_ESParam();
-                m_ESParam.function = "ES_GetUserList";
+                West_ESParam esParam = new West_ESParam();
+                esParam.function = "ES_GetUserList";
 
 
-                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
-                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet) ?? new RetEntity<string>();
+                string responseJson = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(esParam), "post", "");
+                ret = JsonConvert.DeserializeObject<RetEntity<string>>(responseJson) ?? new RetEntity<string>();
                 if (ret.code != "0")
                 {
-                    ret.msg = m_ESParam.function + "=" + ret.msg.ToString();
+                    ret.msg = esParam.function + "=" + ret.msg.ToString();
                 }
             }
             catch (Exception ex)
@@ -218,18 +218,18 @@ namespace SyreRen.TalmeRio
             RetEntity<string> ret = new RetEntity<string>();
             try
             {
-                West_ESParam m_ESParam = new West_ESParam();
-                m_ESParam.function = "ES_ExportUserCert";
+                West_ESParam esParam = new West_ESParam();
+                esParam.function = "ES_ExportUserCert";
                 // optid picks which logged-in user's certificate is exported, presumably taken
                 // from the ES_GetUserList result.
-                m_ESParam.optid = optid;
+                esParam.optid = optid;
 
 
-                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
-                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet) ?? new RetEntity<string>();
+                string responseJson = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(esParam), "post", "");
+                ret = JsonConvert.DeserializeObject<RetEntity<string>>(responseJson) ?? new RetEntity<string>();
                 if (ret.code != "0")
                 {
-                    ret.msg = m_ESParam.function + "=" + ret.msg.ToString();
+                    ret.msg = esParam.function + "=" + ret.msg.ToString();
                 }
             }
             catch (Exception ex)
@@ -248,17 +248,17 @@ namespace SyreRen.TalmeRio
             RetEntity<string> ret = new RetEntity<string>();
             try
             {
-                West_ESParam m_ESParam = new West_ESParam();
-                m_ESParam.function = "ES_GetSealFileNameList";
+                West_ESParam esParam = new West_ESParam();
+                esParam.function = "ES_GetSealFileNameList";
                 // devserial names the key to read; it can come from ES_GetDevSerial.
-                m_ESParam.devserial = devserial;
+                esParam.devserial = devserial;
 
 
-                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
-                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet) ?? new RetEntity<string>();
+                string responseJson = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(esParam), "post", "");
+                ret = JsonConvert.DeserializeObject<RetEntity<string>>(responseJson) ?? new RetEntity<string>();
                 if (ret.code != "0")
                 {
-                    ret.msg = m_ESParam.function + "=" + ret.msg.ToString();
+                    ret.msg = esParam.function + "=" + ret.msg.ToString();
                 }
             }
             catch (Exception ex)
@@ -277,17 +277,17 @@ namespace SyreRen.TalmeRio
             {
                 // Uses the smaller delete class so the body holds only function, devserial and
                 // filename, without the default fields of West_ESParam.
-                West_ESParamDel m_ESParam = new West_ESParamDel();
-                m_ESParam.function = "ES_DeleteFile";
-                m_ESParam.devserial = devserial;
-                m_ESParam.filename = filename;
+                West_ESParamDel esParam = new West_ESParamDel();
+                esParam.function = "ES_DeleteFile";
+                esParam.devserial = devserial;
+                esParam.filename = filename;
 
 
-                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
-                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet) ?? new RetEntity<string>();
+                string responseJson = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(esParam), "post", "");
+                ret = JsonConvert.DeserializeObject<RetEntity<string>>(responseJson) ?? new RetEntity<string>();
                 if (ret.code != "0")
                 {
-                    ret.msg = m_ESParam.function + "=" + ret.msg.ToString();
+                    ret.msg = esParam.function + "=" + ret.msg.ToString();
                 }
             }
             catch (Exception ex)
@@ -305,20 +305,20 @@ namespace SyreRen.TalmeRio
             RetEntity<string> ret = new RetEntity<string>();
             try
             {
-                West_ESParam m_ESParam = new West_ESParam();
-                m_ESParam.function = "ES_WriteFile";
-                m_ESParam.devserial = devserial;
-                m_ESParam.filename = filename;
+                West_ESParam esParam = new West_ESParam();
+                esParam.function = "ES_WriteFile";
+                esParam.devserial = devserial;
+                esParam.filename = filename;
                 // filecontent goes into the JSON as given; this method neither encodes nor checks
                 // it.
-                m_ESParam.filecontent = filecontent;
+                esParam.filecontent = filecontent;
 
 
-                string picRet = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(m_ESParam), "post", "");
-                ret = JsonConvert.DeserializeObject<RetEntity<string>>(picRet) ?? new RetEntity<string>();
+                string responseJson = HttpWestHelper.GetReqData(ConfigHelper.GetConfigValue("WestClientUrl"), JsonConvert.SerializeObject(esParam), "post", "");
+                ret = JsonConvert.DeserializeObject<RetEntity<string>>(responseJson) ?? new RetEntity<string>();
                 if (ret.code != "0")
                 {
-                    ret.msg = m_ESParam.function + "=" + ret.msg.ToString();
+                    ret.msg = esParam.function + "=" + ret.msg.ToString();
                 }
             }
             catch (Exception ex)

@@ -23,7 +23,7 @@ namespace SyreRen.USB
         /// CRYPT_VERIFYCONTEXT opens the provider without a named container, which is enough to
         /// enumerate or probe it.
         /// </summary>
-        const UInt32 CRYPT_VERIFYCONTEXT = (UInt32)0xF0000000;
+        const UInt32 CRYPT_VERIFYCONTEXT = 0xF0000000;
         const UInt32 CRYPT_FIRST = 1;
         const UInt32 PP_ENUMCONTAINERS = 2;
         const UInt32 CRYPT_MACHINE_KEYSET = 0x00000020;
@@ -204,7 +204,7 @@ namespace SyreRen.USB
 
                 // CRYPT_FIRST on the first call starts the enumeration; later calls use 0 to get
                 // the next name, until the call returns false.
-                dwFlags1 = 1;
+                dwFlags1 = CRYPT_FIRST;
 
                 StringBuilder byteContainerName = new StringBuilder(1024);
                 while (CryptHelper.CryptGetProvParam(phProv, dwParam, byteContainerName, ref retlen, dwFlags1))

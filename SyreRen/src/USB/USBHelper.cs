@@ -30,21 +30,21 @@ namespace SyreRen.USB
                         var usbName = mo["PNPDeviceID"].ToString();
                         // Lowercased so the marker search ignores case. The extracted IDs are
                         // uppercased again below.
-                        var vid = mo["PNPDeviceID"].ToString().ToLower();
-                        if (vid.IndexOf("usb") > -1 && vid.IndexOf("vid_") > -1 && vid.IndexOf("pid_") > -1)
+                        var deviceId = mo["PNPDeviceID"].ToString().ToLower();
+                        if (deviceId.IndexOf("usb") > -1 && deviceId.IndexOf("vid_") > -1 && deviceId.IndexOf("pid_") > -1)
                         {
-                            var vidStart = vid.IndexOf("vid_");
-                            var pidStart = vid.IndexOf("pid_");
+                            var vidStart = deviceId.IndexOf("vid_");
+                            var pidStart = deviceId.IndexOf("pid_");
                             // Takes the four characters after each marker, so
                             // "USB\VID_046D&PID_C52B\5&1A" gives vid "046D" and pid "C52B". If
                             // fewer than four characters follow, Substring throws and the call
                             // returns code "500".
-                            string upperVid = vid.Substring(vidStart + 4, 4);
-                            string upperPid = vid.Substring(pidStart + 4, 4);
+                            string vidText = deviceId.Substring(vidStart + 4, 4);
+                            string pidText = deviceId.Substring(pidStart + 4, 4);
 
                             CAEntity entity = new CAEntity();
-                            entity.vid = upperVid.ToUpper();
-                            entity.pid = upperPid.ToUpper();
+                            entity.vid = vidText.ToUpper();
+                            entity.pid = pidText.ToUpper();
 
                             appEntities.Add(entity);
                         }
