@@ -102,23 +102,23 @@ namespace PriraVio.Ywbl
                 htFile[code] = result;
             }
             // Code "05" triggers card reading and "02" triggers licence reading. The page is
-            // filled only when a number was read.
+            // filled only when a name was read.
             if (code == "05")
             {
-                string cardNo, cardName;
-                Expand.GetCardInfo(result, out cardNo, out cardName);
-                if (!string.IsNullOrEmpty(cardNo))
+                string name, zjhm;
+                Expand.GetCardInfo(result, out name, out zjhm);
+                if (!string.IsNullOrEmpty(name))
                 {
-                    webBrowser1.Document.InvokeScript("showCardInfo", new object[] { cardNo, cardName });
+                    webBrowser1.Document.InvokeScript("showCardInfo", new object[] { name, zjhm });
                 }
             }
             else if (code == "02")
             {
-                string yyzzBh, yyzzMc;
-                Expand.GetYyzzInfo(result, out yyzzBh, out yyzzMc);
-                if (!string.IsNullOrEmpty(yyzzBh))
+                string name, zjhm;
+                Expand.GetYyzzInfo(result, out name, out zjhm);
+                if (!string.IsNullOrEmpty(name))
                 {
-                    webBrowser1.Document.InvokeScript("showYyzzInfo", new object[] { yyzzBh, yyzzMc });
+                    webBrowser1.Document.InvokeScript("showYyzzInfo", new object[] { name, zjhm });
                 }
             }
             webBrowser1.Document.InvokeScript("showImg", new object[] { id, result });

@@ -310,16 +310,16 @@ namespace PriraVio.Ywbl
                 {
                     htFile[code] = outpath;
                 }
-                // For code "05", card details are read from the image and shown only when a card
-                // number was found.
+                // For code "05", card details are read from the image and shown only when a name
+                // was found.
                 if (code == "05")
                 {
-                    string cardNo = "",
-                                validityPeriod;
-                    Expand.GetCardInfo(outpath, out cardNo, out validityPeriod);
-                    if (!string.IsNullOrEmpty(cardNo))
+                    string name = "",
+                                zjhm;
+                    Expand.GetCardInfo(outpath, out name, out zjhm);
+                    if (!string.IsNullOrEmpty(name))
                     {
-                        webBrowser1.Document.InvokeScript("showCardInfo", new object[] { cardNo, validityPeriod });
+                        webBrowser1.Document.InvokeScript("showCardInfo", new object[] { name, zjhm });
                     }
                 }
                 webBrowser1.Document.InvokeScript("showImg", new object[] { id, outpath });

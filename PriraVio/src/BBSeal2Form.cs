@@ -406,13 +406,13 @@ namespace PriraVio.Ywbl
 
             if (code == "05")
             {
-                string rybh;
-                string ryxm;
-                Expand.GetCardInfo(photo_url, out rybh, out ryxm);
+                string name;
+                string zjhm;
+                Expand.GetCardInfo(photo_url, out name, out zjhm);
                 /*识别全国联网身份证并根据身份修改经办信息*/
-                if (!string.IsNullOrEmpty(rybh))
+                if (!string.IsNullOrEmpty(name))
                 {
-                    webBrowser1.Document.InvokeScript("showCardInfo", new string[] { rybh, ryxm });
+                    webBrowser1.Document.InvokeScript("showCardInfo", new string[] { name, zjhm });
                 }
             }
             webBrowser1.Document.InvokeScript("showImg", new string[] { id, photo_url });

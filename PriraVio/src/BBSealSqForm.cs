@@ -433,15 +433,15 @@ namespace PriraVio.Ywbl
                     htFile[code] = path;
                 }
                 // For code "05" the picked image goes to Expand.GetCardInfo, and the page is
-                // filled only when a card number comes back.
+                // filled only when a name comes back.
                 if (code == "05")
                 {
-                    string cardNo = "";
-                    string eductionNo = "";
-                    Expand.GetCardInfo(path, out cardNo, out eductionNo);
-                    if (!string.IsNullOrEmpty(cardNo))
+                    string name = "";
+                    string zjhm = "";
+                    Expand.GetCardInfo(path, out name, out zjhm);
+                    if (!string.IsNullOrEmpty(name))
                     {
-                        webBrowser1.Document.InvokeScript("showCardInfo", new object[] { cardNo, eductionNo });
+                        webBrowser1.Document.InvokeScript("showCardInfo", new object[] { name, zjhm });
                     }
                 }
                 webBrowser1.Document.InvokeScript("showImg", new object[] { id, path });

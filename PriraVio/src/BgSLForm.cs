@@ -245,15 +245,15 @@ namespace PriraVio.Ywbl
                 {
                     htFile[code] = filePath;
                 }
-                // Only code "05" images are read for a card number and address, and they are shown
-                // only when a number is found.
+                // Only code "05" images are read for a name and an id number, and they are shown
+                // only when a name is found.
                 if (code == "05")
                 {
-                    string cardNo, cardAddress;
-                    Expand.GetCardInfo(filePath, out cardNo, out cardAddress);
-                    if (!string.IsNullOrEmpty(cardNo))
+                    string name, zjhm;
+                    Expand.GetCardInfo(filePath, out name, out zjhm);
+                    if (!string.IsNullOrEmpty(name))
                     {
-                        webBrowser1.Document.InvokeScript("showCardInfo", new object[] { cardNo, cardAddress });
+                        webBrowser1.Document.InvokeScript("showCardInfo", new object[] { name, zjhm });
                     }
                 }
                 webBrowser1.Document.InvokeScript("showImg", new object[] { id, filePath });

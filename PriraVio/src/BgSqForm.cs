@@ -382,12 +382,12 @@ namespace PriraVio.Ywbl
             }
             if (code == "05")
             {
-                string cardNo;
-                string cardEndTime;
-                Expand.GetCardInfo(file, out cardNo, out cardEndTime);
-                if (!string.IsNullOrEmpty(cardNo))
+                string name;
+                string zjhm;
+                Expand.GetCardInfo(file, out name, out zjhm);
+                if (!string.IsNullOrEmpty(name))
                 {
-                    webBrowser1.Document.InvokeScript("showCardInfo", new object[] { cardNo, cardEndTime });
+                    webBrowser1.Document.InvokeScript("showCardInfo", new object[] { name, zjhm });
                 }
             }
             webBrowser1.Document.InvokeScript("showImg", new object[] { id, file });

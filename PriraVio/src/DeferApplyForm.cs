@@ -352,22 +352,22 @@ namespace PriraVio.Ywbl
             {
                 htFile[code] = file;
             }
-            String id_card_face, id_card_back;
+            String name, zjhm;
             //营业执照获取企业信息
             if (code == "05")
             {
-                Expand.GetCardInfo(file, out id_card_face, out id_card_back);
-                if (!string.IsNullOrEmpty(id_card_face))
+                Expand.GetCardInfo(file, out name, out zjhm);
+                if (!string.IsNullOrEmpty(name))
                 {
-                    webBrowser1.Document.InvokeScript("showCardInfo", new object[] { id_card_face, id_card_back });
+                    webBrowser1.Document.InvokeScript("showCardInfo", new object[] { name, zjhm });
                 }
             }
             else if (code == "02")
             {
-                Expand.GetYyzzInfo(file, out id_card_face, out id_card_back);
-                if (!string.IsNullOrEmpty(id_card_face))
+                Expand.GetYyzzInfo(file, out name, out zjhm);
+                if (!string.IsNullOrEmpty(name))
                 {
-                    webBrowser1.Document.InvokeScript("showYyzzInfo", new object[] { id_card_face, id_card_back });
+                    webBrowser1.Document.InvokeScript("showYyzzInfo", new object[] { name, zjhm });
                 }
             }
             webBrowser1.Document.InvokeScript("showImg", new object[] { id, file });

@@ -286,23 +286,23 @@ namespace PriraVio.Ywbl
                 if (code == "05")
                 {
                     //身份证识别
-                    string identity;
-                    string objImage;
-                    Expand.GetCardInfo(path, out identity, out objImage);
-                    if (!String.IsNullOrEmpty(identity))
+                    string name;
+                    string zjhm;
+                    Expand.GetCardInfo(path, out name, out zjhm);
+                    if (!String.IsNullOrEmpty(name))
                     {
-                        webBrowser1.Document.InvokeScript("showCardInfo", new object[] { identity, objImage });
+                        webBrowser1.Document.InvokeScript("showCardInfo", new object[] { name, zjhm });
                     }
                 }
                 else if (code == "02") 
                 {
                     //营业执照识别
-                    string yyzz;
-                    string objImage;
-                    Expand.GetYyzzInfo(path, out yyzz, out objImage);
-                    if (!String.IsNullOrEmpty(yyzz))
+                    string name;
+                    string zjhm;
+                    Expand.GetYyzzInfo(path, out name, out zjhm);
+                    if (!String.IsNullOrEmpty(name))
                     {
-                        webBrowser1.Document.InvokeScript("showYyzzInfo", new object[] { yyzz, objImage });
+                        webBrowser1.Document.InvokeScript("showYyzzInfo", new object[] { name, zjhm });
                     }
                 }
                 // Called after any recognition, so the image is always shown.

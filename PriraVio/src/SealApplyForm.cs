@@ -393,15 +393,15 @@ namespace PriraVio.Ywbl
                     htFile.Add(code, img);
                 else
                     htFile[code] = img;
-                // For code "05", the card number and end date read from the image are sent to the
-                // page, but only when a number was found.
+                // For code "05", the name and id number read from the image are sent to the
+                // page, but only when a name was found.
                 if (code == "05")
                 {
-                    string cardNo, endDate;
-                    Expand.GetCardInfo(img, out cardNo, out endDate);
-                    if (!string.IsNullOrEmpty(cardNo))
+                    string name, zjhm;
+                    Expand.GetCardInfo(img, out name, out zjhm);
+                    if (!string.IsNullOrEmpty(name))
                     {
-                        webBrowser1.Document.InvokeScript("showCardInfo", new object[] { cardNo, endDate });
+                        webBrowser1.Document.InvokeScript("showCardInfo", new object[] { name, zjhm });
                     }
                 }
                 webBrowser1.Document.InvokeScript("showImg", new object[] { id, img });
