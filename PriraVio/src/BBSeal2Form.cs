@@ -612,12 +612,12 @@ namespace PriraVio.Ywbl
         /// </summary>
         public void GetPackageList()
         {
-            // Server "02" and type "1" select seal reissue packages. The seal project name is
-            // passed as the device number.
-            string server = "02";
-            string certtype = retCertEntity.data.CertType;
-            string deviceno = orderEntity.oldprojectname;
-            retPackageListEntity = PackageApi.GetPackageList(stepEntity.trafficType, stepEntity.cusType, retItemEntity.data.id, "1", Program.configEntity.Access_Token, server, certtype, deviceno, "02");  //type = 1 补办 server = 02 签章
+            // "1" (reissue) and product type "02" (seals) select seal reissue packages, and the
+            // seal project name is the seal name.
+            string productType = "02";
+            string certName = retCertEntity.data.CertType;
+            string sealName = orderEntity.oldprojectname;
+            retPackageListEntity = PackageApi.GetPackageList(stepEntity.trafficType, stepEntity.cusType, retItemEntity.data.id, "1", Program.configEntity.Access_Token, productType, certName, sealName, "02");  //type = 1 补办 productType = 02 签章
             if (retPackageListEntity.code == "200")
             {
                 // Exactly one package is required. None, several or an error each warn and close

@@ -416,54 +416,54 @@ namespace PriraVio.Ywbl
 
         public void GetPackageList()
         {
-            string year = "";
-            string tag = "";
+            string productType = "";
+            string sealName = "";
             string certType = "";
             if (isSeal)
             {
                 if (sealToolHelper.dllPath.Contains("JSZY_SealTool"))
                 {
-                    tag = orderEntity.oldprojectname;
+                    sealName = orderEntity.oldprojectname;
                     if (stepEntity.trafficType == "42")
                     {
-                        year = "02";
+                        productType = "02";
                     }
                     else
                     {
-                        year = "01,02";
+                        productType = "01,02";
                     }
                 }
                 else if (sealToolHelper.dllPath.Contains("HRSeal"))//江苏签章
                 {
                     if (stepEntity.trafficType == "42")
                     {
-                        year = "22";
+                        productType = "22";
                     }
                     else
                     {
-                        year = "01,22";
+                        productType = "01,22";
                     }
-                    tag = "江苏签章";
+                    sealName = "江苏签章";
                 }
                 else//金格签章
                 {
                     if (stepEntity.trafficType == "42")
                     {
-                        year = "05";
+                        productType = "05";
                     }
                     else
                     {
-                        year = "01,05";
+                        productType = "01,05";
                     }
-                    tag = "金格签章";
+                    sealName = "金格签章";
                 }
             }
             else
             {
-                year = "01";
+                productType = "01";
             }
             retPackageListEntity = PackageApi.GetPackageList(stepEntity.trafficType, stepEntity.cusType, retItemEntity.data.id, "1",
-                Program.configEntity.Access_Token, year, certType, tag, "02");
+                Program.configEntity.Access_Token, productType, certType, sealName, "02");
             if (retPackageListEntity.code == "200" && retPackageListEntity.data.Count > 0)
             {
             }
@@ -488,7 +488,7 @@ namespace PriraVio.Ywbl
                 else
                 {
                     PackageListStr = JsonConvert.SerializeObject(retPackageListEntity.data);
-                    webBrowser1.Document.InvokeScript("getPackageList", new object[] { stepEntity.trafficType, year });
+                    webBrowser1.Document.InvokeScript("getPackageList", new object[] { stepEntity.trafficType, productType });
                     webBrowser1.Document.InvokeScript("activeStep", new object[] { 1 });//1价格选择
                 }
             }
