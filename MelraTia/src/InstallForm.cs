@@ -15,13 +15,13 @@ namespace MelraTia
 {
     public partial class InstallForm : Form
     {
-        string plugId = "";
+        string plugSetup = "";
         string tmpDir = Application.StartupPath + "/chajian/";
         RetEntity<List<ZhushouNewPlugEntity>> retEntity = new RetEntity<List<ZhushouNewPlugEntity>>();
-        public InstallForm(string id)
+        public InstallForm(string setup)
         {
             InitializeComponent();
-            plugId = id;
+            plugSetup = setup;
             retEntity = CacheApi.ZhushouNewPlugList();
         }
 
@@ -31,7 +31,7 @@ namespace MelraTia
             {
                 Directory.CreateDirectory(tmpDir);
             }
-            ZhushouNewPlugEntity curInfo = retEntity.data.Where(u => u.setup.Contains(plugId)).FirstOrDefault();
+            ZhushouNewPlugEntity curInfo = retEntity.data.Where(u => u.setup.Contains(plugSetup)).FirstOrDefault();
             if (curInfo == null)
             {
                 FormHelper.ShowWarning("未获取到签章工具信息！", "重新安装");
@@ -40,10 +40,10 @@ namespace MelraTia
             }
             string id = curInfo.id;
             string downUrl = curInfo.downurl;
-            string exeType = downUrl.Substring(downUrl.LastIndexOf("."));
+            string ext = downUrl.Substring(downUrl.LastIndexOf("."));
 
-            string tmpfile = tmpDir + curInfo.id + "(" + curInfo.version + ").tmp" + exeType;
-            string savefile = tmpDir + curInfo.id + "(" + curInfo.version + ")" + exeType;
+            string tmpfile = tmpDir + curInfo.id + "(" + curInfo.version + ").tmp" + ext;
+            string savefile = tmpDir + curInfo.id + "(" + curInfo.version + ")" + ext;
             if (File.Exists(savefile))
             {
                 InstallFile(id);
@@ -75,8 +75,8 @@ namespace MelraTia
             bw.DoWork += (s1, s2) =>
             {
                 ZhushouNewPlugEntity curInfo = retEntity.data.Where(u => u.id == id).FirstOrDefault();
-                string exeType = curInfo.downurl.Substring(curInfo.downurl.LastIndexOf("."));
-                string savefile = tmpDir + curInfo.id + "(" + curInfo.version + ")" + exeType;
+                string ext = curInfo.downurl.Substring(curInfo.downurl.LastIndexOf("."));
+                string savefile = tmpDir + curInfo.id + "(" + curInfo.version + ")" + ext;
                 if (curInfo.type == "1")
                 {
                     //exe安装
@@ -89,7 +89,7 @@ namespace MelraTia
                     string uninstallError = "";
                     savefile = savefile.Replace("/", "\\");
                     string errorStr = string.Empty;
-                    InstallHelper.Uninstall4MicrosoftWindowsInstaller("", this.plugId, out uninstallError);
+                    InstallHelper.Uninstall4MicrosoftWindowsInstaller("", this.plugSetup, out uninstallError);
                     Thread.Sleep(1000);
                     InstallHelper.Install4MicrosoftWindowsInstaller(savefile, "", out uninstallError);
                     if (!string.IsNullOrEmpty(uninstallError))

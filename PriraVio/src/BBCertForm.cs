@@ -315,27 +315,27 @@ namespace PriraVio.Ywbl
             BackWorkHelper.Run(() =>
             {
                 // p10获取
-                CryptoAgentHelper fCrypto = new CryptoAgentHelper();
+                CryptoAgentHelper cryptoAgentHelper = new CryptoAgentHelper();
                 // The first configured CSP is always used, so lisCsp must not be empty.
-                fCrypto.cspName = Program.configEntity.lisCsp[0];
+                cryptoAgentHelper.cspName = Program.configEntity.lisCsp[0];
 
                 // A product name containing "sm2", in any case, selects SM2 with 256 bits.
                 // Otherwise only the length is set, to 2048.
                 if (productCFCAEntity.name.ToLower().IndexOf("sm2")>-1)
                 {
-                    fCrypto.keyAlg = "SM2";
-                    fCrypto.keyLength = 256;
+                    cryptoAgentHelper.keyAlg = "SM2";
+                    cryptoAgentHelper.keyLength = 256;
                 }
                 else
                 {
-                    fCrypto.keyLength = 2048;
+                    cryptoAgentHelper.keyLength = 2048;
                 }
                 
-                retCsrEntity = fCrypto.PKCS10Requisition();
+                retCsrEntity = cryptoAgentHelper.PKCS10Requisition();
                 if (retCsrEntity.code == "200")
                 {
                     CFCAEntity fCert = new CFCAEntity();
-                    fCert.KeyLength = fCrypto.keyLength;
+                    fCert.KeyLength = cryptoAgentHelper.keyLength;
                     fCert.Csr = retCsrEntity.data;
                     if (orderEntity.oldcspname=="1")
                     {
@@ -380,7 +380,7 @@ namespace PriraVio.Ywbl
                         serialNo = retApplyCertEntity.data.SerialNo;
 
                         // 证书写入
-                        retInstallCertEntity = fCrypto.InstallCert(retApplyCertEntity.data);
+                        retInstallCertEntity = cryptoAgentHelper.InstallCert(retApplyCertEntity.data);
 
                         YwEntity ywEntity = new YwEntity();
                         ywEntity.ywid = ywid;
@@ -407,7 +407,7 @@ namespace PriraVio.Ywbl
                         if (retInstallCertEntity.code == "200" && retObjCertEntity.code == "200")
                         {
                             // 删除容器 最后一个申请的
-                            KeyContainersHelper.DelOldContainer2(Program.configEntity.lisCert, fCrypto.cspName);
+                            KeyContainersHelper.DelOldContainer2(Program.configEntity.lisCert, cryptoAgentHelper.cspName);
                             orderEntity.ybsl = "1";
                             // This compares strings, so the status becomes "10" only when num is
                             // exactly "1". Any other value, such as "2", gives "7".

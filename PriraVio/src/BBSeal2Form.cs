@@ -673,8 +673,8 @@ namespace PriraVio.Ywbl
             // the last '.' of downurl: ".../a.exe" gives ".exe", and the file becomes
             // "id(version).exe".
             ZhushouNewPlugEntity item = retNewPlugEntity.data.Where(u => u.test == id).FirstOrDefault();
-            string exe = item.downurl.Substring(item.downurl.LastIndexOf("."));
-            string file = tmpDir + item.id + "(" + item.version + ")" + exe;
+            string ext = item.downurl.Substring(item.downurl.LastIndexOf("."));
+            string file = tmpDir + item.id + "(" + item.version + ")" + ext;
             // A cached installer is used only if its hash matches. Otherwise it is downloaded, and
             // a verified download calls back here and installs.
             if (File.Exists(file) && Expand.CheckFileHash(file, item.fileHash))
@@ -702,12 +702,12 @@ namespace PriraVio.Ywbl
             ZhushouNewPlugEntity item = retNewPlugEntity.data.Where(u => u.id == id).FirstOrDefault();
             // The url argument is replaced by the plugin's own download address.
             url = item.downurl;
-            string exe = url.Substring(url.LastIndexOf("."));
+            string ext = url.Substring(url.LastIndexOf("."));
             // Downloads to a ".tmp" name first, so a partial file never has the name InstallFile
             // looks for. For example, id 7, version 1.2 and ".exe" give "7(1.2).tmp.exe", then
             // "7(1.2).exe".
-            string tmpfile = tmpDir + item.id + "(" + item.version + ").tmp" + exe;
-            string savefile = tmpDir + item.id + "(" + item.version + ")" + exe;
+            string tmpfile = tmpDir + item.id + "(" + item.version + ").tmp" + ext;
+            string savefile = tmpDir + item.id + "(" + item.version + ")" + ext;
             WebClient webClient = new WebClient();
             webClient.DownloadProgressChanged += (sender, e) =>
             {

@@ -396,8 +396,8 @@ namespace PriraVio.Ywbl
             ZhushouNewPlugEntity newPlugEntity = retNewPlugEntity.data.Where(u => u.test == id).FirstOrDefault();
             // The extension includes the dot. For example, id "7", version "1.2" and a URL ending
             // ".exe" give "7(1.2).exe".
-            string downType = newPlugEntity.downurl.Substring(newPlugEntity.downurl.LastIndexOf("."));
-            string fileUrl = tmpDir + newPlugEntity.id + "(" + newPlugEntity.version + ")" + downType;
+            string ext = newPlugEntity.downurl.Substring(newPlugEntity.downurl.LastIndexOf("."));
+            string fileUrl = tmpDir + newPlugEntity.id + "(" + newPlugEntity.version + ")" + ext;
             // A file is installed only when it exists and matches the expected hash; otherwise a
             // download starts, and its completion calls back here.
             if (System.IO.File.Exists(fileUrl) && Expand.CheckFileHash(fileUrl, newPlugEntity.fileHash))
@@ -424,11 +424,11 @@ namespace PriraVio.Ywbl
             ZhushouNewPlugEntity newPlugEntity = retNewPlugEntity.data.Where(u => u.id == id).FirstOrDefault();
             // The url argument is not used; the address always comes from the plug-in entry.
             url = newPlugEntity.downurl;
-            string downType = url.Substring(url.LastIndexOf("."));
+            string ext = url.Substring(url.LastIndexOf("."));
             // Downloading to a separate ".tmp" name means the name InstallFile checks only ever
             // holds a file that passed the hash check.
-            string tmpfile = tmpDir + newPlugEntity.id + "(" + newPlugEntity.version + ").tmp" + downType;
-            string savefile = tmpDir + newPlugEntity.id + "(" + newPlugEntity.version + ")" + downType;
+            string tmpfile = tmpDir + newPlugEntity.id + "(" + newPlugEntity.version + ").tmp" + ext;
+            string savefile = tmpDir + newPlugEntity.id + "(" + newPlugEntity.version + ")" + ext;
             System.Net.WebClient wc = new System.Net.WebClient();
             wc.DownloadProgressChanged += new System.Net.DownloadProgressChangedEventHandler((sender, e) =>
             {
@@ -485,12 +485,12 @@ namespace PriraVio.Ywbl
         {
             try
             {
-                RetEntity<object> PanDuanChuLi = OrderApi.IsPay(orderEntity.orderid, Program.configEntity.Access_Token);
-                if (PanDuanChuLi.code == "200")
+                RetEntity<object> retPayEntity = OrderApi.IsPay(orderEntity.orderid, Program.configEntity.Access_Token);
+                if (retPayEntity.code == "200")
                 {
                     // Only status "4" hands the download URL to the page. Any other status with a
                     // 200 reply does nothing, so the page can call again.
-                    if (PanDuanChuLi.data.ToString() == "4")
+                    if (retPayEntity.data.ToString() == "4")
                     {
                         string downloadUrl = Program.configEntity.FileUrl + retItemEntity.data.xwUrl;
                         webBrowser1.Document.InvokeScript("payBack", new object[] { downloadUrl });
@@ -498,7 +498,7 @@ namespace PriraVio.Ywbl
                 }
                 else
                 {
-                    FormHelper.ShowWarning(PanDuanChuLi.msg, "支付");
+                    FormHelper.ShowWarning(retPayEntity.msg, "支付");
                     webBrowser1.Document.InvokeScript("clearDingshi");
                 }
             }
@@ -531,25 +531,25 @@ namespace PriraVio.Ywbl
             {
                 retProductListEntity = ProductApi.GetProductListByPackageId(retOrderEntity.data.packageid, Program.configEntity.Access_Token);
                 productCFCAEntity = retProductListEntity.data.Where(u => u.type == "01").FirstOrDefault();
-                CryptoAgentHelper opera = new CryptoAgentHelper();
-                opera.cspName = Program.configEntity.lisCsp[0];
+                CryptoAgentHelper cryptoAgentHelper = new CryptoAgentHelper();
+                cryptoAgentHelper.cspName = Program.configEntity.lisCsp[0];
                 // The match is case-insensitive: an "sm2" product gets a 256-bit SM2 key, and
                 // anything else gets a 2048-bit key.
                 if (productCFCAEntity.name.ToLower().IndexOf("sm2") > -1)
                 {
-                    opera.keyAlg = "SM2";
-                    opera.keyLength = 256;
+                    cryptoAgentHelper.keyAlg = "SM2";
+                    cryptoAgentHelper.keyLength = 256;
                 }
                 else
                 {
-                    opera.keyLength = 2048;
+                    cryptoAgentHelper.keyLength = 2048;
                 }
-                retCsrEntity = opera.PKCS10Requisition();
+                retCsrEntity = cryptoAgentHelper.PKCS10Requisition();
                 if (retCsrEntity.code == "200")
                 {
                     CFCAEntity cfcaApply = new CFCAEntity();
                     cfcaApply.ApplyName = CFCAApplyName;
-                    cfcaApply.KeyLength = opera.keyLength;
+                    cfcaApply.KeyLength = cryptoAgentHelper.keyLength;
                     cfcaApply.Csr = retCsrEntity.data;
                     // An apply name other than the two handled here sends only ApplyName,
                     // KeyLength and Csr.
@@ -577,7 +577,7 @@ namespace PriraVio.Ywbl
                     if (retApplyCertEntity.code == "200")
                     {
                         serialNo = retApplyCertEntity.data.SerialNo;
-                        retInstallCertEntity = opera.InstallCert(retApplyCertEntity.data);
+                        retInstallCertEntity = cryptoAgentHelper.InstallCert(retApplyCertEntity.data);
                         YwEntity zsYw = new YwEntity();
                         zsYw.ywid = ywid;
                         zsYw.orderId = orderEntity.orderid;
@@ -600,7 +600,7 @@ namespace PriraVio.Ywbl
                         {
                             // Old containers are removed only after both the install and the
                             // record update succeed, so any failure keeps the old certificate.
-                            KeyContainersHelper.DelOldContainer2(Program.configEntity.lisCert, opera.cspName);
+                            KeyContainersHelper.DelOldContainer2(Program.configEntity.lisCert, cryptoAgentHelper.cspName);
                             orderEntity.ybsl = "1";
                             // This is a string comparison. For example, num "1" with ybsl "1"
                             // gives "10", and num "2" gives "7".

@@ -411,8 +411,8 @@ namespace PriraVio.Ywbl
             var entity = retNewPlugEntity.data.Where(u => u.test == id).FirstOrDefault();
             // The extension is taken from the last '.' in the URL. For example, ".../b.exe" is
             // saved as "<id>(<version>).exe" under chajian.
-            string downfile = entity.downurl.Substring(entity.downurl.LastIndexOf("."));
-            string savefile = tmpDir + entity.id + "(" + entity.version + ")" + downfile;
+            string ext = entity.downurl.Substring(entity.downurl.LastIndexOf("."));
+            string savefile = tmpDir + entity.id + "(" + entity.version + ")" + ext;
             //校验文件Hash值
             if (File.Exists(savefile) && Expand.CheckFileHash(savefile, entity.fileHash))
             {
@@ -434,11 +434,11 @@ namespace PriraVio.Ywbl
             var item = retNewPlugEntity.data.Where(u => u.id == id).FirstOrDefault();
             // The url argument is replaced by the plug's own download URL.
             url = item.downurl;
-            string downfile = url.Substring(url.LastIndexOf("."));
+            string ext = url.Substring(url.LastIndexOf("."));
             // The download goes to a .tmp name first, so a partial file never sits under the name
             // InstallFile checks.
-            string tmpfile = tmpDir + item.id + "(" + item.version + ").tmp" + downfile;
-            string savefile = tmpDir + item.id + "(" + item.version + ")" + downfile;
+            string tmpfile = tmpDir + item.id + "(" + item.version + ").tmp" + ext;
+            string savefile = tmpDir + item.id + "(" + item.version + ")" + ext;
             //创建WebClient实例myWebClient
             WebClient myWebClient = new WebClient();
             // 引发DownloadProgressChanged事件
@@ -685,29 +685,29 @@ namespace PriraVio.Ywbl
                 }
                 productCFCAEntity = ProductApi.GetCAProduct(retProductListEntity);
                 productXSEntity = ProductApi.GetSealProduct(retProductListEntity);
-                CryptoAgentHelper h10 = new CryptoAgentHelper();
+                CryptoAgentHelper cryptoAgentHelper = new CryptoAgentHelper();
                 // The first configured CSP is always used for the new key pair.
-                h10.cspName = Program.configEntity.lisCsp[0];
+                cryptoAgentHelper.cspName = Program.configEntity.lisCsp[0];
                 // The product name decides the algorithm, case-insensitively. A name containing
                 // "sm2" forces a 256-bit SM2 key. Otherwise the key length of the old certificate
                 // is reused.
                 if (productCFCAEntity.name.ToLower().IndexOf("sm2") > -1)
                 {
-                    h10.keyAlg = "SM2";
-                    h10.keyLength = 256;
+                    cryptoAgentHelper.keyAlg = "SM2";
+                    cryptoAgentHelper.keyLength = 256;
                 }
                 else
                 {
-                    h10.keyLength = int.Parse(orderEntity.oldkeylength);
+                    cryptoAgentHelper.keyLength = int.Parse(orderEntity.oldkeylength);
                 }
-                retCsrEntity = h10.PKCS10Requisition();
+                retCsrEntity = cryptoAgentHelper.PKCS10Requisition();
                 if (retCsrEntity.code != "200")
                 {
                     return;
                 }
                 CFCAEntity cfcaEntity = new CFCAEntity();
                 cfcaEntity.ApplyName = CFCAApplyName;
-                cfcaEntity.KeyLength = h10.keyLength;
+                cfcaEntity.KeyLength = cryptoAgentHelper.keyLength;
                 cfcaEntity.Csr = retCsrEntity.data;
                 // UpdateAndDownload renews the old certificate for the ordered years. For example,
                 // year "2" gives a Period of 24 months.
@@ -733,7 +733,7 @@ namespace PriraVio.Ywbl
                 // Saved before the install so a failed write can be retried against this serial
                 // number (see the RenewAndDownload branch).
                 serialNo = retApplyCertEntity.data.SerialNo;
-                retInstallCertEntity = h10.InstallCert(retApplyCertEntity.data);
+                retInstallCertEntity = cryptoAgentHelper.InstallCert(retApplyCertEntity.data);
                 YwEntity ywEntity = new YwEntity();
                 ywEntity.ywid = ywId;
                 ywEntity.orderId = orderEntity.orderid;
@@ -758,7 +758,7 @@ namespace PriraVio.Ywbl
                 {
                     // Old key containers are deleted only after the new certificate is written and
                     // its record is updated, so a failure leaves the old certificate in place.
-                    KeyContainersHelper.DelOldContainer2(Program.configEntity.lisCert, h10.cspName);
+                    KeyContainersHelper.DelOldContainer2(Program.configEntity.lisCert, cryptoAgentHelper.cspName);
                     //书签操作，如果业务状态成功并且包含印章产品，进行印章办理
 
                     if (productXSEntity == null)

@@ -796,10 +796,10 @@ namespace PriraVio.Ywbl
         {
             try
             {
-                RetEntity<object> isPay = ElvaRio.OrderApi.IsPay(orderEntity.orderid, Program.configEntity.Access_Token);
-                if (isPay.code == "200")
+                RetEntity<object> retPayEntity = ElvaRio.OrderApi.IsPay(orderEntity.orderid, Program.configEntity.Access_Token);
+                if (retPayEntity.code == "200")
                 {
-                    if (isPay.data.ToString() == "4")
+                    if (retPayEntity.data.ToString() == "4")
                     {
                         string kf = Program.configEntity.FileUrl + retItemEntity.data.xwUrl;
                         this.webBrowser1.Document.InvokeScript("payBack", new object[] { kf });
@@ -807,7 +807,7 @@ namespace PriraVio.Ywbl
                 }
                 else
                 {
-                    FormHelper.ShowWarning(isPay.msg, "支付");
+                    FormHelper.ShowWarning(retPayEntity.msg, "支付");
                     this.webBrowser1.Document.InvokeScript("clearDingshi");
                     return;
                 }
@@ -841,25 +841,25 @@ namespace PriraVio.Ywbl
                 }
                 productCFCAEntity = retProductListEntity.data.Where(u => u.type == "01").FirstOrDefault();
                 productXSEntity = retProductListEntity.data.Where(u => u.type == "02").FirstOrDefault();
-                CryptoAgentHelper cf = new CryptoAgentHelper();
-                cf.cspName = Program.configEntity.lisCsp[0];//证书key服务名
+                CryptoAgentHelper cryptoAgentHelper = new CryptoAgentHelper();
+                cryptoAgentHelper.cspName = Program.configEntity.lisCsp[0];//证书key服务名
                 if (productCFCAEntity.name.ToLower().IndexOf("sm2") > -1)
                 {
-                    cf.keyAlg = "SM2";
-                    cf.keyLength = 256;
+                    cryptoAgentHelper.keyAlg = "SM2";
+                    cryptoAgentHelper.keyLength = 256;
                 }
                 else
                 {
-                    cf.keyLength = 2048;
+                    cryptoAgentHelper.keyLength = 2048;
                 }
-                retCsrEntity = cf.PKCS10Requisition();
+                retCsrEntity = cryptoAgentHelper.PKCS10Requisition();
                 if (retCsrEntity.code != "200")
                 {
                     return;
                 }
                 CFCAEntity cFCAEntity = new CFCAEntity();
                 cFCAEntity.ApplyName = CFCAApplyName;
-                cFCAEntity.KeyLength = cf.keyLength;
+                cFCAEntity.KeyLength = cryptoAgentHelper.keyLength;
                 cFCAEntity.Csr = retCsrEntity.data;
                 if (CFCAApplyName == "ApplyAndDownload")
                 {
@@ -897,7 +897,7 @@ namespace PriraVio.Ywbl
                     return;
                 }
                 serialNo = retApplyCertEntity.data.SerialNo;
-                retInstallCertEntity = cf.InstallCert(retApplyCertEntity.data);
+                retInstallCertEntity = cryptoAgentHelper.InstallCert(retApplyCertEntity.data);
 
                 YwEntity ywEntity = new YwEntity();
                 ywEntity.ywid = ywid;
@@ -917,7 +917,7 @@ namespace PriraVio.Ywbl
                 retObjCertEntity = ElvaRio.YwApi.UpdaetYw(ywEntity, Program.configEntity.Access_Token);
                 if (retInstallCertEntity.code == "200" && retObjCertEntity.code == "200")
                 {
-                    KeyContainersHelper.DelOldContainer2(Program.configEntity.lisCert, cf.cspName);
+                    KeyContainersHelper.DelOldContainer2(Program.configEntity.lisCert, cryptoAgentHelper.cspName);
                     if (productXSEntity == null)
                     {
                         orderEntity.ybsl = "1";

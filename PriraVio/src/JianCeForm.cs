@@ -47,8 +47,8 @@ namespace PriraVio.Ywbl
         public void InstallFile(string id)
         {
             ZhushouNewPlugEntity model = retEntity.data.Where(u => u.test == id).FirstOrDefault();
-            string exex = model.downurl.Substring(model.downurl.LastIndexOf("."));
-            string file = tmpDir + model.id + "(" + model.version + ")" + exex;
+            string ext = model.downurl.Substring(model.downurl.LastIndexOf("."));
+            string file = tmpDir + model.id + "(" + model.version + ")" + ext;
             if (File.Exists(file))
             {
                 ProcessHelper.SilentInstall(file, model.command, true, false);
@@ -71,9 +71,9 @@ namespace PriraVio.Ywbl
 
             ZhushouNewPlugEntity model = retEntity.data.Where(u => u.id == id).FirstOrDefault();
             url = model.downurl;
-            string exex = url.Substring(url.LastIndexOf("."));
-            string tmpfile = tmpDir + model.id + "(" + model.version + ").tmp" + exex;
-            string savefile = tmpDir + model.id + "(" + model.version + ")" + exex;
+            string ext = url.Substring(url.LastIndexOf("."));
+            string tmpfile = tmpDir + model.id + "(" + model.version + ").tmp" + ext;
+            string savefile = tmpDir + model.id + "(" + model.version + ")" + ext;
             WebClient wc = new WebClient();
             wc.DownloadProgressChanged += (sender, e) =>
             {

@@ -492,10 +492,10 @@ namespace PriraVio.Ywbl
         {
             // Plugins are matched by test here but by id in DownFile.
             var model = retNewPlugEntity.data.Where(u => u.test == id).FirstOrDefault();
-            string diver = model.downurl.Substring(model.downurl.LastIndexOf("."));
+            string ext = model.downurl.Substring(model.downurl.LastIndexOf("."));
             // The cache name is id(version) plus the URL's extension: id "a", version "1.2" and a
             // URL ending ".exe" give "chajian/a(1.2).exe" under the startup path.
-            string fileFullName = tmpDir + model.id + "(" + model.version + ")" + diver;
+            string fileFullName = tmpDir + model.id + "(" + model.version + ")" + ext;
             bool hashMatches = Expand.CheckFileHash(fileFullName, model.fileHash);
             // Installs only from a cached file whose hash matches; anything else is downloaded
             // again, and the download handler calls back into this method.
@@ -518,11 +518,11 @@ namespace PriraVio.Ywbl
             }
             var item = retNewPlugEntity.data.Where(u => u.id == id).FirstOrDefault();
             url = item.downurl;
-            string diver = url.Substring(url.LastIndexOf("."));
+            string ext = url.Substring(url.LastIndexOf("."));
             // The download goes to a ".tmp" name so a partial file never carries the final name
             // that InstallFile checks. It is copied into place only after its hash matches.
-            string tmpfile = tmpDir + item.id + "(" + item.version + ").tmp" + diver;
-            string savefile = tmpDir + item.id + "(" + item.version + ")" + diver;
+            string tmpfile = tmpDir + item.id + "(" + item.version + ").tmp" + ext;
+            string savefile = tmpDir + item.id + "(" + item.version + ")" + ext;
             WebClient wc = new WebClient();
             wc.DownloadProgressChanged += (sender, e) =>
            {
