@@ -71,10 +71,10 @@ namespace ElvaRio
 
                 // The result is filled on the worker and read in the completion callback. UI
                 // controls are only touched in the callbacks and in the code before Run.
-                var mc = new RetEntity<List<CertRevokeEntity>>();
+                var retEntity = new RetEntity<List<CertRevokeEntity>>();
                 BackWorkHelper.Run(() =>
                 {
-                    mc = GetList(orderParam, token);
+                    retEntity = GetList(orderParam, token);
                 },
                     () =>
                     {
@@ -82,12 +82,12 @@ namespace ElvaRio
                         dgv.Rows.Clear();
                         // The raw result is kept on the grid's Tag, so other code can read total
                         // and msg after loading.
-                        dgv.Tag = mc;
-                        if (mc.code == "200")
+                        dgv.Tag = retEntity;
+                        if (retEntity.code == "200")
                         {
 
                             // A code of "200" with null data throws inside this callback.
-                            foreach (CertRevokeEntity c in mc.data)
+                            foreach (CertRevokeEntity c in retEntity.data)
                             {
                                 // Column 0 is left empty; data fills columns 1 to 4, so the grid
                                 // must have at least five columns.
@@ -106,13 +106,13 @@ namespace ElvaRio
                                 // This is ceiling division. For example, total 21 with pageSize 10
                                 // gives (21 + 9) / 10 = 3 pages. A pageSize of 0 throws
                                 // DivideByZeroException.
-                                int pages = (mc.total + orderParam.pageSize - 1) / orderParam.pageSize;
+                                int pages = (retEntity.total + orderParam.pageSize - 1) / orderParam.pageSize;
                                 // With one page or fewer, the paging panel is hidden and its
                                 // labels are not updated.
                                 panFy.Visible = pages > 1;
                                 if (pages > 1)
                                 {
-                                    ((Label)panFy.Controls["labTotal"]).Text = mc.total.ToString();
+                                    ((Label)panFy.Controls["labTotal"]).Text = retEntity.total.ToString();
                                     ((Label)panFy.Controls["labPage"]).Text = orderParam.pageNum.ToString() + "/" + pages.ToString();
                                     Button btnNext = (Button)panFy.Controls["btnNext"];
                                     btnNext.Enabled = orderParam.pageNum < pages;
@@ -125,7 +125,7 @@ namespace ElvaRio
                         }
                         else
                         {
-                            FormHelper.ShowWarning(mc.msg, "订单列表获取");
+                            FormHelper.ShowWarning(retEntity.msg, "订单列表获取");
                         }
                     },
                     (ex) =>

@@ -27,10 +27,10 @@ namespace ElvaRio
                 Hashtable ht = new Hashtable();
                 ht.Add("telphone", telphone);
                 ht.Add("password", password);
-                string jdondata = JsonConvert.SerializeObject(ht);
+                string jsonData = JsonConvert.SerializeObject(ht);
                 // type must end in '/', so "c/" gives "/dev-api/auth/c/tellogin".
                 string url = "/dev-api/auth/"+type+"tellogin";
-                string retJson = HttpWebHelper.GetReqData(url, jdondata, "post", "");
+                string retJson = HttpWebHelper.GetReqData(url, jsonData, "post", "");
                 ret = JsonConvert.DeserializeObject<RetEntity<TokenEntity>>(retJson);
             }
             catch (Exception ex)
@@ -57,11 +57,11 @@ namespace ElvaRio
                 Hashtable ht = new Hashtable();
                 ht.Add("telphone", telphone);
                 ht.Add("code", code);
-                string jdondata = JsonConvert.SerializeObject(ht);
+                string jsonData = JsonConvert.SerializeObject(ht);
                 // type must end in '/', so the default "c/" produces
                 // "/dev-api/auth/c/telcodelogin".
                 string url = "/dev-api/auth/" +type+"telcodelogin";
-                string retJson = HttpWebHelper.GetReqData(url, jdondata, "post", "");
+                string retJson = HttpWebHelper.GetReqData(url, jsonData, "post", "");
                 ret = JsonConvert.DeserializeObject<RetEntity<TokenEntity>>(retJson);
             }
             catch (Exception ex)
