@@ -549,7 +549,7 @@ namespace PriraVio.Ywbl
 						// ordered with 10 remaining registers 17. If the remaining time covers the
 						// order, months becomes 0, nothing is registered and the existing
 						// authorization data is reused.
-						int m = (int)DateHelper.GetIntervalOf2DateTime(DateTime.Now, DateTime.Parse(resVerifyRegistered.data.expireDate), "M");
+						int m = DateHelper.GetIntervalOf2DateTime(DateTime.Now, DateTime.Parse(resVerifyRegistered.data.expireDate), "M");
 						months = months - m;
 						if (months > 0)
 						{

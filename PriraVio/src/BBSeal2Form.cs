@@ -234,7 +234,7 @@ namespace PriraVio.Ywbl
         private void SetKeyInfo2()
         {
             retItemEntity.code = "200";
-            retItemEntity.data = CacheApi.ZhushouItemCacheList().data.Where(u => u.id == "9").FirstOrDefault();
+            retItemEntity.data = CacheApi.ZhushouItemCacheList().data.Where(u => u.id == itemid).FirstOrDefault();
             OrderEntity order = new OrderEntity();
             stepEntity.cusType = "";
             order.custype = stepEntity.cusType;

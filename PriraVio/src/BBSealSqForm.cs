@@ -184,7 +184,7 @@ namespace PriraVio.Ywbl
         private void SetKeyInfo2()
         {
             this.retItemEntity.code = "200";
-            this.retItemEntity.data = ElvaRio.CacheApi.ZhushouItemCacheList().data.Where(u => u.id == "9").FirstOrDefault();
+            this.retItemEntity.data = ElvaRio.CacheApi.ZhushouItemCacheList().data.Where(u => u.id == itemid).FirstOrDefault();
             OrderEntity orderEntity = new OrderEntity();
             stepEntity.cusType = "";
             orderEntity.custype = stepEntity.cusType;

@@ -469,7 +469,7 @@ namespace PriraVio.Ywbl
             }
             else
             {
-                bool isOnlyQm = stepEntity.trafficType == "41" ? true : false;
+                bool isOnlyQm = stepEntity.trafficType == "41";
                 retPackageListEntity = PackageApi.GetPackageList(stepEntity.trafficType, stepEntity.cusType, retItemEntity.data.id, "",
                     Program.configEntity.Access_Token, isOnlyQm, isSeal, "02");
             }

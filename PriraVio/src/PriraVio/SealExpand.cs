@@ -63,7 +63,7 @@ namespace PriraVio
                     return retEntity;
                 }
                 retEntity.code = "200";
-                retEntity.data = (productXSEntity.type == reqProductType) ? true : false;
+                retEntity.data = productXSEntity.type == reqProductType;
                 return retEntity;
 
             }
@@ -904,7 +904,7 @@ namespace PriraVio
                         if (retKingGridVerifyRes.data.result)
                         {
                             //如果未到期则减去
-                            int reqDifferenceNum = (int)DateHelper.GetIntervalOf2DateTime(DateTime.Now, DateTime.Parse(retKingGridVerifyRes.data.expireDate), "M");
+                            int reqDifferenceNum = DateHelper.GetIntervalOf2DateTime(DateTime.Now, DateTime.Parse(retKingGridVerifyRes.data.expireDate), "M");
                             reqInspectionNum = reqInspectionNum - reqDifferenceNum;
                             if (reqInspectionNum > 0)
                             {
