@@ -34,7 +34,7 @@ namespace SyreRen.CFCA
             try
             {
                 Type tpObj = Type.GetTypeFromCLSID(new Guid("71BB5253-EF2B-4C5B-85FF-1FD6A03C29A6"));
-                var obj = (CryptoKitLib.CryptoAgent)new CryptoKitLib.CryptoAgent();
+                var obj = new CryptoKitLib.CryptoAgent();
                 string ver = obj.CFCA_GetVersion();
                 string vCur = ver;
                 string vNew = "3.2.3.0";
@@ -120,7 +120,7 @@ namespace SyreRen.CFCA
                 if (isControlRegistered)
                 {
                     Type tpObj = Type.GetTypeFromCLSID(new Guid("71BB5253-EF2B-4C5B-85FF-1FD6A03C29A6"));
-                    var obj = (CryptoKitLib.CryptoAgent)new CryptoKitLib.CryptoAgent();
+                    var obj = new CryptoKitLib.CryptoAgent();
 
                     // Empty containers are cleared for this one CSP before a new request, so that
                     // a new container is not mixed up with leftovers.
@@ -239,7 +239,7 @@ namespace SyreRen.CFCA
             try
             {
                 Type tpObj = Type.GetTypeFromCLSID(new Guid("71BB5253-EF2B-4C5B-85FF-1FD6A03C29A6"));
-                var obj = (CryptoKitLib.CryptoAgent)new CryptoKitLib.CryptoAgent();
+                var obj = new CryptoKitLib.CryptoAgent();
 
                 string sKeyAlg = keyAlg;
                 //设置密钥算法

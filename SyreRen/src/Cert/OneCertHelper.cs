@@ -157,7 +157,7 @@ namespace SyreRen.Cert
             {
                 // Each method creates its own COM instance from the CLSID; nothing is cached
                 // between calls.
-                certreqLib.genreq _GenerateReq = (certreqLib.genreq)new certreqLib.genreq();
+                certreqLib.genreq _GenerateReq = new certreqLib.genreq();
                 string strKey = _GenerateReq.GetAllDeviceSN();
                 if (string.IsNullOrEmpty(strKey))
                 {
@@ -189,7 +189,7 @@ namespace SyreRen.Cert
             RetEntity<string> ret = new RetEntity<string>();
             try
             {
-                certreqLib.genreq _GenerateReq = (certreqLib.genreq)new certreqLib.genreq();
+                certreqLib.genreq _GenerateReq = new certreqLib.genreq();
                 int nRet = _GenerateReq.VerifyUserPin(sDeviceSN, sUserPin);
                 // Zero from the component is treated as failure and any other value as success.
                 if (nRet == 0)
@@ -221,7 +221,7 @@ namespace SyreRen.Cert
             RetEntity<string> ret = new RetEntity<string>();
             try
             {
-                certreqLib.genreq _GenerateReq = (certreqLib.genreq)new certreqLib.genreq();
+                certreqLib.genreq _GenerateReq = new certreqLib.genreq();
                 int nRet = _GenerateReq.GenerateKeyPair(sDeviceSN, sContainerName, iKeyType, bSign);
                 // Zero means failure here, as it does for the other genreq calls.
                 if (nRet == 0)
@@ -256,7 +256,7 @@ namespace SyreRen.Cert
                 // The sDN argument is always overwritten with this fixed DN, so the caller's value
                 // is never used.
                 sDN = "CN=name, OU=SMARTCA R&D, O=SMARTCA, L=\\,南京, ST=Nj, C=CN, E=mail@ca.example,";
-                certreqLib.genreq _GenerateReq = (certreqLib.genreq)new certreqLib.genreq();
+                certreqLib.genreq _GenerateReq = new certreqLib.genreq();
                 string str = _GenerateReq.ExportPKCS10(sDeviceSN, sContainerName, sDN, bSign);
                 if (string.IsNullOrEmpty(str))
                 {
@@ -287,7 +287,7 @@ namespace SyreRen.Cert
             RetEntity<string> ret = new RetEntity<string>();
             try
             {
-                certreqLib.genreq _GenerateReq = (certreqLib.genreq)new certreqLib.genreq();
+                certreqLib.genreq _GenerateReq = new certreqLib.genreq();
                 int nRet = _GenerateReq.ImportSignCert(sDeviceSN, sContainerName, sCert);
                 // Zero means the import failed.
                 if (nRet == 0)
@@ -319,7 +319,7 @@ namespace SyreRen.Cert
             RetEntity<string> ret = new RetEntity<string>();
             try
             {
-                certreqLib.genreq _GenerateReq = (certreqLib.genreq)new certreqLib.genreq();
+                certreqLib.genreq _GenerateReq = new certreqLib.genreq();
                 int nRet = _GenerateReq.ImportEncCert(sDeviceSN, sContainerName, sCert, sPriKeyCipher);
                 // Zero means the import failed.
                 if (nRet == 0)
@@ -350,7 +350,7 @@ namespace SyreRen.Cert
             {
                 if (!string.IsNullOrEmpty(sDeviceSN))
                 {
-                    ISOFClient client = (SOFClient)new SOFClient();
+                    ISOFClient client = new SOFClient();
                     name = client.SOF_GetAllContainerName(sDeviceSN);
                 }
             }
@@ -380,7 +380,7 @@ namespace SyreRen.Cert
                     {
                         continue;
                     }
-                    ISOFClient m_SOFClient = (SOFClient)new SOFClient();
+                    ISOFClient m_SOFClient = new SOFClient();
                     int nRet = m_SOFClient.DeleteContainer(sDeviceSN, containName);
                 }
             }
@@ -408,7 +408,7 @@ namespace SyreRen.Cert
                     {
                         if (containName == newContainerName)
                         { continue; }
-                        ISOFClient m_SOFClient = (SOFClient)new SOFClient();
+                        ISOFClient m_SOFClient = new SOFClient();
                         LogHelper.WriteLog(string.Format("DeleteContainer=sDeviceSN:{0},sContainerName:{1}", sDeviceSN, containName));
                         int nRet = m_SOFClient.DeleteContainer(sDeviceSN, containName);
                     }
@@ -518,7 +518,7 @@ namespace SyreRen.Cert
                     }
                     // The delete result is ignored, so "200" is returned even when individual
                     // deletes fail.
-                    ISOFClient m_SOFClient = (SOFClient)new SOFClient();
+                    ISOFClient m_SOFClient = new SOFClient();
                     LogHelper.WriteLog(string.Format("DeleteContainer=sDeviceSN:{0},sContainerName:{1}", sDeviceSN, containerName));
                     int nRet = m_SOFClient.DeleteContainer(sDeviceSN, containerName);
                 }
@@ -612,7 +612,7 @@ namespace SyreRen.Cert
             try
             {
                 CertificateModel certModel = new CertificateModel();
-                ICertificateCollectionX cc = (CertificateCollectionX)new CertificateCollectionX();
+                ICertificateCollectionX cc = new CertificateCollectionX();
 
                 if (!string.IsNullOrEmpty(caou))
                 {
@@ -859,7 +859,7 @@ namespace SyreRen.Cert
             try
             {
                 List<CertificateModel> lisCert = new List<CertificateModel>();
-                ICertificateCollectionX cc = (CertificateCollectionX)new CertificateCollectionX();
+                ICertificateCollectionX cc = new CertificateCollectionX();
                 // If any of these four CSPs is installed the component's CryptoInterface 2 is
                 // used; otherwise mode 1 is used with the CSP names passed as a comma list.
                 if (!lisCsp.Contains("GarvedexTech Cryptographic Service Provider") 

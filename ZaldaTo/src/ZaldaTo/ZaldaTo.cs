@@ -121,7 +121,7 @@ namespace ZaldaTo
             string result = "";
             try
             {
-                certreqLib.CertificateCollectionX certCollect = (certreqLib.CertificateCollectionX)new certreqLib.CertificateCollectionX();
+                certreqLib.CertificateCollectionX certCollect = new certreqLib.CertificateCollectionX();
                 SOF_GetCertInfoParam getFromParam = new SOF_GetCertInfoParam();
                 if (!string.IsNullOrEmpty(model.cert))
                 {
@@ -156,7 +156,7 @@ namespace ZaldaTo
             {
                 if (!string.IsNullOrEmpty(model.srcFile)&&!string.IsNullOrEmpty(model.dstFile))
                 {
-                    certreqLib.CertificateCollectionX certCollect = (certreqLib.CertificateCollectionX)new certreqLib.CertificateCollectionX();
+                    certreqLib.CertificateCollectionX certCollect = new certreqLib.CertificateCollectionX();
                     SOF_GetCertInfoParam getFromParam = new SOF_GetCertInfoParam();
                     if (!string.IsNullOrEmpty(model.encCertData))
                     {
@@ -187,7 +187,7 @@ namespace ZaldaTo
             {
                 if (!string.IsNullOrEmpty(model.data))
                 {
-                    certreqLib.CertificateCollectionX certCollect = (certreqLib.CertificateCollectionX)new certreqLib.CertificateCollectionX();
+                    certreqLib.CertificateCollectionX certCollect = new certreqLib.CertificateCollectionX();
                     SOF_GetCertInfoParam getFromParam = new SOF_GetCertInfoParam();
                     if (!string.IsNullOrEmpty(model.encCertData))
                     {
@@ -221,7 +221,7 @@ namespace ZaldaTo
             {
                 if (!string.IsNullOrEmpty(model.srcFile) && !string.IsNullOrEmpty(model.dstFile))
                 {
-                    certreqLib.CertificateCollectionX certCollect = (certreqLib.CertificateCollectionX)new certreqLib.CertificateCollectionX();
+                    certreqLib.CertificateCollectionX certCollect = new certreqLib.CertificateCollectionX();
                     SOF_GetCertInfoParam getFromParam = new SOF_GetCertInfoParam();
                     if (!string.IsNullOrEmpty(model.encCertData))
                     {
@@ -268,7 +268,7 @@ namespace ZaldaTo
             {
                 if (!string.IsNullOrEmpty(model.data))
                 {
-                    certreqLib.CertificateCollectionX certCollect = (certreqLib.CertificateCollectionX)new certreqLib.CertificateCollectionX();
+                    certreqLib.CertificateCollectionX certCollect = new certreqLib.CertificateCollectionX();
                     SOF_GetCertInfoParam getFromParam = new SOF_GetCertInfoParam();
                     if (!string.IsNullOrEmpty(model.encCertData))
                     {
@@ -333,7 +333,7 @@ namespace ZaldaTo
             int result = -1;
             try
             {
-                certreqLib.CertificateCollectionX certCollect = (certreqLib.CertificateCollectionX)new certreqLib.CertificateCollectionX();
+                certreqLib.CertificateCollectionX certCollect = new certreqLib.CertificateCollectionX();
                 SOF_GetCertInfoParam getFromParam = new SOF_GetCertInfoParam();
                 if (!string.IsNullOrEmpty(model.certData))
                 {
@@ -366,7 +366,7 @@ namespace ZaldaTo
             ReturnModel result = new ReturnModel();
             try
             {
-                certreqLib.CertificateCollectionX certCollect = (certreqLib.CertificateCollectionX)new certreqLib.CertificateCollectionX();
+                certreqLib.CertificateCollectionX certCollect = new certreqLib.CertificateCollectionX();
                 SOF_GetCertInfoParam getFromParam = new SOF_GetCertInfoParam();
                 if (!string.IsNullOrEmpty(model.cert))
                 {
@@ -586,7 +586,7 @@ namespace ZaldaTo
           
             try
             {
-                certreqLib.CertificateCollectionX certCollect = (certreqLib.CertificateCollectionX)new certreqLib.CertificateCollectionX();
+                certreqLib.CertificateCollectionX certCollect = new certreqLib.CertificateCollectionX();
                 if (!string.IsNullOrEmpty(model.keyUsage))
                 {
                     certCollect.CF_KeyUsage = int.Parse(model.keyUsage);
@@ -599,7 +599,7 @@ namespace ZaldaTo
                     var count = certCollect.Size;
                     if (count == 0)
                     {
-                        certCollect = (certreqLib.CertificateCollectionX)new certreqLib.CertificateCollectionX();
+                        certCollect = new certreqLib.CertificateCollectionX();
                         if (!string.IsNullOrEmpty(model.keyUsage))
                         {
                             certCollect.CF_KeyUsage = int.Parse(model.keyUsage);
@@ -647,7 +647,7 @@ namespace ZaldaTo
                         }
                         else
                         {
-                            X509Certificate2Collection xx = X509Certificate2UI.SelectFromCollection(xcos, "选择证书", "", X509SelectionFlag.SingleSelection, (IntPtr)GetForegroundWindow());
+                            X509Certificate2Collection xx = X509Certificate2UI.SelectFromCollection(xcos, "选择证书", "", X509SelectionFlag.SingleSelection, GetForegroundWindow());
                             if (xx.Count > 0)
                             {
                                 X509Certificate2 e = xx[0];
