@@ -122,8 +122,7 @@ namespace TORNEZACrypt
         }
 
         /// <summary>
-        /// The existing note says 4 is the Chinese-language variant of nType. Other values are
-        /// passed through unchecked.
+        /// nType 4 is the Chinese-language variant. Other values are passed through unchecked.
         /// </summary>
         public string TORNEZA_GetCertInfo(string sCert, int nType)// 中文的版本是4
         {
@@ -141,16 +140,16 @@ namespace TORNEZACrypt
 
         public string TORNEZA_GetKeySN()
         {
-            string sKeyNum = "";
+            string sKeySN = "";
             try
             {
                 dynamic dynamicObj = GetDyComObject();
-                sKeyNum = dynamicObj?.TORNEZA_GetKeySN();
+                sKeySN = dynamicObj?.TORNEZA_GetKeySN();
             }
             catch (Exception ex)
             {
             }
-            return sKeyNum;
+            return sKeySN;
         }
 
         public string TORNEZA_SignData(string sData)
@@ -184,7 +183,7 @@ namespace TORNEZACrypt
         }
 
         /// <summary>
-        /// Per the existing note, this is for callers who are not the recipient.
+        /// This is for callers who are not the recipient.
         /// TORNEZA_EncryptDataByCert is the recipient-side counterpart, and the two take the same
         /// arguments.
         /// </summary>
@@ -605,9 +604,8 @@ namespace TORNEZACrypt
             return bRet;
         }
         /// <summary>
-        /// Always returns false without contacting the component. Per the existing note it would
-        /// report whether the electronic seal needs a restart, so callers never see that a restart
-        /// is needed.
+        /// Always returns false without contacting the component. It would report whether the
+        /// electronic seal needs a restart, so callers never see that a restart is needed.
         /// </summary>
         public bool JSZY_IsNeedUpdateAssitant()//检测是否需要重启电子签章
         {
