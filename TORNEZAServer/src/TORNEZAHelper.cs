@@ -108,8 +108,8 @@ namespace TORNEZAServer
 			try
 			{
 				Hashtable paramJson = JsonConvert.DeserializeObject<Hashtable>(GetStr(objparam));
-				string sData = paramJson["pid"].ToString();
-				if (string.IsNullOrEmpty(sData))
+				string pid = paramJson["pid"].ToString();
+				if (string.IsNullOrEmpty(pid))
 				{
 					
 					crypyAPI = new TORNEZACrypt.CryptApi();
@@ -118,7 +118,7 @@ namespace TORNEZAServer
 				}
 				else
 				{
-					GetReturn(crypyAPI.TORNEZA_SetPID(sData), ref res);
+					GetReturn(crypyAPI.TORNEZA_SetPID(pid), ref res);
 				}
 
 				
@@ -511,9 +511,9 @@ namespace TORNEZAServer
 			{
 				SOF_ReqParam paramJson = JsonConvert.DeserializeObject<SOF_ReqParam>(GetStr(objparam));
 
-				string jsonData = SM2Utils.EnvelopDataHex(paramJson.sCert, paramJson.sData);
+				string envelope = SM2Utils.EnvelopDataHex(paramJson.sCert, paramJson.sData);
 
-				GetReturn(jsonData, ref res);
+				GetReturn(envelope, ref res);
 			}
 			catch (Exception ex)
 			{

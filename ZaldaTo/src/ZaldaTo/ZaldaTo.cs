@@ -134,8 +134,8 @@ namespace ZaldaTo
                 {
                     var certInfo = GetCertInfoModel(cert);
                     cert.DefaultP1Digest = "sha1";
-                    string sigend = cert.PKCS1String(model.data);
-                    result = sigend;
+                    string signature = cert.PKCS1String(model.data);
+                    result = signature;
                 }
             }
             catch (Exception)
@@ -381,14 +381,14 @@ namespace ZaldaTo
                 {
                     var certInfo = GetCertInfoModel(cert);
                     cert.DefaultP1Digest = "sha1";
-                    string sigend = cert.PKCS1String(model.data);
-                    if (String.IsNullOrEmpty(sigend))
+                    string signature = cert.PKCS1String(model.data);
+                    if (String.IsNullOrEmpty(signature))
                     {
                         result.ErrorMsg = cert.errorstring;
                     }
                     else
                     {
-                        certInfo.SignData = sigend;
+                        certInfo.SignData = signature;
                         result.Status = 1;
                         result.ErrorCode = 0;
                         result.Result = certInfo;
@@ -542,10 +542,10 @@ namespace ZaldaTo
         {
             var subject = cer.Subject;
 
-            var thk = cer.Subject.Split('@');
-            var orgName = GetArrAt(thk, 2);
-            var orgCode = GetSubStr(GetArrAt(thk, 1), 1, 0);
-            var orgType = GetSubStr(GetArrAt(thk, 1), 0, 1);
+            var subjectParts = cer.Subject.Split('@');
+            var orgName = GetArrAt(subjectParts, 2);
+            var orgCode = GetSubStr(GetArrAt(subjectParts, 1), 1, 0);
+            var orgType = GetSubStr(GetArrAt(subjectParts, 1), 0, 1);
 
             CertInfoModel certInfo = new CertInfoModel();
             certInfo.OrgName = orgName;
