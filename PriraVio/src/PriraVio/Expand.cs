@@ -175,7 +175,7 @@ namespace PriraVio
         /// <returns></returns>
         public static string GetPackageList(string trafficType, string packageType, string itemId, string year, string token, string productType, string certName, string sealName, string useScope = "03")
         {
-            string msg = "";
+            string packageJson = "";
             try
             {
                 RetEntity<IList<PackageEntity>> retEntity = new RetEntity<IList<PackageEntity>>();
@@ -190,7 +190,7 @@ namespace PriraVio
                     }
                     else
                     {
-                        msg = JsonConvert.SerializeObject(retEntity.data);
+                        packageJson = JsonConvert.SerializeObject(retEntity.data);
                     }
                 }
                 else
@@ -202,7 +202,7 @@ namespace PriraVio
             {
                 FormHelper.ShowWarning(ex.Message, "产品包获取");
             }
-            return msg;
+            return packageJson;
         }
 
         /// <summary>
@@ -593,11 +593,11 @@ namespace PriraVio
                         if (!string.IsNullOrEmpty(item.versionpath))
                         {
                             //判断版本号是否正确
-                            string curvre = SyreRen.Reg.RegistryHelper.GetValue(item.versionpath.Split('@')[0], item.versionpath.Split('@')[1]);
+                            string installedVersion = SyreRen.Reg.RegistryHelper.GetValue(item.versionpath.Split('@')[0], item.versionpath.Split('@')[1]);
                             // CheckVer returns true when the installed version is lower than the
                             // required one, so true here means the plugin is outdated and flag 0
                             // is returned.
-                            if (CheckVer(curvre, item.version))
+                            if (CheckVer(installedVersion, item.version))
                             {
                                 flag = 0;
                             }
@@ -810,7 +810,7 @@ namespace PriraVio
         /// <returns></returns>
         public static string ComputeMD5(string fileName)
         {
-            string file = string.Empty;
+            string md5Hex = string.Empty;
             // A missing file yields an empty string, which never equals a non-empty expected hash.
             if (System.IO.File.Exists(fileName))
             {
@@ -826,10 +826,10 @@ namespace PriraVio
                         // digest therefore becomes a 32-character string.
                         sb.Append(fileMD5[i].ToString("x2"));//加密结果"x2"结果为32位,"x3"结果为48位,"x4"结果为64位
                     }
-                    file = sb.ToString();
+                    md5Hex = sb.ToString();
                 }
             }
-            return file;
+            return md5Hex;
         }
 
         /// <summary>
@@ -876,12 +876,12 @@ namespace PriraVio
             {
                 // The first server that answers with ErrorCode 0 wins. A server that throws is
                 // logged and skipped, and the next one is tried.
-                foreach (var item in lis)
+                foreach (var serverUrl in lis)
                 {
                     try
                     {
-                        string url = SyreRen.Http.HttpWebHelper.GetReqData(item, "", "get", "");
-                        ReturnModel returnObj = JsonConvert.DeserializeObject<ReturnModel>(url);
+                        string responseJson = SyreRen.Http.HttpWebHelper.GetReqData(serverUrl, "", "get", "");
+                        ReturnModel returnObj = JsonConvert.DeserializeObject<ReturnModel>(responseJson);
                         if (returnObj.ErrorCode == 0)
                         {
                             flag = true;
