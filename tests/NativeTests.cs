@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Org.BouncyCastle.Crypto.Digests;
 using Org.BouncyCastle.Crypto.Signers;
@@ -64,6 +65,21 @@ namespace Security.Tests
             byte[] data = Encoding.UTF8.GetBytes("投标文件摘要");
             signer.BlockUpdate(data, 0, data.Length);
             Assert.True(signer.VerifySignature(signature));
+        }
+
+        [Fact]
+        public void WithoutACachedPinOnlyTheUserIsAskedForIt()
+        {
+            AlriRo.CryptoHelper.PinCache = "";
+            string retry = Path.Combine(token.Dir, "pin_retry.txt"), before = File.Exists(retry) ? File.ReadAllText(retry) : null;
+            // Plays the user: cancels the PIN dialog.
+            var user = new System.Windows.Forms.Timer { Interval = 200 };
+            user.Tick += (s, e) => { foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.GetType().Name == "PinForm").ToList()) form.Close(); };
+            user.Start();
+            string random = "";
+            Assert.Equal("", AlriRo.SKFHelper.GetPk1("SKF_APP.dll", ref random, "投标文件摘要"));
+            user.Stop();
+            Assert.Equal(before, File.Exists(retry) ? File.ReadAllText(retry) : null);
         }
     }
 }

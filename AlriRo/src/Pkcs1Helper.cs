@@ -264,12 +264,12 @@ namespace AlriRo
 
                                                                                 // A PIN cached from an earlier successful dialog is
                                                                                 // tried first, so the user is prompted at most once
-                                                                                // per process while that PIN stays valid.
+                                                                                // per process while that PIN stays valid. Without one
+                                                                                // the dialog asks first, so no guessed PIN spends one
+                                                                                // of the key's retries.
                                                                                 if (string.IsNullOrEmpty(CryptoHelper.PinCache))
                                                                                 {
-                                                                                    byte[] pinByte = new byte[11] { 0x01, 0x08, 0x31, 0x32, 0x33, 0x34, 0x35, 0x36, 0x37, 0x38, 0x00 };
-                                                                                    status = _SKF_VerifyPIN.Invoke(pph, 1, pinByte, out era);
-                                                                                    
+                                                                                    status = -1;
                                                                                 }
                                                                                 else
                                                                                 {
