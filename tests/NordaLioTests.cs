@@ -156,6 +156,27 @@ public class NordaLioTests : IDisposable
     }
 
     [Fact]
+    public void SealOfAnotherCertificateIsNotDeleted()
+    {
+        string dest = Seal(1), name = PdfUtility.GetPdfSealInfo(dest).Single().name, cleared = Path.Combine(dir, "cleared.pdf");
+        // A key that holds only the RSA certificate.
+        var own = new SoftTokenFixture();
+        try
+        {
+            foreach (string file in Directory.GetFiles(own.Dir, "sign_*").Concat(Directory.GetFiles(own.Dir, "enc_*"))) File.Delete(file);
+            NordaLio.Model.ValidInfoModel result = PdfUtility.DelSignature(dest, name, cleared);
+            Assert.False(result.isvalid);
+            Assert.Equal("锁内证书和签章证书不一致", result.remark);
+            Assert.False(File.Exists(cleared));
+        }
+        finally
+        {
+            own.Dispose();
+            Environment.SetEnvironmentVariable("SOFTTOKEN_DIR", token.Dir);
+        }
+    }
+
+    [Fact]
     public void SESignature_WithSealAndOptionalFields_ReadsBackAsWritten()
     {
         ExtensionDatas ext = new ExtensionDatas().Add(new ExtData(new DerObjectIdentifier("1.2.840.113549.1.1.4"), DerBoolean.True, new DerOctetString(new byte[] { 9 })));

@@ -1,4 +1,4 @@
-using Newtonsoft.Json;
+﻿using Newtonsoft.Json;
 using AlriRo;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
@@ -198,6 +198,12 @@ namespace NordaLio
                         PdfName filter = pdic.GetAsName(PdfName.FILTER);
                         if (filter == null || filter.CompareTo(new PdfName("GM.PKILite")) == 0)
                         {
+                            // An SM2 seal carries its signer's certificate in the SES signature.
+                            if (cer.Content != GetSignatureSealInfo(sourceFile, signatureName).cert)
+                            {
+                                model.remark = "锁内证书和签章证书不一致";
+                                return model;
+                            }
                         }
                         else
                         {
