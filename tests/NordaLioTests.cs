@@ -177,6 +177,20 @@ public class NordaLioTests : IDisposable
     }
 
     [Fact]
+    public void DeferredSealGivesTheDigestOfTheBytesToSign()
+    {
+        string seal, pdf = Pdf(1, out seal), temp = Path.Combine(dir, "temp.pdf");
+        byte[] digest = Convert.FromBase64String(UkeySign.GetBytesToSign(pdf, temp, "Sig1", seal));
+        byte[] file = File.ReadAllBytes(temp);
+        using (PdfReader reader = new PdfReader(temp))
+        {
+            long[] range = reader.AcroFields.GetSignatureDictionary("Sig1").GetAsArray(PdfName.BYTERANGE).AsLongArray();
+            byte[] signed = file.Take((int)range[1]).Concat(file.Skip((int)range[2]).Take((int)range[3])).ToArray();
+            Assert.Equal(System.Security.Cryptography.SHA256.Create().ComputeHash(signed), digest);
+        }
+    }
+
+    [Fact]
     public void SESignature_WithSealAndOptionalFields_ReadsBackAsWritten()
     {
         ExtensionDatas ext = new ExtensionDatas().Add(new ExtData(new DerObjectIdentifier("1.2.840.113549.1.1.4"), DerBoolean.True, new DerOctetString(new byte[] { 9 })));

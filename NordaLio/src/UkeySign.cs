@@ -1496,8 +1496,9 @@ namespace NordaLio
         /// <param name="unsignedPdf"></param>
         /// <param name="tempPdf"></param>
         /// <param name="signatureFieldName"></param>
+        /// <param name="signImage"></param>
         /// <returns></returns>
-        public static string GetBytesToSign(string unsignedPdf, string tempPdf, string signatureFieldName)
+        public static string GetBytesToSign(string unsignedPdf, string tempPdf, string signatureFieldName, string signImage)
         {
             // The temp file is deleted first because OpenWrite does not truncate, and a leftover
             // longer file would keep trailing bytes.
@@ -1506,8 +1507,7 @@ namespace NordaLio
             {
                 using (FileStream signature = File.OpenWrite(tempPdf))
                 {
-                    string signPath = @"C:\Users\Administrator\Desktop\示例测试章\1.gif";
-                    iTextSharp.text.Image image = iTextSharp.text.Image.GetInstance(signPath);
+                    iTextSharp.text.Image image = iTextSharp.text.Image.GetInstance(signImage);
                     // Without the append flag this call writes a full copy rather than an
                     // incremental update.
                     PdfStamper stamper = PdfStamper.CreateSignature(reader, signature, '\0');
@@ -1515,6 +1515,7 @@ namespace NordaLio
                     appearance.Acro6Layers = true;
                     appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(0, 0, 200, 200), 1, signatureFieldName);
                     appearance.SignatureGraphic = image;
+                    appearance.SignatureRenderingMode = RenderingMode.GRAPHIC_AND_DESCRIPTION;
                     IExternalSignatureContainer external = new com.itextpdf.text.pdf.security.ExternalBlankSignatureContainer(PdfName.ADOBE_PPKLITE, PdfName.ADBE_PKCS7_DETACHED);
                     MakeSignature.SignExternalContainer(appearance, external, 8192);
                     // The returned value is the SHA-256 of every byte except the reserved gap,
