@@ -116,4 +116,20 @@ namespace Security.Tests
             Assert.NotEqual("200", CFCAApi.QueryCert(new CFCAEntity { SerialNo = "0123456789ABCDEF" }).code);
         }
     }
+
+    /// <summary>A server on ApiUrl that answers every request with an empty body.</summary>
+    public class ElvaRioEmptyReplyTests
+    {
+        [Fact]
+        public void EmptyReplyIsAFailure()
+        {
+            using (HttpListener listener = new HttpListener())
+            {
+                listener.Prefixes.Add(ConfigHelper.GetConfigValue("ApiUrl").TrimEnd('/') + "/");
+                listener.Start();
+                listener.BeginGetContext(r => listener.EndGetContext(r).Response.Close(), null);
+                Assert.Equal("500", ZhuShouApi.GetZhuShouPlugList("1").code);
+            }
+        }
+    }
 }

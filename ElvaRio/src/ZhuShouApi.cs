@@ -28,8 +28,9 @@ namespace ElvaRio
                 string url = "/dev-api/jshr/zhushouVersion/zhushou/" + zhushouId;
                 var json = HttpWebHelper.GetReqData(url, "", "get");
                 // On success, the parsed server reply replaces the default object, so code, msg
-                // and data are exactly what the server sent.
-                ret = JsonConvert.DeserializeObject<RetEntity<ZhuShouEntity>>(json);
+                // and data are exactly what the server sent. An empty reply parses to null and
+                // gives code "500", here and in every method below.
+                ret = JsonConvert.DeserializeObject<RetEntity<ZhuShouEntity>>(json) ?? new RetEntity<ZhuShouEntity> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -106,7 +107,7 @@ namespace ElvaRio
                 string path = Application.StartupPath + "/Cache/zhushouPlug.txt";
                 string url = "/dev-api/jshr/zhushouPlug/c/list?zhushouId=" + zhushouId;
                 var json = HttpWebHelper.GetReqData(url, "", "get");
-                ret = JsonConvert.DeserializeObject<RetEntity<List<ZhushouPlugEntity>>>(json);
+                ret = JsonConvert.DeserializeObject<RetEntity<List<ZhushouPlugEntity>>>(json) ?? new RetEntity<List<ZhushouPlugEntity>> { code = "500" };
                 // The raw reply text, envelope included, is cached only when the code is "200". A
                 // failed or non-200 reply leaves the previous cache file untouched, so the last
                 // good copy survives.
@@ -140,7 +141,7 @@ namespace ElvaRio
                 string path = Application.StartupPath + "/Cache/zhushouType.txt";
                 string url = "/dev-api/jshr/zhushouType/c/list?zhushouId=" + zhushouId;
                 var json = HttpWebHelper.GetReqData(url, "", "get");
-                ret = JsonConvert.DeserializeObject<RetEntity<List<ZhushouTypeEntity>>>(json);
+                ret = JsonConvert.DeserializeObject<RetEntity<List<ZhushouTypeEntity>>>(json) ?? new RetEntity<List<ZhushouTypeEntity>> { code = "500" };
                 if (ret.code == "200")
                 {
                     //缓存数据
@@ -171,7 +172,7 @@ namespace ElvaRio
                 string path = Application.StartupPath + "/Cache/zhushouItem.txt";
                 string url = "/dev-api/jshr/item/zhushou/" + zhushouId;
                 var json = HttpWebHelper.GetReqData(url, "", "get");
-                ret = JsonConvert.DeserializeObject<RetEntity<List<ItemEntity>>>(json);
+                ret = JsonConvert.DeserializeObject<RetEntity<List<ItemEntity>>>(json) ?? new RetEntity<List<ItemEntity>> { code = "500" };
                 if (ret.code == "200")
                 {
                     //缓存数据
@@ -200,7 +201,7 @@ namespace ElvaRio
                 string path = Application.StartupPath + "/Cache/CAList.txt";
                 string url = "/dev-api/jshr/zhushouCa/query?zhushouId=" + zhushouId;
                 var json = HttpWebHelper.GetReqData(url, "", "get");
-                ret = JsonConvert.DeserializeObject<RetEntity<List<CAEntity>>>(json);
+                ret = JsonConvert.DeserializeObject<RetEntity<List<CAEntity>>>(json) ?? new RetEntity<List<CAEntity>> { code = "500" };
                 if (ret.code == "200")
                 {
                     //缓存数据
@@ -230,7 +231,7 @@ namespace ElvaRio
                 // The id is placed in the URL path here as well, with no encoding.
                 string url = "/dev-api/jshr/zcb/zhushou/" + zhushouId;
                 var json = HttpWebHelper.GetReqData(url, "", "get");
-                ret = JsonConvert.DeserializeObject<RetEntity<List<ZhushouRegEntity>>>(json);
+                ret = JsonConvert.DeserializeObject<RetEntity<List<ZhushouRegEntity>>>(json) ?? new RetEntity<List<ZhushouRegEntity>> { code = "500" };
                 if (ret.code == "200")
                 {
                     //缓存数据
@@ -260,7 +261,7 @@ namespace ElvaRio
                 string path = Application.StartupPath + "/Cache/pelbevo_bh_address.txt";
                 string url = "/dev-api/system/dict/data/type/pelbevo_bh_address";
                 var json = HttpWebHelper.GetReqData(url, "", "get");
-                ret = JsonConvert.DeserializeObject<RetEntity<List<DicEntity>>>(json);
+                ret = JsonConvert.DeserializeObject<RetEntity<List<DicEntity>>>(json) ?? new RetEntity<List<DicEntity>> { code = "500" };
                 if (ret.code == "200")
                 {
                     //缓存数据
@@ -289,7 +290,7 @@ namespace ElvaRio
                 // This request takes no id and returns one shared list, cached to a single file.
                 string url = "/dev-api/jshr/bh/zs/list";
                 var json = HttpWebHelper.GetReqData(url, "", "get");
-                ret = JsonConvert.DeserializeObject<RetEntity<List<BHEntity>>>(json);
+                ret = JsonConvert.DeserializeObject<RetEntity<List<BHEntity>>>(json) ?? new RetEntity<List<BHEntity>> { code = "500" };
                 if (ret.code == "200")
                 {
                     //缓存数据
@@ -318,7 +319,7 @@ namespace ElvaRio
                 // This request takes no id either; the same cache-on-200 rule applies.
                 string url = "/dev-api/jshr/jc/zs/list";
                 var json = HttpWebHelper.GetReqData(url, "", "get");
-                ret = JsonConvert.DeserializeObject<RetEntity<List<JCEntity>>>(json);
+                ret = JsonConvert.DeserializeObject<RetEntity<List<JCEntity>>>(json) ?? new RetEntity<List<JCEntity>> { code = "500" };
                 if (ret.code == "200")
                 {
                     //缓存数据
@@ -350,7 +351,7 @@ namespace ElvaRio
                 // The link list is cached on code "200", like the other lists.
                 string url = "/dev-api/jshr/zhushouUrl/c/list?zhushouId=" + zhushouId;
                 var json = HttpWebHelper.GetReqData(url, "", "get");
-                ret = JsonConvert.DeserializeObject<RetEntity<List<ZhuShouUrlEntity>>>(json);
+                ret = JsonConvert.DeserializeObject<RetEntity<List<ZhuShouUrlEntity>>>(json) ?? new RetEntity<List<ZhuShouUrlEntity>> { code = "500" };
                 if (ret.code == "200")
                 {
                     //缓存数据
@@ -380,7 +381,7 @@ namespace ElvaRio
                 // The request sends no id, so the reply does not depend on the argument passed in.
                 string url = "/dev-api/jshr/helpbook/c/list";
                 var json = HttpWebHelper.GetReqData(url, "", "get");
-                ret = JsonConvert.DeserializeObject<RetEntity<List<ZhoushouHelpEntity>>>(json);
+                ret = JsonConvert.DeserializeObject<RetEntity<List<ZhoushouHelpEntity>>>(json) ?? new RetEntity<List<ZhoushouHelpEntity>> { code = "500" };
                 if (ret.code == "200")
                 {
                     //缓存数据
@@ -412,7 +413,7 @@ namespace ElvaRio
                 // Changing its case changes the request the server receives.
                 string url = "/dev-api/jshr/zhushouNewplug/c/listAll?zhushouid=" + zhushouId;
                 var json = HttpWebHelper.GetReqData(url, "", "get");
-                ret = JsonConvert.DeserializeObject<RetEntity<List<ZhushouNewPlugEntity>>>(json);
+                ret = JsonConvert.DeserializeObject<RetEntity<List<ZhushouNewPlugEntity>>>(json) ?? new RetEntity<List<ZhushouNewPlugEntity>> { code = "500" };
                 if (ret.code == "200")
                 {
                     //缓存数据
@@ -444,7 +445,7 @@ namespace ElvaRio
                 string body = JsonConvert.SerializeObject(entity);
                 string url = "/dev-api/jshr/zslog/info";
                 var json = HttpWebHelper.GetReqData(url, body, "post", token);
-                ret = JsonConvert.DeserializeObject<RetEntity<object>>(json);
+                ret = JsonConvert.DeserializeObject<RetEntity<object>>(json) ?? new RetEntity<object> { code = "500" };
                 // The server reply is logged on every successful call, not only on failures.
                 LogHelper.WriteLog("AddLogApi", json);
             }
