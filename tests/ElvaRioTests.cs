@@ -63,6 +63,18 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ReceivedMailOrderOfSource02IsCompleted()
+        {
+            string token = Token();
+            OrderEntity order = NewOrder(token);
+            Assert.Equal("200", OrderApi.UpdaetOrderYbsl(new OrderEntity { orderid = order.orderid, status = "9", ybsl = "1", orderCom = "02", sendLx = "1" }, token).code);
+            Assert.Equal("10", OrderApi.GetOrderDetail(order.orderid, token).data.status);
+            // A mailed order that is not awaiting receipt stays in production.
+            OrderApi.UpdaetOrderYbsl(new OrderEntity { orderid = order.orderid, status = "10", ybsl = "1", orderCom = "01", sendLx = "1" }, token);
+            Assert.Equal("7", OrderApi.GetOrderDetail(order.orderid, token).data.status);
+        }
+
+        [Fact]
         public void BusinessRecordIsAddedAndReadBack()
         {
             string token = Token();

@@ -1101,10 +1101,9 @@ namespace ElvaRio
                 {
                     order.status = "10";
                 }
-                // Applied after the rule above, so any order whose sendLx is not "2" is sent with
-                // status "7" even when it was just set to "10". Only sendLx "2" keeps the status
-                // from the step above.
-                if (orderEntity.sendLx!="2")
+                // Otherwise any order whose sendLx is not "2" is sent with status "7"; sendLx "2"
+                // keeps the status as given.
+                else if (orderEntity.sendLx!="2")
                 {
                     order.status = "7";
                 }
