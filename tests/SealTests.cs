@@ -143,6 +143,20 @@ namespace Security.Tests
             Assert.Equal("200", KingGridWebApi.KGDelOrdinarySealOld(caller.data.ToString(), Serial).code);
             Assert.False(new SealToolHelper("KG_ReadSealInfo.dll").TORNEZA_IsExist(""));
             Assert.NotEqual("200", KingGridWebApi.KGDelOrdinarySealOld("unknown", Serial).code);
+
+            // Through the runner: the seals are cleared, and without the key the clearing fails.
+            Assert.Equal("200", KingGridWebApi.KGAddOrdinarySeal("jshr", "2-公章," + Pic, "张测试").code);
+            Assert.Equal("200", KingGridWebApi.KGDelOrdinarySeal("jshr", Serial).code);
+            Assert.False(new SealToolHelper("KG_ReadSealInfo.dll").TORNEZA_IsExist(""));
+            Environment.SetEnvironmentVariable("SOFTTOKEN_DIR", fixture.Token.Dir + "-removed");
+            try
+            {
+                Assert.NotEqual("200", KingGridWebApi.KGDelOrdinarySeal("jshr", Serial).code);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SOFTTOKEN_DIR", fixture.Token.Dir);
+            }
         }
 
         [Fact]

@@ -321,11 +321,22 @@ namespace SyreRen.KingGrid
                 if (iRet == 0)
                 {
                     outJson = GetFuncResultValue(outJson);
+                    // The inner value is a plain return code, "0" when the seals were cleared.
+                    if (outJson.CompareTo("0") != 0)
+                    {
+                        throw new Exception(funcName + "失败: errcode: " + outJson);
+                    }
+                }
+                else
+                {
+                    throw new Exception("KG_RunFunction异常: " + funcName);
                 }
             }
             catch (Exception exp)
             {
+                // Logged, then handed to the caller, which reports the failure.
                 LogHelper.WriteLog(exp.Message, exp);
+                throw;
             }
         }
 
