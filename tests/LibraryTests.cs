@@ -114,6 +114,15 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void PageThatCannotBeSavedIsLogged()
+        {
+            string log = Path.Combine(SyreRen.Log.LogHelper.LogPath, DateTime.Now.ToString("yyyyMM"), DateTime.Now.ToString("yyyyMMdd") + ".log");
+            int before = File.Exists(log) ? File.ReadAllBytes(log).Length : 0;
+            PdfHelper.ConvertAllPDF2Images(Form(), Path.Combine(dir, "missing") + Path.DirectorySeparatorChar, "page", ImageFormat.Png, PdfHelper.Definition.Two);
+            Assert.Contains("ConvertAllPDF2Images=", System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(log).Skip(before).ToArray()));
+        }
+
+        [Fact]
         public void QrCodeIsDecodedBack()
         {
             string text = "http://127.0.0.1/dev-api/jshr/order/pay/confirm/1?单位";

@@ -153,8 +153,9 @@ namespace SyreRen.File
                 }
                 catch (Exception ex)
                 {
-                    // A failed page is skipped and the loop moves on to the remaining pages.
+                    // A failed page is logged and skipped, and the loop moves on to the remaining pages.
                     string error = ex.ToString();
+                    LogHelper.WriteLog("ConvertAllPDF2Images=" + error);
                 }
             }
 
