@@ -62,7 +62,7 @@ namespace ElvaRio
                 MyLogHelper.WriteLog("", jsonStr, "GetCardInfo");
                 // On success the server's own code and msg are returned as they are; only
                 // exceptions produce code "500".
-                ret = JsonConvert.DeserializeObject<RetEntity<JObject>>(jsonStr);
+                ret = JsonConvert.DeserializeObject<RetEntity<JObject>>(jsonStr) ?? new RetEntity<JObject> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -89,7 +89,7 @@ namespace ElvaRio
                 // messages.
                 string url = "/dev-api/3td/baiduapi/Yyzz";
                 string jsonStr = HttpWebHelper.GetReqData(url, postData, "post", token);
-                ret = JsonConvert.DeserializeObject<RetEntity<JObject>>(jsonStr);
+                ret = JsonConvert.DeserializeObject<RetEntity<JObject>>(jsonStr) ?? new RetEntity<JObject> { code = "500" };
             }
             catch (Exception ex)
             {

@@ -17,7 +17,7 @@ namespace ElvaRio
             {
                 string url = "/dev-api/renbevex/zhushouCa/query?zhushouId=" + zhushouId + "&trafficType=" + trafficType;
                 string jsonStr = HttpWebHelper.GetReqData(url, "", "get", token);
-                ret = JsonConvert.DeserializeObject<RetEntity<IList<CAEntity>>>(jsonStr);
+                ret = JsonConvert.DeserializeObject<RetEntity<IList<CAEntity>>>(jsonStr) ?? new RetEntity<IList<CAEntity>> { code = "500" };
             }
             catch (Exception ex)
             {

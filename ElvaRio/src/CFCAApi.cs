@@ -91,7 +91,7 @@ namespace ElvaRio
             try
             {
                 string jsonStr = HttpWebHelper.GetReqData("/dev-api/jshr/cfca/crl", JsonConvert.SerializeObject(entity), "post", token);
-                ret = JsonConvert.DeserializeObject<RetEntity<object>>(jsonStr);
+                ret = JsonConvert.DeserializeObject<RetEntity<object>>(jsonStr) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {

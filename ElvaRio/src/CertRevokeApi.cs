@@ -19,7 +19,7 @@ namespace ElvaRio
                 string postData = JsonConvert.SerializeObject(certRevokeEntity);
                 string url = "/dev-api/renbevex/certrevokesq/c/sq";
                 string jsonStr = HttpWebHelper.GetReqData(url, postData, "post", token);
-                ret = JsonConvert.DeserializeObject<RetEntity<CertRevokeEntity>>(jsonStr);
+                ret = JsonConvert.DeserializeObject<RetEntity<CertRevokeEntity>>(jsonStr) ?? new RetEntity<CertRevokeEntity> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -43,7 +43,7 @@ namespace ElvaRio
                     "&pageNum=" + orderParam.pageNum.ToString() +
                     "&pageSize=" + orderParam.pageSize.ToString();
                 string jsonStr = HttpWebHelper.GetReqData(url, "", "get", token);
-                ret = JsonConvert.DeserializeObject<RetEntity<List<CertRevokeEntity>>>(jsonStr);
+                ret = JsonConvert.DeserializeObject<RetEntity<List<CertRevokeEntity>>>(jsonStr) ?? new RetEntity<List<CertRevokeEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -153,7 +153,7 @@ namespace ElvaRio
                 // unencoded.
                 string url = "/dev-api//renbevex/certrevokesq/c/"+v +"/"+id;
                 string jsonStr = HttpWebHelper.GetReqData(url, "", "post", token);
-                ret = JsonConvert.DeserializeObject<RetEntity<object>>(jsonStr);
+                ret = JsonConvert.DeserializeObject<RetEntity<object>>(jsonStr) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {

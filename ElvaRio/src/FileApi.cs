@@ -22,8 +22,8 @@ namespace ElvaRio
                 string result = WebClientHelper.UploadFile(uri, "post", fileName, token);
                 // Logged before parsing, so the raw reply is kept even when it is not valid JSON.
                 MyLogHelper.WriteLog("", result, "UpLoad");
-                // An empty reply deserializes to null, and that null is returned in place of rs.
-                rs = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<FileEntity>>(result);
+                // An empty reply deserializes to null and gives code "500".
+                rs = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<FileEntity>>(result) ?? new RetEntity<FileEntity> { code = "500" };
             }
             catch (Exception err)
             {
@@ -45,7 +45,7 @@ namespace ElvaRio
                 string uri = "/dev-api/file/image/cut?"+ param;
                 string result = WebClientHelper.UploadFile(uri, "post", fileName, token);
                 MyLogHelper.WriteLog("", result, "UpLoadCut");
-                rs = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<CutFileEntity>>(result);
+                rs = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<CutFileEntity>>(result) ?? new RetEntity<CutFileEntity> { code = "500" };
             }
             catch (Exception err)
             {

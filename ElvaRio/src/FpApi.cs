@@ -21,7 +21,7 @@ namespace ElvaRio
                 
                 // An empty body with "get" means the substance id travels only in the path.
                 string returnText = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<FpEntity>>(returnText);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<FpEntity>>(returnText) ?? new RetEntity<FpEntity> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -47,7 +47,7 @@ namespace ElvaRio
                 string url = $"/dev-api/jshr/substancefp";
 
                 string returnText = HttpWebHelper.GetReqData(url, jsonPara, method, token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(returnText);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(returnText) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -73,7 +73,7 @@ namespace ElvaRio
                 string url = $"/dev-api/jshr/fpinfo";
 
                 string returnText = HttpWebHelper.GetReqData(url, jsonPara, method, token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(returnText);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(returnText) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -104,7 +104,7 @@ namespace ElvaRio
                 else if (czlx == 3)  url = $"/dev-api/jshr/fpinfo/lphcck";
                 else if (czlx == 4)  url = $"/dev-api/jshr/fpinfo/kp/{fpEntity.id}";
                 string returnText = HttpWebHelper.GetReqData(url, jsonPara, method, token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(returnText);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(returnText) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -132,7 +132,7 @@ namespace ElvaRio
                 string jsonPara = JsonConvert.SerializeObject(returnFpEntity);
 
                 string returnText = HttpWebHelper.GetReqData(url, jsonPara, method, token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(returnText);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(returnText) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -156,7 +156,7 @@ namespace ElvaRio
                 string jsonPara = "";
 
                 string returnText = HttpWebHelper.GetReqData(url, jsonPara, method, token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(returnText);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(returnText) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -182,7 +182,7 @@ namespace ElvaRio
                 string jsonPara = JsonConvert.SerializeObject(orderFpEntity);
 
                 string returnText = HttpWebHelper.GetReqData(url, jsonPara, method, token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(returnText);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(returnText) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {

@@ -26,7 +26,7 @@ namespace ElvaRio
                 // The raw response is logged before parsing, so it is kept even when
                 // deserialization fails.
                 MyLogHelper.WriteLog("", returnText, "GetItemListByUserId");
-                retEntity = JsonConvert.DeserializeObject<RetEntity<IList<ItemEntity>>>(returnText);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<IList<ItemEntity>>>(returnText) ?? new RetEntity<IList<ItemEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -45,7 +45,7 @@ namespace ElvaRio
             {
                 string url = $"/dev-api/jshr/item/{id}";
                 string returnText = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<ItemEntity>>(returnText);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<ItemEntity>>(returnText) ?? new RetEntity<ItemEntity> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -64,7 +64,7 @@ namespace ElvaRio
             {
                 string url = $"/dev-api/system/dict/data/product/list/{itemid}";
                 string returnText = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<IList<DicEntity>>>(returnText);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<IList<DicEntity>>>(returnText) ?? new RetEntity<IList<DicEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -87,7 +87,7 @@ namespace ElvaRio
             {
                 string url = $"/dev-api/jshr/item/info/{serialNumber}";
                 string returnText = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<ItemEntity>>(returnText);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<ItemEntity>>(returnText) ?? new RetEntity<ItemEntity> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -106,7 +106,7 @@ namespace ElvaRio
             {
                 string url = $"/dev-api/jshr/item/info/zs/{serialNumber}/{zhushouid}";
                 string returnText = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<ItemEntity>>(returnText);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<ItemEntity>>(returnText) ?? new RetEntity<ItemEntity> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -188,7 +188,7 @@ namespace ElvaRio
                 string url = $"/dev-api/jshr/item/info/{type}/{name}";
                 string returnText = HttpWebHelper.GetReqData(url, "", "get", token);
                 MyLogHelper.WriteLog("", returnText, "GetOtherCAItem");
-                retEntity = JsonConvert.DeserializeObject<RetEntity<IList<ItemEntity>>>(returnText);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<IList<ItemEntity>>>(returnText) ?? new RetEntity<IList<ItemEntity>> { code = "500" };
             }
             catch (Exception ex)
             {

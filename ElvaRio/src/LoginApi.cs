@@ -31,7 +31,7 @@ namespace ElvaRio
                 // type must end in '/', so "c/" gives "/dev-api/auth/c/tellogin".
                 string url = "/dev-api/auth/"+type+"tellogin";
                 string retJson = HttpWebHelper.GetReqData(url, jsonData, "post", "");
-                ret = JsonConvert.DeserializeObject<RetEntity<TokenEntity>>(retJson);
+                ret = JsonConvert.DeserializeObject<RetEntity<TokenEntity>>(retJson) ?? new RetEntity<TokenEntity> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -62,7 +62,7 @@ namespace ElvaRio
                 // "/dev-api/auth/c/telcodelogin".
                 string url = "/dev-api/auth/" +type+"telcodelogin";
                 string retJson = HttpWebHelper.GetReqData(url, jsonData, "post", "");
-                ret = JsonConvert.DeserializeObject<RetEntity<TokenEntity>>(retJson);
+                ret = JsonConvert.DeserializeObject<RetEntity<TokenEntity>>(retJson) ?? new RetEntity<TokenEntity> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -89,7 +89,7 @@ namespace ElvaRio
                 // authorize the call.
                 string url = "/dev-api/system/user/tel/" + telphone;
                 string retJson = HttpWebHelper.GetReqData(url, "", "get", token);
-                ret = JsonConvert.DeserializeObject<RetEntity<UserEntity>>(retJson);
+                ret = JsonConvert.DeserializeObject<RetEntity<UserEntity>>(retJson) ?? new RetEntity<UserEntity> { code = "500" };
             }
             catch (Exception ex)
             {

@@ -123,7 +123,7 @@ namespace ElvaRio
                 string jsonParam = JsonConvert.SerializeObject(orderEntity);
                 string url = "/dev-api/jshr/order";
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<OrderEntity>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<OrderEntity>>(jsonObj) ?? new RetEntity<OrderEntity> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -143,7 +143,7 @@ namespace ElvaRio
                 string jsonParam = JsonConvert.SerializeObject(orderEntity);
                 string url = "/dev-api/jshr/order/shenhe";
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -183,7 +183,7 @@ namespace ElvaRio
                 string jsonParam = JsonConvert.SerializeObject(orderEntity);
                 string url = "/dev-api/jshr/order/pay/shenhe";
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "put", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -204,7 +204,7 @@ namespace ElvaRio
                 string jsonParam = JsonConvert.SerializeObject(orderEntity);
                 string url = "/dev-api/jshr/order";
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "put", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -226,7 +226,7 @@ namespace ElvaRio
                 string jsonParam = "";
                 string url = "/dev-api/jshr/order/check/yw/" + serialNo;
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<int>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<int>>(jsonObj) ?? new RetEntity<int> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -247,7 +247,7 @@ namespace ElvaRio
                 string jsonParam = JsonConvert.SerializeObject(orderEntity);
                 string url = "/dev-api/jshr/order/package";
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "put", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -266,7 +266,7 @@ namespace ElvaRio
             {
                 string url = "/dev-api/jshr/order/" + orderId;
                 string jsonObj = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<OrderEntity>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<OrderEntity>>(jsonObj) ?? new RetEntity<OrderEntity> { code = "500" };
                 // data is assumed to be non-null when code is "200"; a null body throws and the
                 // catch turns it into "500".
                 if (retEntity.code == "200")
@@ -296,7 +296,7 @@ namespace ElvaRio
                 string jsonParam = JsonConvert.SerializeObject(accountEntity);
                 string url = "/dev-api/jshr/account/item/orderpay/list";
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<List<PayAccountEntity>>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<List<PayAccountEntity>>>(jsonObj) ?? new RetEntity<List<PayAccountEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -584,7 +584,7 @@ namespace ElvaRio
                  "&cusname=" + orderParam.cusname + "&status=" + orderParam.status + "&stime=" + orderParam.stime +
                  "&etime=" + orderParam.etime + "&banliId=" + orderParam.banliId + "&timelx=" + orderParam.timelx + "&jbrTelphone=" + orderParam.jbrTelphone+ "&orderCom=" + orderParam.orderCom + "&ordertype=" + orderParam.orderType;
                 string jsonObj = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<List<OrderEntity>>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<List<OrderEntity>>>(jsonObj) ?? new RetEntity<List<OrderEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -608,7 +608,7 @@ namespace ElvaRio
                     "&cusname=" + orderParam.cusname + "&status=" + orderParam.status + "&stime=" + orderParam.stime +
                     "&etime=" + orderParam.etime + "&banliId=" + orderParam.banliId + "&timelx=" + orderParam.timelx + "&jbrTelphone=" + orderParam.jbrTelphone + "&orderCom=" + orderParam.orderCom + "&ordertype=" + orderParam.orderType;
                 string jsonObj = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<List<OrderEntity>>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<List<OrderEntity>>>(jsonObj) ?? new RetEntity<List<OrderEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -631,7 +631,7 @@ namespace ElvaRio
                     "&etime=" + orderParam.etime + "&banliId=" + orderParam.banliId + "&timelx=" + orderParam.timelx + "&jbrTelphone=" + orderParam.jbrTelphone + "&orderCom=" + orderParam.orderCom + "&ordertype=" + orderParam.orderType
                     + "&keyno=" + orderParam.keyno + "&serialno=" + orderParam.serialno + "&userCode=" + orderParam.userCode + "&payId=" + orderParam.payId;
                 string jsonObj = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<List<OrderEntity>>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<List<OrderEntity>>>(jsonObj) ?? new RetEntity<List<OrderEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -650,7 +650,7 @@ namespace ElvaRio
                 string url = "/dev-api/jshr/order/zs/list?statusCode=" + orderParam.statusCode + "&pageNum=" + orderParam.pageNum.ToString() + "&pageSize=" + orderParam.pageSize.ToString() + "&itemid=" + orderParam.itemid +
                     "&cusname=" + orderParam.cusname + "&orderCom=" + orderParam.orderCom + "&ordertype=" + orderParam.orderType;
                 string jsonObj = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<List<OrderEntity>>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<List<OrderEntity>>>(jsonObj) ?? new RetEntity<List<OrderEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -726,7 +726,7 @@ namespace ElvaRio
                 string jsonParam = "";
                 string url = "/dev-api/jshr/order/query/zjhm/" + cusname;
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<string>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<string>>(jsonObj) ?? new RetEntity<string> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -1069,7 +1069,7 @@ namespace ElvaRio
                 string url = "/dev-api/jshr/cfcayw/cfca/"+ methodName;
                 string jsonParam = JsonConvert.SerializeObject(parmEntity);
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<List<CertCxEntity>>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<List<CertCxEntity>>>(jsonObj) ?? new RetEntity<List<CertCxEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -1114,7 +1114,7 @@ namespace ElvaRio
                 string jsonParam = JsonConvert.SerializeObject(order);
                 string url = "/dev-api/jshr/order";
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "put", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -1140,7 +1140,7 @@ namespace ElvaRio
                 string jsonParam = JsonConvert.SerializeObject(order);
                 string url = "/dev-api/jshr/order";
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "put", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -1164,7 +1164,7 @@ namespace ElvaRio
                 string jsonParam = "";
                 string url = "/dev-api/jshr/order/num?ordertype=" + ordertype + "&oldkeyno=" + oldkeyno;
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<string>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<string>>(jsonObj) ?? new RetEntity<string> { code = "500" };
                 if (retEntity.code == "200")
                 {
                     // The backend returns the count as a string; any positive count is rewritten
@@ -1201,7 +1201,7 @@ namespace ElvaRio
                 string jsonParam = JsonConvert.SerializeObject(order);
                 string url = "/dev-api/jshr/order/pay";
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj) ?? new RetEntity<object> { code = "500" };
                 if (retEntity.code == "200")
                 {
                 }
@@ -1228,7 +1228,7 @@ namespace ElvaRio
                 string jsonParam = JsonConvert.SerializeObject(order);
                 string url = "/dev-api/jshr/order/pay/v2";
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj) ?? new RetEntity<object> { code = "500" };
                 if (retEntity.code == "200")
                 {
                 }
@@ -1256,7 +1256,7 @@ namespace ElvaRio
                 string jsonParam = "";
                 string url = "/dev-api/jshr/order/" + orderid + "/status";
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -1295,7 +1295,7 @@ namespace ElvaRio
                 // The total filter is sent as well as the paging values.
                 string url = string.Format("/dev-api/jshr/fpinfo/c/userfplist?cusname={0}&gmfMc={1}&pageNum={2}&pageSize={3}&total={4}", paramEntity.cusname, paramEntity.gmfMc, paramEntity.pageNum, paramEntity.pageSize, paramEntity.total);
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<List<YwFpEntity>>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<List<YwFpEntity>>>(jsonObj) ?? new RetEntity<List<YwFpEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -1313,7 +1313,7 @@ namespace ElvaRio
                 string jsonParam = "";
                 string url = "/dev-api/jshr/yw/c/list?orderId=" + entity.orderId ;
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<List<YwEntity>>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<List<YwEntity>>>(jsonObj) ?? new RetEntity<List<YwEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -1486,7 +1486,7 @@ namespace ElvaRio
                 string jsonParam = JsonConvert.SerializeObject(orderEntity);
                 string url = "/dev-api/jshr/order/unfinish";
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<int>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<int>>(jsonObj) ?? new RetEntity<int> { code = "500" };
               
             }
             catch (Exception ex)
@@ -1508,7 +1508,7 @@ namespace ElvaRio
                 string jsonParam = "";
                 string url = "/dev-api/jshr/order/huansuo/" + oldkeyno;
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<bool>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<bool>>(jsonObj) ?? new RetEntity<bool> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -1668,7 +1668,7 @@ namespace ElvaRio
                 string jsonParam = JsonConvert.SerializeObject(orderEntity);
                 string url = "/dev-api/jshr/order/dw";
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "put", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj) ?? new RetEntity<object> { code = "500" };
               
             }
             catch (Exception ex)
@@ -1689,7 +1689,7 @@ namespace ElvaRio
                 string jsonParam = JsonConvert.SerializeObject(orderEntity);
                 string url = "/dev-api/jshr/order/admin/update/order/rzstatus";
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj) ?? new RetEntity<object> { code = "500" };
 
             }
             catch (Exception ex)
@@ -1803,7 +1803,7 @@ namespace ElvaRio
                 string jsonParam = JsonConvert.SerializeObject(orderEntity);
                 string url = "/dev-api/jshr/order/update/send";
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -1823,7 +1823,7 @@ namespace ElvaRio
             {
                 string url = "/dev-api/jshr/order/reset/send/"+orderEntity.orderid;
                 string jsonObj = HttpWebHelper.GetReqData(url, "", "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -1842,7 +1842,7 @@ namespace ElvaRio
                 string jsonParam = JsonConvert.SerializeObject(orderEntity);
                 string url = "/dev-api/jshr/order/fp";
                 string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "put", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -1913,7 +1913,7 @@ namespace ElvaRio
                     string jsonParam = JsonConvert.SerializeObject(orderFileEntity);
                     string url = "/dev-api/jshr/order/fj";
                     string jsonObj = HttpWebHelper.GetReqData(url, jsonParam, "put", token);
-                    retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj);
+                    retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj) ?? new RetEntity<object> { code = "500" };
                 }
                 else
                 {
@@ -1954,7 +1954,7 @@ namespace ElvaRio
             {
                 string url = "/dev-api/jshr/order/check/shenchan/" + orderid;
                 string jsonObj = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -1973,7 +1973,7 @@ namespace ElvaRio
             {
                 string url = "/dev-api/jshr/yw/query/seals/type/" + keyno;
                 string jsonObj = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -1990,7 +1990,7 @@ namespace ElvaRio
             {
                 string url = "/dev-api/system/user/khjl/info/usercode/" + tel;
                 string jsonObj = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(jsonObj) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {

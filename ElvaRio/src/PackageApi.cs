@@ -43,8 +43,8 @@ namespace ElvaRio
                 string retJson = HttpWebHelper.GetReqData(url + parms, "", "get", token);
                 MyLogHelper.WriteLog("", retJson, "GetPackageList");
                 // On success the whole object is replaced by the deserialized response. If
-                // deserialization returns null, later reads of ret.code throw in the caller.
-                ret = JsonConvert.DeserializeObject<RetEntity<IList<PackageEntity>>>(retJson);
+                // deserialization returns null, the result has code "500".
+                ret = JsonConvert.DeserializeObject<RetEntity<IList<PackageEntity>>>(retJson) ?? new RetEntity<IList<PackageEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -86,7 +86,7 @@ namespace ElvaRio
                 // response logging is done here on success.
                 string parms = "?trafficType=" + trafficType + "&packageType=" + packageType + "&itemId=" + itemId + "&year=" + year + "&productType=" + productType + "&certName=" + certName + "&sealName=" + sealName + "&useScope=" + useScope;
                 string retJson = HttpWebHelper.GetReqData(url + parms, "", "get", token);
-                ret = JsonConvert.DeserializeObject<RetEntity<IList<PackageEntity>>>(retJson);
+                ret = JsonConvert.DeserializeObject<RetEntity<IList<PackageEntity>>>(retJson) ?? new RetEntity<IList<PackageEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -113,7 +113,7 @@ namespace ElvaRio
                 // reads.
                 string parms = "?trafficType=" + trafficType + "&packageType=" + packageType + "&itemId=" + itemId + "&year=" + year + "&haveCa=" + haveCAs + "&havaSeals=" + havaSealss + "&useScope=" + useScope;
                 string retJson = HttpWebHelper.GetReqData(url + parms, "", "get", token);
-                ret = JsonConvert.DeserializeObject<RetEntity<IList<PackageEntity>>>(retJson);
+                ret = JsonConvert.DeserializeObject<RetEntity<IList<PackageEntity>>>(retJson) ?? new RetEntity<IList<PackageEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -138,7 +138,7 @@ namespace ElvaRio
                 string parms = "?productPackageId=" + productPackageId + "&type=" + type;
                 string retJson = HttpWebHelper.GetReqData(url + parms, "", "get", token);
                 MyLogHelper.WriteLog("", retJson, "GetPackageFpList");
-                ret = JsonConvert.DeserializeObject<RetEntity<IList<PackageFpEntity>>>(retJson);
+                ret = JsonConvert.DeserializeObject<RetEntity<IList<PackageFpEntity>>>(retJson) ?? new RetEntity<IList<PackageFpEntity>> { code = "500" };
 
             }
             catch (Exception ex)

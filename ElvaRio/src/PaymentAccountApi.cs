@@ -30,7 +30,7 @@ namespace ElvaRio
                 // appended unencoded.
                 string url = "/dev-api/jshr/paymentaccount/list/item/apptype?itemId=" + itemId + "&appTypes=" + appType;
                 string retJson = HttpWebHelper.GetReqData(url, "", "get", token);
-                ret = JsonConvert.DeserializeObject<RetEntity<List<PaymentAccountEntity>>>(retJson);
+                ret = JsonConvert.DeserializeObject<RetEntity<List<PaymentAccountEntity>>>(retJson) ?? new RetEntity<List<PaymentAccountEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -56,7 +56,7 @@ namespace ElvaRio
                 // ".../info/" path.
                 string url = "/dev-api/jshr/paymentaccount/account/transfer/info/" + accountId;
                 string retJson = HttpWebHelper.GetReqData(url, "", "get", token);
-                ret = JsonConvert.DeserializeObject<RetEntity<TransferPayEntity>>(retJson);
+                ret = JsonConvert.DeserializeObject<RetEntity<TransferPayEntity>>(retJson) ?? new RetEntity<TransferPayEntity> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -85,7 +85,7 @@ namespace ElvaRio
                     string accountId = accountEntity.id;
                     string url = "/dev-api/jshr/paymentaccount/account/transfer/info/" + accountId;
                     string retJson = HttpWebHelper.GetReqData(url, "", "get", token);
-                    ret = JsonConvert.DeserializeObject<RetEntity<TransferPayEntity>>(retJson);
+                    ret = JsonConvert.DeserializeObject<RetEntity<TransferPayEntity>>(retJson) ?? new RetEntity<TransferPayEntity> { code = "500" };
                 }
                 else
                 {

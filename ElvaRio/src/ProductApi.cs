@@ -31,7 +31,7 @@ namespace ElvaRio
                 string parms = "";
                 string retJson = HttpWebHelper.GetReqData(url + parms, "", "get", token);
                 MyLogHelper.WriteLog("", retJson, "GetProductList");
-                ret = JsonConvert.DeserializeObject<RetEntity<IList<ProductEntity>>>(retJson);
+                ret = JsonConvert.DeserializeObject<RetEntity<IList<ProductEntity>>>(retJson) ?? new RetEntity<IList<ProductEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -57,7 +57,7 @@ namespace ElvaRio
                 string parms = "?itemId=" + itemId + "&type=" + type + "&producttype=" + producttype + "&packageType=" + packageType + "&trafficType=" + trafficType + "&useScope=" + useScope;
                 string retJson = HttpWebHelper.GetReqData(url + parms, "", "get", token);
                 MyLogHelper.WriteLog("", retJson, "GetProductList");
-                ret = JsonConvert.DeserializeObject<RetEntity<IList<ProductEntity>>>(retJson);
+                ret = JsonConvert.DeserializeObject<RetEntity<IList<ProductEntity>>>(retJson) ?? new RetEntity<IList<ProductEntity>> { code = "500" };
             }
             catch (Exception ex)
             {

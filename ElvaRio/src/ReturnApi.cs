@@ -74,9 +74,9 @@ namespace ElvaRio
                 string jsonData = JsonConvert.SerializeObject(returnEntity);
                 string url = "/dev-api/jshr/orderreturn/order";
                 string retData = HttpWebHelper.GetReqData(url, jsonData, "post", token);
-                // If the body is empty, DeserializeObject can return null without throwing.
-                // Callers then get null instead of a "500" entity.
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData);
+                // If the body is empty, DeserializeObject returns null without throwing, and
+                // callers get a "500" entity.
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -101,7 +101,7 @@ namespace ElvaRio
                 string par = "?status=" + orderParam.statusCode + "&pageNum=" + orderParam.pageNum + "&pageSize=" + orderParam.pageSize + "&itemid=" + orderParam.itemid + "&cusname=" + orderParam.cusname + "&stime=" + orderParam.stime + "&etime=" + orderParam.etime + "&timelx=1";
                 string url = "/dev-api/jshr/orderreturn/c/list";
                 string retData = HttpWebHelper.GetReqData(url + par, "", "get", token); ;
-                retEntity = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<List<ReturnEntity>>>(retData);
+                retEntity = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<List<ReturnEntity>>>(retData) ?? new RetEntity<List<ReturnEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -127,7 +127,7 @@ namespace ElvaRio
                 // route.
                 string url = "/dev-api/jshr/orderreturn/c/" + id;
                 string retData = HttpWebHelper.GetReqData(url, "", "get", token); ;
-                retEntity = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<ReturnEntity>>(retData);
+                retEntity = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<ReturnEntity>>(retData) ?? new RetEntity<ReturnEntity> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -415,7 +415,7 @@ namespace ElvaRio
                 string jsonData = "";
                 string url = "/dev-api/jshr/yw/ca/" + ywEntity.ywid;
                 string retData = HttpWebHelper.GetReqData(url, jsonData, "get", token);
-                ret = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<object>>(retData);
+                ret = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<object>>(retData) ?? new RetEntity<object> { code = "500" };
 
             }
             catch (Exception ex)
@@ -442,7 +442,7 @@ namespace ElvaRio
                 string jsonData = "";
                 string url = "/dev-api/jshr/yw/jg/" + ywEntity.ywid;
                 string retData = HttpWebHelper.GetReqData(url, jsonData, "get", token);
-                ret = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<object>>(retData);
+                ret = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<object>>(retData) ?? new RetEntity<object> { code = "500" };
 
             }
             catch (Exception ex)
@@ -469,7 +469,7 @@ namespace ElvaRio
                 string jsonData = "";
                 string url = "/dev-api/jshr/yw/jsseals/" + ywEntity.ywid;
                 string retData = HttpWebHelper.GetReqData(url, jsonData, "get", token);
-                ret = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<object>>(retData);
+                ret = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<object>>(retData) ?? new RetEntity<object> { code = "500" };
 
             }
             catch (Exception ex)
@@ -498,7 +498,7 @@ namespace ElvaRio
                 string jsonData = JsonConvert.SerializeObject(ywEntity);
                 string url = "/dev-api/jshr/yw/xs";
                 string retData = HttpWebHelper.GetReqData(url, jsonData, "post", token);
-                ret = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<object>>(retData);
+                ret = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<object>>(retData) ?? new RetEntity<object> { code = "500" };
 
             }
             catch (Exception ex)
@@ -526,7 +526,7 @@ namespace ElvaRio
                 // produce the same request.
                 string url = "/dev-api/jshr/orderreturn/order";
                 string retData = HttpWebHelper.GetReqData(url, jsonData, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -554,7 +554,7 @@ namespace ElvaRio
                 string par = "?returnId=" + returnId;
                 string url = "/dev-api/jshr/returnlog/c/list";
                 string retData = HttpWebHelper.GetReqData(url + par, "", "get", token); ;
-                retEntity = JsonConvert.DeserializeObject<RetEntity<List<ReturnLogEntity>>>(retData);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<List<ReturnLogEntity>>>(retData) ?? new RetEntity<List<ReturnLogEntity>> { code = "500" };
             }
             catch (Exception ex)
             {

@@ -29,7 +29,7 @@ namespace ElvaRio
                 // The response text is logged before parsing, so a body that fails to parse can
                 // still be seen in the log.
                 MyLogHelper.WriteLog("", retData, "GetLoginYzm");
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -55,7 +55,7 @@ namespace ElvaRio
                 string url = "/dev-api/system/user/reset/tel/" + telphone;
                 string retData = HttpWebHelper.GetReqData(url, "", "get", "");
                 MyLogHelper.WriteLog("", retData, "GetResetYzm");
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -88,7 +88,7 @@ namespace ElvaRio
                 string url = "/dev-api/system/user/c/sendMsg/" + telphone;
                 string retData = HttpWebHelper.GetReqData(url, "", "get", token);
                 MyLogHelper.WriteLog("", retData, "GetJbrYzm");
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -122,7 +122,7 @@ namespace ElvaRio
 
                 string retData = HttpWebHelper.GetReqData(url, jsonData, "post", token);
                 MyLogHelper.WriteLog("", retData, "ValidateYzm");
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {

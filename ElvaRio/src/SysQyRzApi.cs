@@ -23,7 +23,7 @@ namespace ElvaRio
                 // refund list are not sent here.
                 string url = "/dev-api/system/sysqyrzsq/list/daish?type=" + orderParam.orderType + "&pageNum=" + orderParam.pageNum + "&pageSize=" + orderParam.pageSize;
                 string retData = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<List<SysQyRzSqEntity>>>(retData);
+                retEntity = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<List<SysQyRzSqEntity>>>(retData) ?? new RetEntity<List<SysQyRzSqEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -43,7 +43,7 @@ namespace ElvaRio
             {
                 string url = "/dev-api/system/sysqyrzsq/info/" + id;
                 string retData = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<SysQyRzSqEntity>>(retData);
+                retEntity = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<SysQyRzSqEntity>>(retData) ?? new RetEntity<SysQyRzSqEntity> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -65,7 +65,7 @@ namespace ElvaRio
                 // entity, so the review fields must be set on it before the call.
                 string url = "/dev-api/system/sysqyrzsq/c/th";
                 string retData = HttpWebHelper.GetReqData(url, jsonData, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -85,7 +85,7 @@ namespace ElvaRio
                 string jsonData = JsonConvert.SerializeObject(entity);
                 string url = "/dev-api/system/sysqyrzsq/c/tg";
                 string retData = HttpWebHelper.GetReqData(url, jsonData, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {

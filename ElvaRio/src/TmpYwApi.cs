@@ -30,7 +30,7 @@ namespace ElvaRio
                 // keyno goes into the path unencoded, so a '/' in it changes the route.
                 string url = "/dev-api/jshr/userukey/check/" + keyno;
                 string retData = HttpWebHelper.GetReqData(url, "", "get", token);
-                retdata = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<string>>(retData);
+                retdata = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<string>>(retData) ?? new RetEntity<string> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -55,7 +55,7 @@ namespace ElvaRio
                 string jsonData =JsonConvert.SerializeObject(tmpYwEntity);
                 string url = "/dev-api/jshr/ywwtempukey";
                 string retData = HttpWebHelper.GetReqData(url, jsonData, "post", token);
-                retEntity = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<object>>(retData);
+                retEntity = Newtonsoft.Json.JsonConvert.DeserializeObject<RetEntity<object>>(retData) ?? new RetEntity<object> { code = "500" };
 
             }
             catch (Exception ex)
@@ -84,7 +84,7 @@ namespace ElvaRio
                 // The list query is sent as a POST with the entity as the filter, not as query
                 // parameters.
                 string retData = HttpWebHelper.GetReqData(url, jsonData, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<List<TmpYwEntity>>>(retData);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<List<TmpYwEntity>>>(retData) ?? new RetEntity<List<TmpYwEntity>> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -112,7 +112,7 @@ namespace ElvaRio
                 // fields on the entity passed in.
                 string url = "/dev-api/jshr/ywwtempukey/update/tempUkey";
                 string retData = HttpWebHelper.GetReqData(url, jsonData, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData) ?? new RetEntity<object> { code = "500" };
             }
             catch (Exception ex)
             {
@@ -139,7 +139,7 @@ namespace ElvaRio
                 // sends an empty POST body with orderid in the path.
                 string url = "/dev-api/jshr/order/admin/" + orderid;
                 string retData = HttpWebHelper.GetReqData(url, jsonData, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(retData) ?? new RetEntity<object> { code = "500" };
 
             }
             catch (Exception ex)
@@ -165,7 +165,7 @@ namespace ElvaRio
                 string jsonData = "";
                 string url = "/dev-api/jshr/ywwtempukey/file/list/"+id;
                 string retData = HttpWebHelper.GetReqData(url, jsonData, "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<List<TmpFileEntity>>>(retData);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<List<TmpFileEntity>>>(retData) ?? new RetEntity<List<TmpFileEntity>> { code = "500" };
             }
             catch (Exception ex)
             {

@@ -37,7 +37,7 @@ namespace ElvaRio
                 string strResult = HttpWebHelper.GetReqData(url, "", "get", token);
                 // If the server replies with something that is not valid JSON, the deserializer
                 // throws and the catch below turns it into a "500" result.
-                retEntity = JsonConvert.DeserializeObject<RetEntity<UserEntity>>(strResult);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<UserEntity>>(strResult) ?? new RetEntity<UserEntity> { code = "500" };
                 return retEntity;
             }
             catch (Exception ex)
@@ -61,7 +61,7 @@ namespace ElvaRio
                
                 string url = "/dev-api/system/user/usercode/info/" + userCode;
                 string strResult = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<UserEntity>>(strResult);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<UserEntity>>(strResult) ?? new RetEntity<UserEntity> { code = "500" };
                 return retEntity;
             }
             catch (Exception ex)
@@ -82,7 +82,7 @@ namespace ElvaRio
                
                 string url = "/dev-api//system/user/usercode/list";
                 string strResult = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<IList<UserEntity>>>(strResult);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<IList<UserEntity>>>(strResult) ?? new RetEntity<IList<UserEntity>> { code = "500" };
                 return retEntity;
             }
             catch (Exception ex)
@@ -105,7 +105,7 @@ namespace ElvaRio
 
                 string url = "/dev-api/jshr/address/mr";
                 string strResult = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<AddressEntity>>(strResult);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<AddressEntity>>(strResult) ?? new RetEntity<AddressEntity> { code = "500" };
                 return retEntity;
             }
             catch (Exception ex)
@@ -131,7 +131,7 @@ namespace ElvaRio
                 string url = "/dev-api/jshr/address" ; 
                 string reqType = string.IsNullOrEmpty(addressEntity.id)?"post":"put";
                 string strResult = HttpWebHelper.GetReqData(url, strJsonData, reqType, token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(strResult);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(strResult) ?? new RetEntity<object> { code = "500" };
                 return retEntity;
             }
             catch (Exception ex)
@@ -152,7 +152,7 @@ namespace ElvaRio
                 string url = "/dev-api/system/user/c/send/info";
                 string reqType ="post";
                 string strResult = HttpWebHelper.GetReqData(url, strJsonData, reqType, token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(strResult);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(strResult) ?? new RetEntity<object> { code = "500" };
                 return retEntity;
             }
             catch (Exception ex)
@@ -177,7 +177,7 @@ namespace ElvaRio
                 string url = "/dev-api/system/user/c/user";
                 string reqType = string.IsNullOrEmpty(userEntity.UserId) ? "post" : "put";
                 string strResult = HttpWebHelper.GetReqData(url, strJsonData, reqType, token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<UserEntity>>(strResult);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<UserEntity>>(strResult) ?? new RetEntity<UserEntity> { code = "500" };
                 return retEntity;
             }
             catch (Exception ex)
@@ -197,7 +197,7 @@ namespace ElvaRio
                 string url = "/dev-api/system/user/w/resetpsw";
                 string reqType = "put";
                 string strResult = HttpWebHelper.GetReqData(url, strJsonData, reqType, token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(strResult);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(strResult) ?? new RetEntity<object> { code = "500" };
                 return retEntity;
             }
             catch (Exception ex)
@@ -224,7 +224,7 @@ namespace ElvaRio
                 }
               
                 string strResult = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<IList<UserEntity>>>(strResult);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<IList<UserEntity>>>(strResult) ?? new RetEntity<IList<UserEntity>> { code = "500" };
                 return retEntity;
             }
             catch (Exception ex)
@@ -331,7 +331,7 @@ namespace ElvaRio
                 string url = "/dev-api/system/user/userlist1?userName="+entity.userName + "&itemId=" + entity.itemId + "&stime=" + entity.stime + "&etime=" + entity.etime + "&pageNum=" + entity.pageNum.ToString() + "&pageSize=" + entity.pageSize.ToString();
 
                 string strResult = HttpWebHelper.GetReqData(url, "", "get", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<IList<UserEntity>>>(strResult);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<IList<UserEntity>>>(strResult) ?? new RetEntity<IList<UserEntity>> { code = "500" };
                 return retEntity;
             }
             catch (Exception ex)
@@ -535,7 +535,7 @@ namespace ElvaRio
                 string url = "/dev-api/system/user/resetPwd";
                 string reqType = string.IsNullOrEmpty(userEntity.UserId) ? "post" : "put";
                 string strResult = HttpWebHelper.GetReqData(url, strJsonData, reqType, token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(strResult);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(strResult) ?? new RetEntity<object> { code = "500" };
                 return retEntity;
             }
             catch (Exception ex)
@@ -555,7 +555,7 @@ namespace ElvaRio
                 string url = "/dev-api/system/user/w/info";
                 string reqType = string.IsNullOrEmpty(userEntity.UserId) ? "post" : "put";
                 string strResult = HttpWebHelper.GetReqData(url, strJsonData, reqType, token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(strResult);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(strResult) ?? new RetEntity<object> { code = "500" };
                 return retEntity;
             }
             catch (Exception ex)

@@ -21,7 +21,7 @@ namespace ElvaRio
                 string strJsonData = JsonConvert.SerializeObject(ywEntity);
                 string url = "/dev-api/jshr/yw/order";
                 string strResult = HttpWebHelper.GetReqData(url, strJsonData, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(strResult);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(strResult) ?? new RetEntity<object> { code = "500" };
                 return retEntity;
             }
             catch (Exception ex)
@@ -41,7 +41,7 @@ namespace ElvaRio
                 string strJsonData = JsonConvert.SerializeObject(ywEntity);
                 string url = "/dev-api/jshr/yw/status";
                 string strResult = HttpWebHelper.GetReqData(url, strJsonData, "post", token);
-                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(strResult);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<object>>(strResult) ?? new RetEntity<object> { code = "500" };
                 return retEntity;
             }
             catch (Exception ex)
@@ -72,7 +72,7 @@ namespace ElvaRio
                 // The raw response is logged before parsing, so a reply that fails to parse is
                 // still recorded.
                 MyLogHelper.WriteLog("", strResult, "GetNewestYw");
-                retEntity = JsonConvert.DeserializeObject<RetEntity<YwEntity>>(strResult);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<YwEntity>>(strResult) ?? new RetEntity<YwEntity> { code = "500" };
                 return retEntity;
             }
             catch (Exception ex)
@@ -91,7 +91,7 @@ namespace ElvaRio
                 string url = "/dev-api/jshr/yw/qz/key/" + keyno;
                 string strResult = HttpWebHelper.GetReqData(url, "", "get", token);
                 MyLogHelper.WriteLog("", strResult, "GetSealYw");
-                retEntity = JsonConvert.DeserializeObject<RetEntity<YwEntity>>(strResult);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<YwEntity>>(strResult) ?? new RetEntity<YwEntity> { code = "500" };
                 return retEntity;
             }
             catch (Exception ex)
@@ -111,7 +111,7 @@ namespace ElvaRio
                 string url = "/dev-api/jshr/yw/c/list?orderId=" + orderid;
                 string strResult = HttpWebHelper.GetReqData(url, "", "get", token);
                 MyLogHelper.WriteLog("", strResult, "GetOrderYwList");
-                retEntity = JsonConvert.DeserializeObject<RetEntity<IList<YwEntity>>>(strResult);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<IList<YwEntity>>>(strResult) ?? new RetEntity<IList<YwEntity>> { code = "500" };
                 return retEntity;
             }
             catch (Exception ex)
@@ -152,7 +152,7 @@ namespace ElvaRio
                 string url = "/dev-api/jshr/xsyw/new/" + orderid+"/"+ywlx;
                 string strResult = HttpWebHelper.GetReqData(url, "", "get", token);
                 MyLogHelper.WriteLog("", strResult, "GetXsNewestYw");
-                retEntity = JsonConvert.DeserializeObject<RetEntity<XsSealEntity>>(strResult);
+                retEntity = JsonConvert.DeserializeObject<RetEntity<XsSealEntity>>(strResult) ?? new RetEntity<XsSealEntity> { code = "500" };
                 return retEntity;
             }
             catch (Exception ex)
