@@ -1,4 +1,4 @@
-﻿using Newtonsoft.Json;
+using Newtonsoft.Json;
 using AlriRo;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
